@@ -1,0 +1,227 @@
+using UnityEngine;
+
+/// <summary>
+/// Maps JackAnim values to clips on the nav player, counts commit and spin states through
+/// enter/exit callbacks, and feeds eased speeds into the nav blend every frame.
+/// </summary>
+public class JackFX : MonoBehaviour
+{
+    public AnimationPlayer  playerNav;
+    public AnimationPlayer  playerShoot;
+    private Jack            mJack;
+    private Parametric2State mNav;
+    private ClipState[]     mClips;
+    private ClipState       mShootStart;
+    private ClipState       mShootEnd;
+    private float           mJackEasedUSpeed;
+    private float           mJackEasedVSpeed;
+    /// <summary>
+    /// Counters rather than flags, because a blend can enter the next state before the previous one
+    /// exits, so two committed clips may be live at once.
+    /// </summary>
+    private int             mCommitted;
+    private int             mSpinLeft;
+    private int             mSpinRight;
+    private int             mShootCount;
+    private bool            mClearShoot;
+    
+    public bool             IsCommitted { get { return mCommitted != 0; } }
+    public int              SpinLeft { get { return mSpinLeft; } }
+    public int              SpinRight { get { return mSpinRight; } }
+
+    /// <summary>
+    /// Entering any committed clip ends one pending shot first, so shooting never overlaps a
+    /// scripted move.
+    /// </summary>
+    private void             OnEnterCommitted(RegisteredState state)  { if (mShootCount > 0) EndShoot(); ++mCommitted;}
+    private void             OnExitCommitted(RegisteredState state)   { --mCommitted;}
+    private void             OnEnterLeftSpin(RegisteredState state)   { ++mSpinLeft;}
+    private void             OnExitLeftSpin(RegisteredState state)    { --mSpinLeft;}
+    private void             OnEnterRightSpin(RegisteredState state)  { ++mSpinRight;}
+    private void             OnExitRightSpin(RegisteredState state)   { --mSpinRight;}
+
+    public void              Initialize()
+    {
+        mJack = Jack.Inst;
+        mCommitted = 0;
+        mSpinLeft = 0;
+        mSpinRight = 0;
+        mShootCount = 0;
+        mClearShoot = false;
+        // Sized by hand to hold every JackAnim index used below; a new enum value past 17 needs
+        // this raised or the lookup throws.
+        mClips = new ClipState[18];
+
+        // Register state changed callbacks
+        mClips[(int)JackAnim.SpinLeft] = playerNav.Find<ClipState>("spinL");
+        mClips[(int)JackAnim.SpinLeft].onEnter += OnEnterLeftSpin;
+        mClips[(int)JackAnim.SpinLeft].onExit += OnExitLeftSpin;
+
+        mClips[(int)JackAnim.SpinRight] = playerNav.Find<ClipState>("spinR");
+        mClips[(int)JackAnim.SpinRight].onEnter += OnEnterRightSpin;
+        mClips[(int)JackAnim.SpinRight].onExit += OnExitRightSpin;
+
+        mClips[(int)JackAnim.Accel] = playerNav.Find<ClipState>("celeration");
+        mClips[(int)JackAnim.Accel].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.Accel].onExit += OnExitCommitted;
+
+        mClips[(int)JackAnim.ShowStart] = playerNav.Find<ClipState>("opening");
+        mClips[(int)JackAnim.ShowStart].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.ShowStart].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.ShowShrinkFar] = playerNav.Find<ClipState>("flyToClock1");
+        mClips[(int)JackAnim.ShowShrinkFar].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.ShowShrinkFar].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.ShowShrink] = playerNav.Find<ClipState>("flyToClock2");
+        mClips[(int)JackAnim.ShowShrink].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.ShowShrink].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.ShowShrinkClose] = playerNav.Find<ClipState>("flyToClock3");
+        mClips[(int)JackAnim.ShowShrinkClose].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.ShowShrinkClose].onExit += OnExitCommitted;
+
+        mClips[(int)JackAnim.ShowZCombo] = playerNav.Find<ClipState>("turnningMechSuitUp");
+        mClips[(int)JackAnim.ShowZCombo].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.ShowZCombo].onExit += OnExitCommitted;
+
+        mClips[(int)JackAnim.ShowVsLine] = playerNav.Find<ClipState>("openingMusic");
+        mClips[(int)JackAnim.ShowVsLine].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.ShowVsLine].onExit += OnExitCommitted;
+
+        mClips[(int)JackAnim.ShowTurnnningZCombo] = playerNav.Find<ClipState>("turnningZcombo");
+        mClips[(int)JackAnim.ShowTurnnningZCombo].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.ShowTurnnningZCombo].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.TurningAround1] = playerNav.Find<ClipState>("spinMegaRamp");
+        mClips[(int)JackAnim.TurningAround1].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.TurningAround1].onExit += OnExitCommitted;
+
+        // Damage, twist and damage-spin clips register no callbacks, so they never count as
+        // committed or as spins.
+        mClips[(int)JackAnim.Damage1]       = playerNav.Find<ClipState>("damage1");
+        mClips[(int)JackAnim.Damage2]       = playerNav.Find<ClipState>("damage2");
+
+        mClips[(int)JackAnim.ShowTest] = playerNav.Find<ClipState>("spinBack");
+        mClips[(int)JackAnim.ShowTest].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.ShowTest].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.DamageSpin]    = playerNav.Find<ClipState>("damageSpinForward");
+
+        mClips[(int)JackAnim.ShowMorphStart] = playerNav.Find<ClipState>("turnning");
+        mClips[(int)JackAnim.ShowMorphStart].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.ShowMorphStart].onExit += OnExitCommitted;
+
+        mClips[(int)JackAnim.TwistA]           = playerNav.Find<ClipState>("spin1");
+        mClips[(int)JackAnim.TwistB]           = playerNav.Find<ClipState>("spin2");
+
+        mNav                                = playerNav.Find<Parametric2State>("Nav");
+
+        // Set the default animation
+        playerNav.SetTo(mNav);
+
+        mShootStart = playerShoot.Find<ClipState>("StartShooting");
+        mShootEnd   = playerShoot.Find<ClipState>("EndShooting");
+
+        // The U speed starts at the hero's own speed so the first frames do not ease up from zero.
+        mJackEasedUSpeed = mJack.speed;
+    }
+
+    public void              Uninitialize()
+    {
+
+    }
+
+    public void              Play(JackAnim anim)
+    {
+        // Clips not filled in Initialize stay null in the array, so asking for them passes null to
+        // the player.
+        playerNav.BlendTo(mClips[(int)anim]);
+    }
+
+    public void              Set(JackAnim anim)
+    {
+        playerNav.SetTo(mClips[(int)anim]);
+    }
+
+    public void              PlayNav()
+    {
+        playerNav.BlendTo(mNav);
+    }
+
+    public float             GetLength(JackAnim anim)
+    {
+        return mClips[(int)anim].clip.length;
+    }
+
+    public void              StartShoot()
+    {
+        // Once ClearShoot has run, shooting stays off for good; nothing in this class sets the
+        // flag back.
+        if (mClearShoot) return;
+        playerShoot.BlendTo(mShootStart, true);
+        // Each start is counted so EndShoot plays the end clip once per start and never drives the
+        // count below zero.
+        ++mShootCount;
+    }
+
+    public void              EndShoot()
+    {
+        if (mShootCount > 0)
+        {
+            // The end clip is set, not blended, and refreshed right away so the pose changes in
+            // this frame.
+            playerShoot.SetTo(mShootEnd, true);
+            playerShoot.Refresh();
+            --mShootCount;
+        }
+    }
+
+    public void              ClearShoot()
+    {
+        mClearShoot = true;
+        playerShoot.Clear();
+    }
+
+    private void              Update()
+    {
+        // Update jacks' animation speed based on the charging state
+        float speed = MathUtil.Lerp(mJack.speed, 18.0f + MathUtil.Abs(mJackEasedVSpeed), WeaponMgr.Inst.GetCurrentChargeAmount());
+        // A factor of 0.95 follows the target quickly, while the V speed's 0.999 changes far more
+        // slowly.
+        mJackEasedUSpeed = Ease.Towards(mJackEasedUSpeed, speed, 0.95f);
+
+        // If we're stasised, ease the v-speed down to zero so that he rotates on the blusher
+        if (mJack.currentStasisSpeedMultiplier < 0.5f)
+            mJackEasedVSpeed = Ease.Towards(mJackEasedVSpeed, 0.0f, 0.999f);
+        else
+        {
+            mJackEasedVSpeed = Ease.Towards(mJackEasedVSpeed, mJack.GetCurVSpeed(), 0.999f);
+        }
+
+        // The nav blend uses V speed as its first parameter and U speed as its second.
+        mNav.speed = mJackEasedVSpeed;
+        mNav.speed2 = mJackEasedUSpeed;
+    }
+
+    public void              Refresh()
+    {
+        playerNav.Refresh();
+        playerShoot.Refresh();
+    }
+
+    public void              Pause(bool pause)
+    {
+        if (pause)
+        {
+            playerNav.Pause();
+            playerShoot.Pause();
+        }
+        else
+        {
+            playerNav.Unpause();
+            playerShoot.Unpause();
+        }
+    }
+
+    public void              RealTimeUpdate()
+    {
+        playerNav.RealTimeUpdate();
+        playerShoot.RealTimeUpdate();
+    }
+}
