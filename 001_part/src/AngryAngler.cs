@@ -69,8 +69,8 @@ public class AngryAngler : Enemy
 
             // Hits are ignored until OpenUpLogic finishes its delay.
             mVulnerable = false;
-            UpdateMgr.Inst.StartSequence(this, OpenUpLogic(), SequenceType.NonGameplay, false);
-            UpdateMgr.Inst.StartSequence(this, HeadbobLogic(), SequenceType.NonGameplay, false);
+            UpdateMgr.Inst.StartSequence(this, OpenUpLogic(), SequenceType.Normal, false);
+            UpdateMgr.Inst.StartSequence(this, HeadbobLogic(), SequenceType.Normal, false);
         }
 
         IEnumerator OpenUpLogic()

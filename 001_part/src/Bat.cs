@@ -57,8 +57,8 @@ public class Bat : Enemy
             ApplyToTransform();
 
             mVulnerable = false;
-            UpdateMgr.Inst.StartSequence(this, OpenUpLogic(), SequenceType.NonGameplay, false);
-            UpdateMgr.Inst.StartSequence(this, HeadbobLogic(), SequenceType.NonGameplay, false);
+            UpdateMgr.Inst.StartSequence(this, OpenUpLogic(), SequenceType.Normal, false);
+            UpdateMgr.Inst.StartSequence(this, HeadbobLogic(), SequenceType.Normal, false);
       // The spawn time is used by AttackLogic to decide when the bat leaves instead of attacking.
       mSpawnTime = UpdateMgr.Inst.time;
         }

@@ -62,9 +62,9 @@ public class BeardedDragon : Enemy
             ApplyToTransform();
 
             mVulnerable = false;
-            UpdateMgr.Inst.StartSequence(this, OpenUpLogic(), SequenceType.NonGameplay, false);
+            UpdateMgr.Inst.StartSequence(this, OpenUpLogic(), SequenceType.Normal, false);
             // The handle is kept so Freeze can pause the bob, which also does the shooting.
-            mHeadbobCoroutine = UpdateMgr.Inst.StartSequence(this, HeadbobLogic(), SequenceType.NonGameplay, false);
+            mHeadbobCoroutine = UpdateMgr.Inst.StartSequence(this, HeadbobLogic(), SequenceType.Normal, false);
             Jukebox.Inst.PlaySFX("BeardedDragonRoar", 1.0f);
         }
 

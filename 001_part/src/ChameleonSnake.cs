@@ -37,7 +37,7 @@ public class ChameleonSnake : Enemy
 
         // Unlike the fixed VRU offset in other enemies, the muzzle is read from a scene transform
         // on every wake.
-        mGunOffset = GetParametricOffsetFromTransform(gunOffset);
+        mGunOffset = GetParametricOffsetFromTransform(gunOffset, true);
         mAngleSpeed = Random.Range(-0.4f, 0.4f);
         mAttackTimer = 0;
         v = -mAngleSpeed * 0.5f + mJack.ParametricTransform.v;

@@ -75,11 +75,11 @@ public class Galaxianoid : Enemy
         // intro.
         mVulnerable = startsVulnerable && !enemyIntro;
 		
-		UpdateMgr.Inst.StartSequence(this, OpenUpLogic(), SequenceType.NORMAL, false);
+		UpdateMgr.Inst.StartSequence(this, OpenUpLogic(), SequenceType.Normal, false);
 		
 		if(body != null)
 		{
-			UpdateMgr.Inst.StartSequence(this, HeadbobLogic(), SequenceType.NORMAL, false);
+			UpdateMgr.Inst.StartSequence(this, HeadbobLogic(), SequenceType.Normal, false);
 		}
 	}
 	

@@ -56,7 +56,7 @@ public class GalaxianoidSnake : Enemy
 		
 		if(body != null)
 		{
-			UpdateMgr.Inst.StartSequence(this, HeadbobLogic(), SequenceType.NORMAL, false);
+			UpdateMgr.Inst.StartSequence(this, HeadbobLogic(), SequenceType.Normal, false);
 		}
 	}
 	

@@ -65,12 +65,12 @@ public class Jelly : Enemy
 
         mVulnerable = false;
 		
-		UpdateMgr.Inst.StartSequence(this, OpenUpLogic(), SequenceType.NORMAL, false);
-		UpdateMgr.Inst.StartSequence(this, HeadbobLogic(), SequenceType.NORMAL, false);
+		UpdateMgr.Inst.StartSequence(this, OpenUpLogic(), SequenceType.Normal, false);
+		UpdateMgr.Inst.StartSequence(this, HeadbobLogic(), SequenceType.Normal, false);
 		
 		mSpawnTime = UpdateMgr.Inst.time;
 		
-		UpdateMgr.Inst.StartSequence(this, UpdateSFX(), SequenceType.NORMAL, false);
+		UpdateMgr.Inst.StartSequence(this, UpdateSFX(), SequenceType.Normal, false);
 	}
 	
 	IEnumerator OpenUpLogic()

@@ -208,7 +208,7 @@ public class Robotank : Enemy {
 		Quaternion rot = new Quaternion();
 
 		// The pattern runs in reverse; MoveAttackPattern returning a negative value marks its end.
-		this.StartAttackPattern(pattern, reverse: true, useSpeed: true);
+		this.StartAttackPattern(pattern);
 
 		while (true) {
 			float cur = this.MoveAttackPattern(pattern);
@@ -239,7 +239,7 @@ public class Robotank : Enemy {
 		// becomes collidable.
 		if (this.mHP <= 0) return;
 
-		if (other.tag == CollisionTag.FreezeBullet) {
+		if (other.tag == CollisionTag.Stasis) {
 			// Freezing clears both leg cooldowns so the legs can be hit again straight away after
 			// the freeze.
 			this.mLeftHit = 0.0f;
@@ -248,7 +248,7 @@ public class Robotank : Enemy {
 			UpdateMgr.Inst.StartSequence(this, DoFreeze(8.0f));
 		}
 
-		if (other.tag == CollisionTag.PlayerBullet || other.tag == CollisionTag.Bomb || other.tag == CollisionTag.HomingBullet || other.tag == CollisionTag.LaserBeam) {
+		if (other.tag == CollisionTag.Bullet || other.tag == CollisionTag.Bomb || other.tag == CollisionTag.Bullet || other.tag == CollisionTag.Bullet) {
 			this.mHP -= Bullet.GetDamage(other);
 
 			this.mFX.TransformHit();
@@ -266,7 +266,7 @@ public class Robotank : Enemy {
 		// shots, are ignored.
 		if (this.mLeftHP <= 0) return;
 
-		if (other.tag == CollisionTag.FreezeBullet) {
+		if (other.tag == CollisionTag.Stasis) {
 			this.mLeftHit = 0.0f;
 			this.mRightHit = 0.0f;
 
@@ -277,7 +277,7 @@ public class Robotank : Enemy {
 		// 0.4 seconds at the start of each pattern.
 		if (this.mLeftHit > 0.0f) return;
 
-		if (other.tag == CollisionTag.PlayerBullet || other.tag == CollisionTag.Bomb || other.tag == CollisionTag.Camera || other.tag == CollisionTag.LaserBeam) {
+		if (other.tag == CollisionTag.Bullet || other.tag == CollisionTag.Bomb || other.tag == CollisionTag.Bullet) {
 			// A hidden ball still collides when the layer is Enemy, so the shot clanks with no
 			// damage.
 			if (this.mLeftHidden) {
@@ -311,7 +311,7 @@ public class Robotank : Enemy {
 	private void OnCollisionRightWeekPoint(CollisionBody other, CollisionBody self) {
 		if (this.mRightHP <= 0) return;
 
-		if (other.tag == CollisionTag.FreezeBullet) {
+		if (other.tag == CollisionTag.Stasis) {
 			this.mLeftHit = 0.0f;
 			this.mRightHit = 0.0f;
 
@@ -320,7 +320,7 @@ public class Robotank : Enemy {
 
 		if (this.mRightHit > 0.0f) return;
 
-		if (other.tag == CollisionTag.PlayerBullet || other.tag == CollisionTag.Bomb || other.tag == CollisionTag.Camera || other.tag == CollisionTag.LaserBeam) {
+		if (other.tag == CollisionTag.Bullet || other.tag == CollisionTag.Bomb || other.tag == CollisionTag.Bullet) {
 			if (this.mRightHidden) {
 				ExplosionHelper.Show(EnemyMgr.Inst.clankPrefab, other.root.position, this.target.rotation, this.missedSound);
 			} else {
@@ -492,7 +492,7 @@ public class Robotank : Enemy {
 		bool collision_ = collision;
 		this.mLeftHidden = !enable_;
 		this.mFX.ShowLeftBall(enable_);
-		this.leftWeekPoint.layer = collision_ ? CollisionLayer.Enemy : CollisionLayer.Void;
+		this.leftWeekPoint.layer = collision_ ? CollisionLayer.Enemy : CollisionLayer.Disabled;
 	}
 
 	private void EnableCollisionRightLegWeakPoints(bool enable, bool collision) {
@@ -500,7 +500,7 @@ public class Robotank : Enemy {
 		bool collision_ = collision;
 		this.mRightHidden = !enable_;
 		this.mFX.ShowRightBall(enable_);
-		this.rightWeekPoint.layer = collision_ ? CollisionLayer.Enemy : CollisionLayer.Void;
+		this.rightWeekPoint.layer = collision_ ? CollisionLayer.Enemy : CollisionLayer.Disabled;
 	}
 
 	private IEnumerator PlayAnimationInFrontOfJack(IEnumerator animPlayFunc, float waitTime, float introWait = 0.0f) {
@@ -958,7 +958,7 @@ public class Robotank : Enemy {
 			UpdateMgr.Inst.Slomo(0.1f, 0.4f, 0.9999995f);
 
 			var pattern = GetAttackPattern(5);
-			StartAttackPattern(pattern, reverse: true, useSpeed: true);
+			StartAttackPattern(pattern);
 
 			while (true) {
 				float cur = MoveAttackPattern(pattern);
@@ -992,7 +992,7 @@ public class Robotank : Enemy {
 
 			pattern = GetAttackPattern(4);
 			ShootGuns(GunShootType.Both);
-			StartAttackPattern(pattern, reverse: true, useSpeed: true);
+			StartAttackPattern(pattern);
 
 			while (true) {
 				float cur = MoveAttackPattern(pattern);

@@ -192,13 +192,13 @@ public class Scorpion : Enemy
 				// Dead parts stay off the collision layers, so a broken point cannot take more
 				// hits while the others are exposed.
 				if (parts[i].IsDead())
-					parts[i].collision.layer = CollisionLayer.None;
+					parts[i].collision.layer = CollisionLayer.Disabled;
 				else
-					parts[i].collision.layer = CollisionLayer.BossWeakpoint;
+					parts[i].collision.layer = CollisionLayer.Enemy;
 			}
 			else
 			{
-				parts[i].collision.layer = CollisionLayer.None;
+				parts[i].collision.layer = CollisionLayer.Disabled;
 			}
 		}
 	}
@@ -264,14 +264,14 @@ public class Scorpion : Enemy
 
 	IEnumerator DoForeshadow()
 	{
-		mState = State.NotReady;
+		mState = State.CustomIntro;
 
 		mFX.Flip(true);
 		Jukebox.Inst.PlayMusic("boss", 0.2f);
 
 		AttackPattern pattern = GetAttackPattern("Foreshadow");
 		Quaternion rot = new Quaternion();
-		StartAttackPattern(pattern, immediate: true, initialAutoUpdate: true);
+		StartAttackPattern(pattern, startFromCurrentPos: true);
 		while (true)
 		{
 			float cur = MoveAttackPattern(pattern, 1f);
@@ -294,14 +294,14 @@ public class Scorpion : Enemy
 
 	IEnumerator DoIntro()
 	{
-		mState = State.NotReady;
+		mState = State.CustomIntro;
 
 		mFX.Flip(true);
 		Jukebox.Inst.PlayMusic("boss", 0.2f);
 
 		AttackPattern pattern = GetAttackPattern("Intro");
 		Quaternion rot = new Quaternion();
-		StartAttackPattern(pattern, immediate: true, initialAutoUpdate: true);
+		StartAttackPattern(pattern, startFromCurrentPos: true);
 		while (true)
 		{
 			float cur = MoveAttackPattern(pattern, 1f);
@@ -442,7 +442,7 @@ public class Scorpion : Enemy
 
 			// Ram into the ground!
 			AttackPattern pattern = GetAttackPattern("RamAttack");
-			StartAttackPattern(pattern, immediate: true, initialAutoUpdate: true);
+			StartAttackPattern(pattern, startFromCurrentPos: true);
 			while (true)
 			{
 				PlayScorpionWalkSFX();
@@ -482,8 +482,8 @@ public class Scorpion : Enemy
 			t += UpdateMgr.Inst.deltaTime;
 		}
 
-		leftClawCollision.layer = CollisionLayer.None;
-		rightClawCollision.layer = CollisionLayer.None;
+		leftClawCollision.layer = CollisionLayer.Disabled;
+		rightClawCollision.layer = CollisionLayer.Disabled;
 
 		if (showWeakPoints)
 		{
@@ -504,7 +504,7 @@ public class Scorpion : Enemy
 			bool isLeft = true;
 
 			AttackPattern retreat = GetAttackPattern("Retreat");
-			StartAttackPattern(retreat, immediate: false, initialAutoUpdate: true);
+			StartAttackPattern(retreat, startFromCurrentPos: false);
 			while (true)
 			{
 				PlayScorpionWalkSFX();
@@ -553,7 +553,7 @@ public class Scorpion : Enemy
 			}
 			AttackPattern pattern2 = GetAttackPattern("RetreatUnder");
 			Quaternion rot = new Quaternion();
-			StartAttackPattern(pattern2, immediate: true, initialAutoUpdate: true);
+			StartAttackPattern(pattern2, startFromCurrentPos: true);
 			while (true)
 			{
 				PlayScorpionWalkSFX();
@@ -794,7 +794,7 @@ public class Scorpion : Enemy
 	    	pattern = GetAttackPattern("AttackRight");
 	    
 	    float attackTimer = -0.7f;
-	    StartAttackPattern(pattern, immediate: false, initialAutoUpdate: true);
+	    StartAttackPattern(pattern, startFromCurrentPos: false);
 		while (true)
 		{
 			if (!IsDead())

@@ -42,8 +42,8 @@ public class SingleEnemy : Enemy
         ApplyToTransform();
         // Stays invulnerable until OpenUpLogic runs, which sets it back to true.
         mVulnerable = false;
-        UpdateMgr.Inst.StartSequence(this ,OpenUpLogic() ,SequenceType.Forever, false);
-        UpdateMgr.Inst.StartSequence(this ,HeadbobLogic() ,SequenceType.Forever, false);
+        UpdateMgr.Inst.StartSequence(this ,OpenUpLogic() ,SequenceType.Normal, false);
+        UpdateMgr.Inst.StartSequence(this ,HeadbobLogic() ,SequenceType.Normal, false);
     }
 
     protected IEnumerator DoCustomIntroSequence()

@@ -87,7 +87,7 @@ public class SquidGiant : Enemy {
 
 	private void OnMainCollision(CollisionBody other, CollisionBody self)
 	{
-		if (other.layer == CollisionLayer.PlayerWeapon)
+		if (other.layer == CollisionLayer.PlayerBullet)
 		{
 			ExplosionHelper.Show(EnemyMgr.Inst.clankPrefab,
 								other.parametricTransform.target.position, 
@@ -137,7 +137,7 @@ public class SquidGiant : Enemy {
 
 		for(int i = 0; i < weakPoints.Length; ++i)
 		{
-			weakPoints[i].Initialize(firstTime, this, OnWeakPointHit, OnWeakPointBreak);
+			weakPoints[i].Initialize(firstTime, this, OnWeakPointHit, OnWeakPointBreak, true);
 		}
 
 		EnableRendering(false);
@@ -198,7 +198,7 @@ public class SquidGiant : Enemy {
 				if(weakPoints[i].IsDead())
 					weakPoints[i].collision.layer = CollisionLayer.Disabled;
 				else
-					weakPoints[i].collision.layer = CollisionLayer.EnemyWeakPoint;
+					weakPoints[i].collision.layer = CollisionLayer.Enemy;
 			
 			}
 			else
@@ -225,14 +225,14 @@ public class SquidGiant : Enemy {
 		{
 			// Collision offsets are stored as (v, r, u). They are rebuilt from the animated
 			// transforms after every collision pass so hitboxes follow the animation.
-			ParametricCoords relativePos = GetParametricOffsetFromTransform(weakPoints[i].target);
+			ParametricCoords relativePos = GetParametricOffsetFromTransform(weakPoints[i].target, true);
 			weakPoints[i].collision.offset = new Vector3(relativePos.v, relativePos.r, relativePos.u);
 		}
 
 		for(int i = 0; i < boxingCollisions.Length; ++i)
 		{
 			// boxingTargets must be at least as long as boxingCollisions.
-			ParametricCoords relativePos = GetParametricOffsetFromTransform(boxingTargets[i]);
+			ParametricCoords relativePos = GetParametricOffsetFromTransform(boxingTargets[i], true);
 			boxingCollisions[i].offset = new Vector3(relativePos.v, relativePos.r, relativePos.u);
 		}
 
@@ -240,7 +240,7 @@ public class SquidGiant : Enemy {
 		// first wake.
 		for(int i = 0; i < mShootingOffsets.Length; ++i)
 		{
-			mShootingOffsets[i] = GetParametricOffsetFromTransform(shootingPoints[i]);
+			mShootingOffsets[i] = GetParametricOffsetFromTransform(shootingPoints[i], true);
 		}
 	}
 
@@ -444,13 +444,13 @@ public class SquidGiant : Enemy {
 			// Each arm runs at most one punch at a time. The handle is cleared at the end of _Box.
 			if(mBoxLeft == null)
 			{
-				mBoxLeft = UpdateMgr.Inst.StartSequence(this, _Box(isLeft), SequenceType.TimeBased);
+				mBoxLeft = UpdateMgr.Inst.StartSequence(this, _Box(isLeft), SequenceType.Normal);
 				return true;
 			}
 		}
 		else if(mBoxRight == null)
 		{
-			mBoxRight = UpdateMgr.Inst.StartSequence(this, _Box(isLeft), SequenceType.TimeBased);
+			mBoxRight = UpdateMgr.Inst.StartSequence(this, _Box(isLeft), SequenceType.Normal);
 			return true;
 		}
 
@@ -555,7 +555,7 @@ public class SquidGiant : Enemy {
 
 	void ShootInk()
 	{
-		UpdateMgr.Inst.StartSequence(this, _ShootInk(), SequenceType.TimeBased);
+		UpdateMgr.Inst.StartSequence(this, _ShootInk(), SequenceType.Normal);
 	}
 
 	IEnumerator Intro()
@@ -635,7 +635,7 @@ public class SquidGiant : Enemy {
 			// Ink at 644 is preloaded the same way.
 			attackTimer = orbInterval;
 			
-			UpdateMgr.Inst.StartSequence(this, mFX.DoSpin(3600), SequenceType.TimeBased);
+			UpdateMgr.Inst.StartSequence(this, mFX.DoSpin(3600), SequenceType.Normal);
 			Jukebox.Inst.PlaySFXLoop("SquidBossSuperTwister");
 			shootCount = 0;
 			float spinTime = 0;
@@ -719,7 +719,7 @@ public class SquidGiant : Enemy {
 		while(intro.MoveNext()) yield return null;
 
 		// From here the main body sits on the weak-point layer and receives weak-point collisions.
-		mMainBody.layer = CollisionLayer.EnemyWeakPoint;
+		mMainBody.layer = CollisionLayer.Enemy;
 		mFX.ShowWeakPoints(false);
 		EnableWeakPoints(false);
 

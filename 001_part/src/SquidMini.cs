@@ -107,7 +107,7 @@ public class SquidMini : Enemy {
 		// runs twice or on a sleeping squid.
 		UpdateMgr.Inst.postCollisionUpdate += PostCollisionUpdate;
 		for(int i = 0; i < weakPoints.Length; ++i) {
-			weakPoints[i].Initialize(firstTime, this, OnWeakPointHit, OnWeakPointBreak);
+			weakPoints[i].Initialize(firstTime, this, OnWeakPointHit, OnWeakPointBreak, true);
 		}
 		die = false;
 		Jukebox.Inst.PlayMusic("boss", 0.2f);
@@ -162,14 +162,14 @@ public class SquidMini : Enemy {
 		for(int i = 0; i < weakPoints.Length; ++i) {
 			if(enabled) {
 				if(weakPoints[i].IsDead()) {
-					weakPoints[i].collision.layer = CollisionLayer.None;
+					weakPoints[i].collision.layer = CollisionLayer.Disabled;
 				}
 				else {
 					weakPoints[i].collision.layer = CollisionLayer.EnemyBullet | CollisionLayer.Enemy;
 				}
 			}
 			else {
-				weakPoints[i].collision.layer = CollisionLayer.None;
+				weakPoints[i].collision.layer = CollisionLayer.Disabled;
 			}
 		}
 	}
@@ -180,10 +180,10 @@ public class SquidMini : Enemy {
 	/// </summary>
 	private void PostCollisionUpdate() {
 		for(int i = 0; i < weakPoints.Length; ++i) {
-			ParametricCoords ol = GetParametricOffsetFromTransform(weakPoints[i].target);
+			ParametricCoords ol = GetParametricOffsetFromTransform(weakPoints[i].target, true);
 			weakPoints[i].collision.offset = new Vector3(ol.v, ol.r, ol.u);
 		}
-		mShootOffset = GetParametricOffsetFromTransform(shootOffset);
+		mShootOffset = GetParametricOffsetFromTransform(shootOffset, true);
 	}
 
 	private void OnMainCollision(CollisionBody other, CollisionBody self) {
@@ -195,7 +195,7 @@ public class SquidMini : Enemy {
 		}
 		else if(other.tag == CollisionTag.Stasis) {
 			// A stasis hit freezes the squid for 8 seconds.
-			UpdateMgr.Inst.StartSequence(this, DoFreeze(8.0f), SequenceType.NormalSequence, false);
+			UpdateMgr.Inst.StartSequence(this, DoFreeze(8.0f), SequenceType.Normal, false);
 			ExplosionHelper.Show(	EnemyMgr.Inst.stasisImpactPrefab,		// prefab
 									target.position,						// position
 									target.rotation,						// rotation
@@ -215,7 +215,7 @@ public class SquidMini : Enemy {
 	}
 
 	private void ShootInk() {
-		UpdateMgr.Inst.StartSequence(this, _ShootInk(), SequenceType.NormalSequence, false);
+		UpdateMgr.Inst.StartSequence(this, _ShootInk(), SequenceType.Normal, false);
 	}
 	
 	protected IEnumerator IdleLogic() {
@@ -254,9 +254,9 @@ public class SquidMini : Enemy {
 	}
 
 	private IEnumerator DoForeshadow() {
-		mState = Enemy.State.Custom;
+		mState = Enemy.State.CustomIntro;
 
-		mMainBody.layer = CollisionLayer.None;
+		mMainBody.layer = CollisionLayer.Disabled;
 
 		Quaternion oriOffsetRotation = offsetTarget.localRotation;
 		Quaternion oriRotorRotation = rotor.localRotation;
@@ -295,7 +295,7 @@ public class SquidMini : Enemy {
 	}
 
 	private IEnumerator DoIntro() {
-		mState = Enemy.State.Custom;
+		mState = Enemy.State.CustomIntro;
 		mFX.Play(SquidMiniFX.Name.Intro);
 		AttackPattern pattern = GetAttackPattern("Intro");
 		StartAttackPattern(pattern, true, true);

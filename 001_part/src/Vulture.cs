@@ -194,7 +194,7 @@ public class Vulture : Enemy
 		{
 			body.localPosition = new Vector3(0, Mathf.Sin((float)UpdateMgr.Inst.time * 7) * 0.15f, 0);
 			// Body squash is skipped on the LOW graphics setting; the bob in height always runs.
-			if (Options.Inst.graphicSetting != GraphicSetting.LOW) body.localScale = new Vector3(1f, Mathf.Sin((float)UpdateMgr.Inst.time * 8f) * 0.125f + 1, 1f);
+			if (Options.Inst.graphicSetting != GraphicSetting.Low) body.localScale = new Vector3(1f, Mathf.Sin((float)UpdateMgr.Inst.time * 8f) * 0.125f + 1, 1f);
 			yield return null;
 		}
 	}

@@ -103,7 +103,7 @@ public class VultureScreechers : Enemy
         
         mDirectionFX.Initialize(firstTime);
         
-        mGunOffset = GetParametricOffsetFromTransform(gunOffset);
+        mGunOffset = GetParametricOffsetFromTransform(gunOffset, true);
         mAngleSpeed = Random.Range(-0.4f, 0.4f);
         mAttackTimer = 0;
         v = -mAngleSpeed * 0.5f + mJack.ParametricTransform.v;

@@ -88,7 +88,7 @@ public class WeakPoint
             {
                 mMatInfo.regularMat = mat;
                 mMatInfo.curMat = mat; // same as regular  initialliy
-                mMatInfo.blinkingMat = BatchManager.Inst.GetOrCreateMutableMaterial(mat, MutableType.BulletHole); // grab the first material since mat is shared
+                mMatInfo.blinkingMat = BatchManager.Inst.GetOrCreateMutableMaterial(mat, MutableType.Default); // grab the first material since mat is shared
                 mMatInfo.originalColor = mat.color;
             }
         }
@@ -219,7 +219,7 @@ public class WeakPoint
     }
     private void OnCollision(CollisionBody other, CollisionBody self)
     {
-        if (other.layer == CollisionLayer.PBullet || other.layer == CollisionLayer.SBullet)
+        if (other.layer == CollisionLayer.PlayerBullet || other.layer == CollisionLayer.EraserPlayerBullet)
         {
             if (this.mHP > 0)
             {

@@ -504,7 +504,7 @@ public class FBAchievement : LocalizableText
 			else
 			{
 				ControlScheme scheme = ControlUI.Inst.GetControlScheme();
-				if (scheme == ControlScheme.Classic)
+				if (scheme == ControlScheme.VirtualGamePad)
 				{
 					mClassicCount++;
 				}
@@ -669,7 +669,7 @@ public class FBAchievement : LocalizableText
 			// rather than resumed.
 			if (mJackDamageCount == 0 && mIsFromBeginning)
 			{
-				if (lvlData.type == LevelType.Traditional)
+				if (lvlData.type == LevelType.Shooting)
 				{
 					Unlock("NinjaSkills");
 				}

@@ -13,7 +13,7 @@ public class GameEvent : ParametricTransform {
 
 	private void OnCollision(CollisionBody other, CollisionBody self) {
 		// A None type is ignored so empty events never reach the manager.
-		if(other.tag == CollisionTag.Player && type != GameEventType.None) {
+		if(other.tag == CollisionTag.Player && type != GameEventType.Nothing) {
 			GameEventMgr.Inst.TriggerEvent(this, type, data);
 		}
 	}

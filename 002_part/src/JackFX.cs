@@ -53,62 +53,62 @@ public class JackFX : MonoBehaviour
         mClips = new ClipState[18];
 
         // Register state changed callbacks
-        mClips[(int)JackAnim.SpinLeft] = playerNav.Find<ClipState>("spinL");
-        mClips[(int)JackAnim.SpinLeft].onEnter += OnEnterLeftSpin;
-        mClips[(int)JackAnim.SpinLeft].onExit += OnExitLeftSpin;
+        mClips[(int)JackAnim.SpinL] = playerNav.Find<ClipState>("spinL");
+        mClips[(int)JackAnim.SpinL].onEnter += OnEnterLeftSpin;
+        mClips[(int)JackAnim.SpinL].onExit += OnExitLeftSpin;
 
-        mClips[(int)JackAnim.SpinRight] = playerNav.Find<ClipState>("spinR");
-        mClips[(int)JackAnim.SpinRight].onEnter += OnEnterRightSpin;
-        mClips[(int)JackAnim.SpinRight].onExit += OnExitRightSpin;
+        mClips[(int)JackAnim.SpinR] = playerNav.Find<ClipState>("spinR");
+        mClips[(int)JackAnim.SpinR].onEnter += OnEnterRightSpin;
+        mClips[(int)JackAnim.SpinR].onExit += OnExitRightSpin;
 
-        mClips[(int)JackAnim.Accel] = playerNav.Find<ClipState>("celeration");
-        mClips[(int)JackAnim.Accel].onEnter += OnEnterCommitted;
-        mClips[(int)JackAnim.Accel].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.Celebration] = playerNav.Find<ClipState>("celeration");
+        mClips[(int)JackAnim.Celebration].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.Celebration].onExit += OnExitCommitted;
 
-        mClips[(int)JackAnim.ShowStart] = playerNav.Find<ClipState>("opening");
-        mClips[(int)JackAnim.ShowStart].onEnter += OnEnterCommitted;
-        mClips[(int)JackAnim.ShowStart].onExit += OnExitCommitted;
-        mClips[(int)JackAnim.ShowShrinkFar] = playerNav.Find<ClipState>("flyToClock1");
-        mClips[(int)JackAnim.ShowShrinkFar].onEnter += OnEnterCommitted;
-        mClips[(int)JackAnim.ShowShrinkFar].onExit += OnExitCommitted;
-        mClips[(int)JackAnim.ShowShrink] = playerNav.Find<ClipState>("flyToClock2");
-        mClips[(int)JackAnim.ShowShrink].onEnter += OnEnterCommitted;
-        mClips[(int)JackAnim.ShowShrink].onExit += OnExitCommitted;
-        mClips[(int)JackAnim.ShowShrinkClose] = playerNav.Find<ClipState>("flyToClock3");
-        mClips[(int)JackAnim.ShowShrinkClose].onEnter += OnEnterCommitted;
-        mClips[(int)JackAnim.ShowShrinkClose].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.Intro] = playerNav.Find<ClipState>("opening");
+        mClips[(int)JackAnim.Intro].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.Intro].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.EndClockBoss] = playerNav.Find<ClipState>("flyToClock1");
+        mClips[(int)JackAnim.EndClockBoss].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.EndClockBoss].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.EndClock1] = playerNav.Find<ClipState>("flyToClock2");
+        mClips[(int)JackAnim.EndClock1].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.EndClock1].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.EndClock2] = playerNav.Find<ClipState>("flyToClock3");
+        mClips[(int)JackAnim.EndClock2].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.EndClock2].onExit += OnExitCommitted;
 
-        mClips[(int)JackAnim.ShowZCombo] = playerNav.Find<ClipState>("turnningMechSuitUp");
-        mClips[(int)JackAnim.ShowZCombo].onEnter += OnEnterCommitted;
-        mClips[(int)JackAnim.ShowZCombo].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.TurnningMechSuitUp] = playerNav.Find<ClipState>("turnningMechSuitUp");
+        mClips[(int)JackAnim.TurnningMechSuitUp].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.TurnningMechSuitUp].onExit += OnExitCommitted;
 
-        mClips[(int)JackAnim.ShowVsLine] = playerNav.Find<ClipState>("openingMusic");
-        mClips[(int)JackAnim.ShowVsLine].onEnter += OnEnterCommitted;
-        mClips[(int)JackAnim.ShowVsLine].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.OpeningMusic] = playerNav.Find<ClipState>("openingMusic");
+        mClips[(int)JackAnim.OpeningMusic].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.OpeningMusic].onExit += OnExitCommitted;
 
-        mClips[(int)JackAnim.ShowTurnnningZCombo] = playerNav.Find<ClipState>("turnningZcombo");
-        mClips[(int)JackAnim.ShowTurnnningZCombo].onEnter += OnEnterCommitted;
-        mClips[(int)JackAnim.ShowTurnnningZCombo].onExit += OnExitCommitted;
-        mClips[(int)JackAnim.TurningAround1] = playerNav.Find<ClipState>("spinMegaRamp");
-        mClips[(int)JackAnim.TurningAround1].onEnter += OnEnterCommitted;
-        mClips[(int)JackAnim.TurningAround1].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.turnningZcombo] = playerNav.Find<ClipState>("turnningZcombo");
+        mClips[(int)JackAnim.turnningZcombo].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.turnningZcombo].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.spinMegaRamp] = playerNav.Find<ClipState>("spinMegaRamp");
+        mClips[(int)JackAnim.spinMegaRamp].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.spinMegaRamp].onExit += OnExitCommitted;
 
         // Damage, twist and damage-spin clips register no callbacks, so they never count as
         // committed or as spins.
         mClips[(int)JackAnim.Damage1]       = playerNav.Find<ClipState>("damage1");
         mClips[(int)JackAnim.Damage2]       = playerNav.Find<ClipState>("damage2");
 
-        mClips[(int)JackAnim.ShowTest] = playerNav.Find<ClipState>("spinBack");
-        mClips[(int)JackAnim.ShowTest].onEnter += OnEnterCommitted;
-        mClips[(int)JackAnim.ShowTest].onExit += OnExitCommitted;
-        mClips[(int)JackAnim.DamageSpin]    = playerNav.Find<ClipState>("damageSpinForward");
+        mClips[(int)JackAnim.SpinBack] = playerNav.Find<ClipState>("spinBack");
+        mClips[(int)JackAnim.SpinBack].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.SpinBack].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.SpinForward]    = playerNav.Find<ClipState>("damageSpinForward");
 
-        mClips[(int)JackAnim.ShowMorphStart] = playerNav.Find<ClipState>("turnning");
-        mClips[(int)JackAnim.ShowMorphStart].onEnter += OnEnterCommitted;
-        mClips[(int)JackAnim.ShowMorphStart].onExit += OnExitCommitted;
+        mClips[(int)JackAnim.Turnning] = playerNav.Find<ClipState>("turnning");
+        mClips[(int)JackAnim.Turnning].onEnter += OnEnterCommitted;
+        mClips[(int)JackAnim.Turnning].onExit += OnExitCommitted;
 
-        mClips[(int)JackAnim.TwistA]           = playerNav.Find<ClipState>("spin1");
-        mClips[(int)JackAnim.TwistB]           = playerNav.Find<ClipState>("spin2");
+        mClips[(int)JackAnim.Spin1]           = playerNav.Find<ClipState>("spin1");
+        mClips[(int)JackAnim.Spin2]           = playerNav.Find<ClipState>("spin2");
 
         mNav                                = playerNav.Find<Parametric2State>("Nav");
 

@@ -11,7 +11,7 @@ public class PauseEvent : ParametricTransform {
 	[PerBar] public int maxLoops = 99999;
 	[PerBar] public int numSimultaneousLoops = 2;
 	[PerBar] public bool noCombo = false;
-	[PerBar] public GameEventType gameEventType = GameEventType.None;
+	[PerBar] public GameEventType gameEventType = GameEventType.Nothing;
 	[PerBar] public string gameEventData;
 
 	private static int mCounter = 0;

@@ -126,7 +126,7 @@ public class TutorialEvent : ParametricTransform
 						numSimultaneousLoops, spline);
 				}
 			}
-			else if (appearCondition == GameEventType.NONE)
+			else if (appearCondition == GameEventType.Nothing)
 			{
 				if (comboCounter != null)
 				{
@@ -280,7 +280,7 @@ public class TutorialEvent : ParametricTransform
 			
 			UpdateMgr.Inst.StartSequence(null, DoAfterDelay(action, disappearTimeout));
 		}
-		else if (disappearCondition == GameEventType.NONE)
+		else if (disappearCondition == GameEventType.Nothing)
 		{
 			// With no timeout and no disappear event the prompt is marked seen as soon as it
 			// shows.

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// A chargeable shot that fires several bullets at once.
+/// </summary>
+public class ChargeBullet : Bullet
+{
+    [System.NonSerialized]
+    public int numBulletsShot;
+}

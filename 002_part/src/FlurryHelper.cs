@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The game's own analytics helpers on top of Flurry: parameter keys and shared event shapes.
+/// </summary>
+public class FlurryHelper : MonoBehaviour
+{
+	public static class keys
+	{
+		public const string keyFirstPlay = "FirstPlay";
+		public const string keyPaid = "Paid";
+		public const string keyDaysSince1stPlay = "DaysSince1stPlay";
+		public const string keyDaysSinceLastPlay = "DaysSinceLastPlay";
+		public const string keyDifficulty = "Difficulty";
+		public const string keyControlSelected = "ControlSelected";
+		public const string keyBoxViewed = "BoxViewed";
+		public const string keyBoxSelected = "BoxSelected";
+		public const string keyLevelSelected = "LevelSelected";
+	}
+
+	public static FlurryHelper Inst;
+
+	public bool firstPlay;
+
+	void Awake()
+	{
+		Inst = this;
+	}
+
+	void OnDestroy()
+	{
+		if (Inst == this)
+		{
+			Inst = null;
+		}
+	}
+
+	public void FlurryLogFacebookShareEvent(string eventName, string achievementName, bool timed, int response)
+	{
+		if (Flurry.Inst == null)
+		{
+			return;
+		}
+		Dictionary<string, string> parameters = new Dictionary<string, string>();
+		parameters.Add(keys.keyFirstPlay, firstPlay.ToString());
+		parameters.Add("Achievement", achievementName);
+		// A negative response means no dialog answer goes with the event.
+		if (response >= 0)
+		{
+			parameters.Add("Response", response.ToString());
+		}
+		Flurry.Inst.logEvent(eventName, parameters, timed);
+	}
+}

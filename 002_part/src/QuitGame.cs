@@ -1,0 +1,13 @@
+using UnityEngine;
+
+/// <summary>
+/// Ends the application; yielded by a sequence, which then waits one frame.
+/// </summary>
+public class QuitGame
+{
+    public static CoroutineHandle Terminate()
+    {
+        Application.Quit();
+        return null;
+    }
+}
