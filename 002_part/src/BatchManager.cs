@@ -9,6 +9,7 @@ public class BatchManager : MonoBehaviour
     public static BatchManager Inst;
 
     private Dictionary<Material, Dictionary<MutableType, Material>> mMutableMaterials = new Dictionary<Material, Dictionary<MutableType, Material>>();
+    private Dictionary<string, EmitterProxy> mProxies = new Dictionary<string, EmitterProxy>();
 
     void Awake()
     {
@@ -32,8 +33,18 @@ public class BatchManager : MonoBehaviour
         return mutable;
     }
 
+    /// <summary>
+    /// Emitters of the same name (the copies of one prefab) share one proxy, made from the first.
+    /// </summary>
     public void EmitThroughProxy(ParticleEmitter emitter, int count, ref EmitterProxy proxy)
     {
-        throw new System.NotImplementedException();
+        if (proxy == null && !mProxies.TryGetValue(emitter.name, out proxy))
+        {
+            ParticleEmitter copy = (ParticleEmitter)Instantiate(emitter);
+            copy.transform.parent = transform;
+            proxy = new EmitterProxy(copy);
+            mProxies[emitter.name] = proxy;
+        }
+        proxy.Emit(emitter.transform, count);
     }
 }

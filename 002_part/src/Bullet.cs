@@ -5,6 +5,13 @@ using UnityEngine;
 /// </summary>
 public class Bullet : ParametricTransform
 {
+    /// <summary>
+    /// An ordinary enemy has 3 HP: an explosion takes two thirds of it, the sleep stream all.
+    /// </summary>
+    private const int kDamagingExplosionDamage = 2;
+    private const int kSleepStreamAttackDamage = 3;
+
+    public int damage = 1;
     public bool piercing;
     public ParametricCoords shootPointOffset;
 
@@ -43,9 +50,28 @@ public class Bullet : ParametricTransform
         });
     }
 
+    /// <summary>
+    /// A bullet's own damage; other bodies by their tag, and none for the rest.
+    /// </summary>
     public static int GetDamage(CollisionBody other, Bullet bullet = null)
     {
-        throw new System.NotImplementedException();
+        if (bullet == null)
+        {
+            bullet = other.parametricTransform as Bullet;
+        }
+        if (bullet != null)
+        {
+            return bullet.damage;
+        }
+        if (other.tag == CollisionTag.DamagingExplosion)
+        {
+            return kDamagingExplosionDamage;
+        }
+        if (other.tag == CollisionTag.SleepStreamAttack)
+        {
+            return kSleepStreamAttackDamage;
+        }
+        return 0;
     }
 
     public virtual void Stop()
@@ -58,12 +84,15 @@ public class Bullet : ParametricTransform
     /// </summary>
     public virtual bool Freeze(bool freeze)
     {
-        mFreezeCount += freeze ? 1 : -1;
-        if (mFreezeCount < 0)
+        if (freeze)
         {
-            mFreezeCount = 0;
+            return ++mFreezeCount == 1;
         }
-        return mFreezeCount == (freeze ? 1 : 0);
+        if (mFreezeCount == 0)
+        {
+            return false;
+        }
+        return --mFreezeCount == 0;
     }
 
     protected override void OnWake(bool firstTime)

@@ -21,6 +21,11 @@ public class ControlUI : MonoBehaviour
 
 	public static ControlUI Inst;
 
+	/// <summary>
+	/// The button each SelectionUI.Index pulses on the on-screen controls, or None.
+	/// </summary>
+	public ButtonName[] pulsing = new ButtonName[3];
+
 	void Awake()
 	{
 		Inst = this;
@@ -39,18 +44,27 @@ public class ControlUI : MonoBehaviour
 		return Options.Inst.controlScheme;
 	}
 
+	/// <summary>
+	/// Settles an undecided scheme on the device's default, as the title's control screen does.
+	/// </summary>
 	public void MakeUpYourMind()
 	{
-		throw new System.NotImplementedException();
+		if (Options.Inst.controlScheme == ControlScheme.Undecided)
+		{
+			Options.Inst.controlScheme = DeviceInfo.IsPlaystationPhone ? ControlScheme.VirtualGamePad : ControlScheme.TouchSlide;
+		}
 	}
 
 	public void PulseButton(ButtonName button, SelectionUI.Index selector)
 	{
-		throw new System.NotImplementedException();
+		pulsing[(int)selector] = button;
 	}
 
 	public void UnpulseButton(ButtonName button, SelectionUI.Index selector)
 	{
-		throw new System.NotImplementedException();
+		if (pulsing[(int)selector] == button)
+		{
+			pulsing[(int)selector] = ButtonName.None;
+		}
 	}
 }

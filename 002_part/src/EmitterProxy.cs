@@ -5,4 +5,20 @@ using UnityEngine;
 /// </summary>
 public class EmitterProxy
 {
+    public ParticleEmitter emitter;
+
+    public EmitterProxy(ParticleEmitter emitter)
+    {
+        this.emitter = emitter;
+    }
+
+    /// <summary>
+    /// Emits count particles where source is, as source would.
+    /// </summary>
+    public void Emit(Transform source, int count)
+    {
+        emitter.transform.position = source.position;
+        emitter.transform.rotation = source.rotation;
+        emitter.Emit(count);
+    }
 }

@@ -2,26 +2,68 @@ using UnityEngine;
 
 /// <summary>
 /// The in-game HUD: energy, Z count and combos, score, game time, progress and a watched enemy's
-/// energy bar.
+/// energy bar. State only; running out of energy ends the level as failed.
 /// </summary>
 public class HudUI : MonoBehaviour
 {
     public static HudUI Inst;
 
-    public float zEnergy;
+    private const int kPointsPerZ = 10;
+    private const float kHitFadeTime = 0.5f;
+
+    public float zEnergy = 1f;
     public int collectedZCount;
     public int extraScore;
     public float gameTime;
+    public float progress;
+    public float hitFade;
     public bool IsWatching;
 
     private bool mGameTimePaused;
-    private float mProgress;
     private Enemy mWatchedEnemy;
     private string mEnergyBarSpriteName;
+
+    /// <summary>
+    /// Each collected Z is worth kPointsPerZ; extraScore holds the bonuses (enemies, rings, notes).
+    /// </summary>
+    public int score
+    {
+        get { return collectedZCount * kPointsPerZ + extraScore; }
+    }
 
     void Awake()
     {
         Inst = this;
+    }
+
+    void Start()
+    {
+        UpdateMgr.Inst.postCollisionUpdate += OnUpdate;
+    }
+
+    void OnDestroy()
+    {
+        if (UpdateMgr.Inst != null)
+        {
+            UpdateMgr.Inst.postCollisionUpdate -= OnUpdate;
+        }
+        if (Inst == this)
+        {
+            Inst = null;
+        }
+    }
+
+    /// <summary>
+    /// Runs on unpaused frames: the hit fade clears on real time, game time counts on the game
+    /// clock during play unless a level event has paused it.
+    /// </summary>
+    private void OnUpdate()
+    {
+        hitFade = Mathf.Max(0f, hitFade - UpdateMgr.Inst.unscaledDeltaTime / kHitFadeTime);
+        if (!mGameTimePaused && GameFlowMgr.Inst != null && GameFlowMgr.Inst.GetStatus() == GameFlowMgr.Status.GamePlay)
+        {
+            gameTime += UpdateMgr.Inst.deltaTime;
+        }
     }
 
     public float QueryEnergy()
@@ -31,7 +73,7 @@ public class HudUI : MonoBehaviour
 
     public void GainEnergy(float amount, bool showEffect = true)
     {
-        throw new System.NotImplementedException();
+        zEnergy = Mathf.Clamp01(zEnergy + amount);
     }
 
     /// <summary>
@@ -39,12 +81,22 @@ public class HudUI : MonoBehaviour
     /// </summary>
     public float LoseEnergy(float amount)
     {
-        throw new System.NotImplementedException();
+        float lost = Mathf.Clamp(amount, 0f, zEnergy);
+        zEnergy -= lost;
+        if (lost > 0f)
+        {
+            hitFade = 1f;
+        }
+        if (zEnergy <= 0f && GameFlowMgr.Inst != null)
+        {
+            GameFlowMgr.Inst.EndGame(false);
+        }
+        return lost;
     }
 
     public void CancelHitFade()
     {
-        throw new System.NotImplementedException();
+        hitFade = 0f;
     }
 
     public void IncrementZCount(int count)
@@ -52,9 +104,15 @@ public class HudUI : MonoBehaviour
         collectedZCount += count;
     }
 
+    /// <summary>
+    /// The combo count and its notice belong to TutorialUI.
+    /// </summary>
     public void IncrementCombos(Vector3 position)
     {
-        throw new System.NotImplementedException();
+        if (TutorialUI.Inst != null)
+        {
+            TutorialUI.Inst.IncrementCombos(position);
+        }
     }
 
     public void PauseGameTimeCount(bool pause)
@@ -64,7 +122,7 @@ public class HudUI : MonoBehaviour
 
     public void SetProgress(float progress)
     {
-        mProgress = progress;
+        this.progress = progress;
     }
 
     public void WatchEnemyEnergy(Enemy enemy, string energyBarSpriteName)

@@ -12,5 +12,15 @@ public class LevelLoader : MonoBehaviour
     void Awake()
     {
         Inst = this;
+        if (Application.loadedLevelName != null)
+        {
+            currentLevel = Application.loadedLevelName;
+        }
+    }
+
+    public void LoadLevel(string levelName)
+    {
+        currentLevel = levelName;
+        Application.LoadLevel(levelName);
     }
 }

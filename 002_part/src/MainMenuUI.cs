@@ -1,7 +1,9 @@
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// The pause menu of a level: pausing, resuming and the achievements screen.
+/// The pause menu of a level: the pause button during play opens the world select on the level's
+/// box (CurrentStatus Paused, which GameFlowMgr reports as Pause) until a menu resumes or leaves.
 /// </summary>
 public class MainMenuUI : MonoBehaviour
 {
@@ -14,6 +16,8 @@ public class MainMenuUI : MonoBehaviour
 	public static MainMenuUI Inst;
 
 	public Status CurrentStatus;
+
+	private bool mMenuOpen;
 
 	void Awake()
 	{
@@ -28,13 +32,60 @@ public class MainMenuUI : MonoBehaviour
 		}
 	}
 
+	void Update()
+	{
+		if (CurrentStatus == Status.Idle && ButtonMgr.Inst.pauseButton.IsJustPressed &&
+			GameFlowMgr.Inst != null && GameFlowMgr.Inst.GetStatus() == GameFlowMgr.Status.GamePlay &&
+			LevelLoader.Inst.currentLevel != "Title" && !WorldSelectUI.Inst.IsActive())
+		{
+			UpdateMgr.Inst.StartSequence(null, DoPauseMenu(), SequenceType.RealTime, true);
+		}
+	}
+
+	private IEnumerator DoPauseMenu()
+	{
+		CurrentStatus = Status.Paused;
+		mMenuOpen = true;
+		Debug.Log("Pause menu: open");
+		LevelData level = LevelDatabase.Inst[LevelLoader.Inst.currentLevel];
+		yield return WorldSelectUI.Inst.Show(level != null ? level.box : -1);
+		// Backing out of the menu resumes the level.
+		if (mMenuOpen)
+		{
+			CancelPause(true);
+		}
+	}
+
+	/// <summary>
+	/// Closes the pause menu; resume also ends the pause, otherwise the caller leaves the level.
+	/// </summary>
 	public void CancelPause(bool resume)
 	{
-		throw new System.NotImplementedException();
+		if (resume)
+		{
+			CurrentStatus = Status.Idle;
+		}
+		if (mMenuOpen)
+		{
+			mMenuOpen = false;
+			Debug.Log(resume ? "Pause menu: closed, resuming" : "Pause menu: closed");
+		}
 	}
 
 	public CoroutineHandle ShowAchievements()
 	{
-		throw new System.NotImplementedException();
+		return UpdateMgr.Inst.StartSequence(null, DoShowAchievements(), SequenceType.RealTime, true);
+	}
+
+	/// <summary>
+	/// The achievements screen is the game network's; the menu waits one frame for it to open.
+	/// </summary>
+	private IEnumerator DoShowAchievements()
+	{
+		if (OpenFeint.Inst != null)
+		{
+			OpenFeint.Inst.OpenAchievements();
+		}
+		yield return null;
 	}
 }

@@ -10,16 +10,30 @@ namespace UnityEngine
         Return = 13,
         Escape = 27,
         Space = 32,
+        Alpha1 = 49,
+        Alpha2 = 50,
+        Alpha3 = 51,
+        Alpha4 = 52,
+        Alpha5 = 53,
+        Alpha6 = 54,
         A = 97,
+        B = 98,
+        C = 99,
         D = 100,
+        E = 101,
+        P = 112,
+        Q = 113,
         S = 115,
+        V = 118,
         W = 119,
         X = 120,
         Z = 122,
         UpArrow = 273,
         DownArrow = 274,
         RightArrow = 275,
-        LeftArrow = 276
+        LeftArrow = 276,
+        PageUp = 280,
+        PageDown = 281
     }
 
     public enum TouchPhase

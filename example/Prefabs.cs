@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Example
+{
+    /// <summary>
+    /// The prefabs, as blank placeholders built in code: only the children, components and values
+    /// that the scripts look up. Built as assets (no messages) and copied by Instantiate.
+    /// </summary>
+    public class Prefabs
+    {
+        readonly Dictionary<string, GameObject> mByName = new Dictionary<string, GameObject>();
+
+        public Prefabs()
+        {
+            EngineLoop.buildingAssets = true;
+            try
+            {
+                Jack();
+                ZCollectible();
+                Prefab("MovingParametricTransform").AddComponent<MovingParametricTransform>();
+            }
+            finally
+            {
+                EngineLoop.buildingAssets = false;
+            }
+        }
+
+        public GameObject this[string name]
+        {
+            get
+            {
+                GameObject go;
+                if (!mByName.TryGetValue(name, out go))
+                    throw new KeyNotFoundException("no prefab " + name);
+                return go;
+            }
+        }
+
+        public static GameObject Obj(string name, GameObject parent = null)
+        {
+            var go = new GameObject(name);
+            if (parent != null)
+                go.transform.parent = parent.transform;
+            return go;
+        }
+
+        public static T Child<T>(string name, GameObject parent) where T : Component
+        {
+            return Obj(name, parent).AddComponent<T>();
+        }
+
+        GameObject Prefab(string name)
+        {
+            var go = Obj(name);
+            mByName[name] = go;
+            return go;
+        }
+
+        static MeshRenderer Mesh(string name, GameObject parent)
+        {
+            var mr = Child<MeshRenderer>(name, parent);
+            mr.sharedMaterial = new Material();
+            return mr;
+        }
+
+        static CollisionBody Body(GameObject go, CollisionLayer layer, CollisionTag tag, Vector3 extent)
+        {
+            var body = go.GetComponent<CollisionBody>() ?? go.AddComponent<CollisionBody>();
+            body.layer = layer;
+            body.tag = tag;
+            body.extent = extent;
+            return body;
+        }
+
+        /// <summary>
+        /// An AnimationPlayer on its own child, with one state component per name (clip states
+        /// get a one-second clip unless a length is given).
+        /// </summary>
+        public static AnimationPlayer Player(string name, GameObject parent, params string[] clips)
+        {
+            var go = Obj(name, parent);
+            foreach (string clip in clips)
+            {
+                var state = go.AddComponent<ClipState>();
+                state.stateName = clip;
+                state.clip = new AnimationClip { length = 1f };
+            }
+            return go.AddComponent<AnimationPlayer>();
+        }
+
+        void Jack()
+        {
+            var go = Prefab("Jack");
+            go.AddComponent<ParametricTransform>();
+            var main = Body(go, CollisionLayer.Player, CollisionTag.Player, new Vector3(0.6f, 0.6f, 0.6f));
+            var sleepStream = Body(Obj("SleepStream", go), CollisionLayer.Disabled, CollisionTag.SleepStreamAttack, new Vector3(4f, 4f, 6f));
+            var nav = Player("Nav", go, "spinL", "spinR", "celeration", "opening", "flyToClock1", "flyToClock2", "flyToClock3",
+                "turnningMechSuitUp", "openingMusic", "turnningZcombo", "spinMegaRamp", "damage1", "damage2", "spinBack",
+                "damageSpinForward", "turnning", "spin1", "spin2");
+            nav.gameObject.AddComponent<Parametric2State>().stateName = "Nav";
+            var fx = go.AddComponent<JackFX>();
+            fx.playerNav = nav;
+            fx.playerShoot = Player("Shoot", go, "StartShooting", "EndShooting");
+            var weapons = go.AddComponent<WeaponMgr>();
+            weapons.weapons = new WeaponEntry[0];
+            weapons.gunSpawnTransform = Mesh("Gun", go).transform;
+            var jack = go.AddComponent<Jack>();
+            jack.mainCollider = main;
+            jack.sleepStreamCollider = sleepStream;
+            jack.stasisEffect = Obj("StasisEffect", go);
+            jack.jetpack = Mesh("Jetpack", go).gameObject;
+            jack.mechRoot = Obj("MechRoot", go).transform;
+            Child<JackRig>("Rig", go);
+            Child<TrailRenderer>("Trail", go);
+            var camera = Child<Camera>("Camera", go);
+            camera.gameObject.AddComponent<CameraFX>();
+        }
+
+        void ZCollectible()
+        {
+            var go = Prefab("ZCollectible");
+            go.AddComponent<ZCollectible>();
+            Body(go, CollisionLayer.PlayerTrigger, CollisionTag.None, new Vector3(0.8f, 0.8f, 0.8f));
+            Obj("joint1", go);
+            Mesh("mesh", Obj("joint2", go));
+        }
+    }
+}

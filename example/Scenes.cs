@@ -1,0 +1,69 @@
+using System.IO;
+using UnityEngine;
+
+namespace Example
+{
+    /// <summary>
+    /// Builds each scene by name, as Unity would load it: the kept-alive managers once, and per
+    /// level the gameplay objects with SceneMgr.trackerData read from levels/&lt;name&gt;.txt.
+    /// </summary>
+    public class Scenes
+    {
+        readonly Host mHost;
+        public readonly Prefabs prefabs;
+
+        public Scenes(Host host)
+        {
+            mHost = host;
+            prefabs = new Prefabs();
+        }
+
+        public static string LevelPath(string name)
+        {
+            return Path.Combine(Host.Root, "levels", name + ".txt");
+        }
+
+        public void Build(string name)
+        {
+            if (File.Exists(LevelPath(name)))
+                Level(name);
+            else
+                Debug.LogError("No scene named " + name);
+        }
+
+        /// <summary>
+        /// The managers that live across loads (Bootstrap makes them; a level run on its own too).
+        /// </summary>
+        void Managers()
+        {
+            if (Options.Inst != null)
+                return;
+            var go = new GameObject("Managers");
+            go.AddComponent<Options>();
+            go.AddComponent<LevelLoader>();
+            go.AddComponent<ButtonMgr>();
+            go.AddComponent<Jukebox>();
+            Object.DontDestroyOnLoad(go);
+        }
+
+        void Level(string name)
+        {
+            Managers();
+            var level = new GameObject("Level");
+            level.AddComponent<UpdateMgr>();
+            level.AddComponent<CollisionManager>();
+            level.AddComponent<GameEventMgr>();
+            level.AddComponent<BatchManager>();
+            level.AddComponent<FlareMgr>();
+            level.AddComponent<HudUI>();
+            level.AddComponent<LevelSettings>();
+            level.AddComponent<EnemyMgr>();
+            mHost.Watch(level.AddComponent<SpawnMgr>());
+            var tube = new GameObject("Tube");
+            tube.AddComponent<DynamicTubePath>();
+            tube.AddComponent<SceneMgr>().trackerData = LevelFile.Read(LevelPath(name), n => prefabs[n]);
+            level.AddComponent<GameFlowMgr>();
+            Object.Instantiate(prefabs["Jack"]);
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using Example;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts a scene through the host, as the example does, with the game's output captured.
+/// </summary>
+public class Play
+{
+    public readonly StringWriter log = new StringWriter();
+    public readonly Host host;
+
+    public Play(string scene)
+    {
+        Console.SetOut(log);
+        host = new Host(log);
+        host.Start(scene);
+    }
+
+    public Play Seconds(float seconds, string script = "")
+    {
+        host.Run(InputScript.Parse(script), host.Time + seconds);
+        return this;
+    }
+
+    public T Spawn<T>(string prefab, float du, float v = 0.5f) where T : ParametricTransform
+    {
+        var p = host.scenes.prefabs[prefab].GetComponent<T>();
+        float u = Jack.Inst.u + du;
+        return SpawnMgr.Inst.SpawnObject(p, Jack.Inst.spline, new ParametricCoords(u, v, Jack.Inst.spline.GetRadiusAt(u)));
+    }
+
+    public void NoExceptions()
+    {
+        Assert.True(EngineLoop.exceptionCount == 0, log.ToString());
+    }
+}
