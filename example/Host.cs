@@ -17,7 +17,7 @@ namespace Example
 
         readonly TextWriter mOut;
         readonly List<ParametricTransform> mSpawned = new List<ParametricTransform>();
-        float mTime;
+        int mFrames;
 
         public Scenes scenes;
 
@@ -26,7 +26,7 @@ namespace Example
             mOut = output;
         }
 
-        public float Time { get { return mTime; } }
+        public float Time { get { return mFrames * FrameTime; } }
 
         /// <summary>
         /// The project's root: the nearest folder upward that holds levels/.
@@ -51,7 +51,7 @@ namespace Example
         {
             EngineLoop.Reset();
             UnityEngine.Random.InitState(1);
-            mTime = 0;
+            mFrames = 0;
             mSpawned.Clear();
             scenes = new Scenes(this);
             Application.sceneBuilder = scenes.Build;
@@ -77,19 +77,19 @@ namespace Example
         public void Step()
         {
             EngineLoop.Step(FrameTime);
-            mTime += FrameTime;
+            mFrames++;
         }
 
         public void Run(List<InputEvent> events, float seconds)
         {
             int next = 0;
             float nextStatus = 1;
-            while (mTime < seconds - 1e-4f && !Application.quitRequested)
+            while (Time < seconds - 1e-4f && !Application.quitRequested)
             {
-                while (next < events.Count && events[next].time <= mTime + 1e-4f)
+                while (next < events.Count && events[next].time <= Time + 1e-4f)
                     events[next++].Apply();
                 Step();
-                if (mTime >= nextStatus - 1e-4f)
+                if (Time >= nextStatus - 1e-4f)
                 {
                     mOut.WriteLine(Status());
                     nextStatus += 1;
@@ -105,19 +105,19 @@ namespace Example
 
         public string Status()
         {
-            string line = "[" + F(mTime) + "s] scene=" + Application.loadedLevelName;
+            string line = "[" + F(Time) + "s] scene=" + Application.loadedLevelName;
             if (GameFlowMgr.Inst != null)
                 line += " status=" + GameFlowMgr.Inst.GetStatus();
             if (Jack.Inst != null && Jack.Inst.ParametricTransform != null)
                 line += " u=" + F(Jack.Inst.u) + " v=" + F(Jack.Inst.v) + " speed=" + F(Jack.Inst.speed);
             if (HudUI.Inst != null)
-                line += " energy=" + F(HudUI.Inst.QueryEnergy()) + " z=" + HudUI.Inst.collectedZCount + " score=" + HudUI.Inst.extraScore;
+                line += " energy=" + F(HudUI.Inst.QueryEnergy()) + " z=" + HudUI.Inst.collectedZCount + " score=" + HudUI.Inst.score;
             return line + " enemies=" + LiveEnemies();
         }
 
         void Print(string text)
         {
-            mOut.WriteLine("[" + F(mTime) + "s] " + text);
+            mOut.WriteLine("[" + F(Time) + "s] " + text);
         }
 
         public static string F(float value)

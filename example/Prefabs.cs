@@ -46,6 +46,14 @@ namespace Example
             return go;
         }
 
+        /// <summary>
+        /// Blank clips named by the ids the scripts play.
+        /// </summary>
+        public static AudioClip[] Clips(params string[] ids)
+        {
+            return Array.ConvertAll(ids, id => new AudioClip { name = id, length = 1f });
+        }
+
         public static T Child<T>(string name, GameObject parent) where T : Component
         {
             return Obj(name, parent).AddComponent<T>();
@@ -85,7 +93,7 @@ namespace Example
             {
                 var state = go.AddComponent<ClipState>();
                 state.stateName = clip;
-                state.clip = new AnimationClip { length = 1f };
+                state.clip = new AnimationClip { name = clip, length = 1f };
             }
             return go.AddComponent<AnimationPlayer>();
         }
@@ -99,7 +107,10 @@ namespace Example
             var nav = Player("Nav", go, "spinL", "spinR", "celeration", "opening", "flyToClock1", "flyToClock2", "flyToClock3",
                 "turnningMechSuitUp", "openingMusic", "turnningZcombo", "spinMegaRamp", "damage1", "damage2", "spinBack",
                 "damageSpinForward", "turnning", "spin1", "spin2");
-            nav.gameObject.AddComponent<Parametric2State>().stateName = "Nav";
+            var navState = nav.gameObject.AddComponent<Parametric2State>();
+            navState.stateName = "Nav";
+            foreach (var clip in nav.GetComponents<ClipState>())
+                clip.nextState = navState;
             var fx = go.AddComponent<JackFX>();
             fx.playerNav = nav;
             fx.playerShoot = Player("Shoot", go, "StartShooting", "EndShooting");
@@ -112,7 +123,11 @@ namespace Example
             jack.stasisEffect = Obj("StasisEffect", go);
             jack.jetpack = Mesh("Jetpack", go).gameObject;
             jack.mechRoot = Obj("MechRoot", go).transform;
-            Child<JackRig>("Rig", go);
+            jack.appDropParticles = Child<ParticleEmitter>("AppDrop", go);
+            jack.zFieldParticles = Child<ParticleEmitter>("ZField", go);
+            jack.musicNoteParticlesR = Child<ParticleEmitter>("MusicNotesR", go);
+            jack.musicNoteParticlesL = Child<ParticleEmitter>("MusicNotesL", go);
+            Child<JackRig>("Rig", go).smoke = Child<ParticleEmitter>("Smoke", go);
             Child<TrailRenderer>("Trail", go);
             var camera = Child<Camera>("Camera", go);
             camera.gameObject.AddComponent<CameraFX>();

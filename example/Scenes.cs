@@ -42,7 +42,16 @@ namespace Example
             go.AddComponent<Options>();
             go.AddComponent<LevelLoader>();
             go.AddComponent<ButtonMgr>();
-            go.AddComponent<Jukebox>();
+            var jukebox = go.AddComponent<Jukebox>();
+            jukebox.music = Prefabs.Clips("ingame", "boss", "SpaceTheme");
+            jukebox.sfx = Prefabs.Clips("AchievementPop", "Angler", "BarrelRoll", "BatAttack1", "BatStasisBomb",
+                "BeardedDragonPropeller", "BeardedDragonRoar", "Boost", "ButtonPress1", "ButtonPress2", "ButtonPress3",
+                "ButtonPress4", "ChameleonHiss2", "Clock2", "CollectZ", "Combo", "ComboMiss", "EnemyExplode1", "EnemyShot",
+                "JackFlight", "JackWeaponChange", "JackWeee", "JackWhaahoo2", "JackYeah", "Jelly", "Laser", "Magnet",
+                "RampHigh", "RampLow", "RampMega", "Ring0", "Ring1", "Ring2", "Ring3", "Ring4", "Ring5", "Ring6",
+                "ScorpionAttack", "ScorpionIntro", "ScorpionReform", "ScorpionReformFail", "ScorpionRoar", "ScorpionWalk",
+                "SleepStream", "SleepStream2", "SquidBossIdle", "SquidBossIntro", "SquidBossSplat1", "SquidBossSuitUp",
+                "SquidBossSuperTwister", "SquidStateChange", "VultureFire", "VultureIntro");
             Object.DontDestroyOnLoad(go);
         }
 

@@ -23,7 +23,9 @@ public class Play
 
     public Play Seconds(float seconds, string script = "")
     {
-        host.Run(InputScript.Parse(script), host.Time + seconds);
+        var events = InputScript.Parse(script);
+        events.ForEach(e => e.time += host.Time);
+        host.Run(events, host.Time + seconds);
         return this;
     }
 

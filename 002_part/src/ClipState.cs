@@ -6,28 +6,35 @@ using UnityEngine;
 public class ClipState : RegisteredState
 {
     public AnimationClip clip;
-
-    private float mTime;
-    private RegisteredState mNext;
-
-    public float GetCurrentTime()
-    {
-        return mTime;
-    }
+    public ClipWrapMode wrapMode;
+    public RegisteredState nextState;
 
     public void SetNextAnimation(RegisteredState next)
     {
-        mNext = next;
+        nextState = next;
     }
 
     public override IAnimationState PeekNextState()
     {
-        return mNext;
+        return nextState;
     }
 
-    public override void Clear()
+    /// <summary>
+    /// Loop and PingPong clips never end. At its end a clip hands over to its next state if it has
+    /// one; otherwise Clamp holds the last frame and AdditiveFadeOut fades out to no state.
+    /// </summary>
+    public override IAnimationState UpdateState(float dt)
     {
-        base.Clear();
-        mTime = 0.0f;
+        base.UpdateState(dt);
+        if (wrapMode == ClipWrapMode.Loop || wrapMode == ClipWrapMode.PingPong || mTime < clip.length)
+        {
+            return this;
+        }
+        mTime = clip.length;
+        if (nextState != null)
+        {
+            return nextState;
+        }
+        return wrapMode == ClipWrapMode.Clamp ? this : null;
     }
 }

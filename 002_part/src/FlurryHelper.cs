@@ -1,3 +1,5 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -23,17 +25,51 @@ public class FlurryHelper : MonoBehaviour
 
 	public bool firstPlay;
 
+	private const string kFirstPlayedDate = "FirstPlayedDate";
+	private const string kLastPlayedDate = "LastPlayedDate";
+
 	void Awake()
 	{
 		Inst = this;
 	}
 
+	/// <summary>
+	/// Dates are OLE Automation day numbers. A save without a first played date makes this run the
+	/// first play, and both dates become today.
+	/// </summary>
+	IEnumerator Start()
+	{
+		while (!GamePrefs.sIsLoaded)
+		{
+			yield return null;
+		}
+		firstPlay = GamePrefs.Get<int>(kFirstPlayedDate, 0) == 0;
+		if (firstPlay)
+		{
+			GamePrefs.Set<int>(kFirstPlayedDate, Today());
+			GamePrefs.Set<int>(kLastPlayedDate, Today());
+			GamePrefs.Save();
+		}
+	}
+
+	// The last played date stays the previous run's while this run reports it, and becomes today
+	// when the helper goes at the end of the run.
 	void OnDestroy()
 	{
 		if (Inst == this)
 		{
 			Inst = null;
+			if (GamePrefs.sIsLoaded)
+			{
+				GamePrefs.Set<int>(kLastPlayedDate, Today());
+				GamePrefs.Save();
+			}
 		}
+	}
+
+	private static int Today()
+	{
+		return (int)DateTime.Today.ToOADate();
 	}
 
 	public void FlurryLogFacebookShareEvent(string eventName, string achievementName, bool timed, int response)

@@ -203,8 +203,8 @@ public class GameFlowMgr : MonoBehaviour
     }
 
     /// <summary>
-    /// Ends the level once: completed goes on to the next level after the end cutscene, failed
-    /// restarts this level from the last checkpoint.
+    /// Ends the level once and records its stats: completed goes on to the next level after the
+    /// end cutscene, failed restarts this level from the last checkpoint.
     /// </summary>
     public void EndGame(bool completed)
     {
@@ -223,6 +223,10 @@ public class GameFlowMgr : MonoBehaviour
         string level = LevelLoader.Inst.currentLevel;
         LevelData levelData = LevelDatabase.Inst != null ? LevelDatabase.Inst[level] : null;
         string next = level;
+        if (LevelStats.Inst != null)
+        {
+            LevelStats.Inst.RecordLevelEnd(level, Jack.Inst.EasiestCurrentLevelDifficulty, completed, HudUI.Inst.collectedZCount, HudUI.Inst.gameTime, HudUI.Inst.score);
+        }
         if (completed)
         {
             Checkpoint = 0;

@@ -5,8 +5,10 @@ using UnityEngine;
 /// </summary>
 public class JackRig : MonoBehaviour
 {
+    public ParticleEmitter smoke;
+
     public void EnableSmoke(bool enable)
     {
-        throw new System.NotImplementedException();
+        smoke.emit = enable;
     }
 }

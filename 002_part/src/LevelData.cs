@@ -18,4 +18,7 @@ public class LevelData
     public int box;
     public int globalLevelNumber;
     public LevelType type;
+    // The Z star needs at least zForStar Zs, the speed star a finish within timeForStar seconds.
+    public int zForStar;
+    public float timeForStar;
 }

@@ -5,12 +5,18 @@ using UnityEngine;
 /// </summary>
 public class RegisteredState : MonoBehaviour, IAnimationState
 {
+    /// <summary>
+    /// Seconds a blend into a state takes when another state was playing.
+    /// </summary>
+    public const float kBlendDuration = 0.2f;
+
     public string stateName;
     public Delegates.Action<RegisteredState> onEnter;
     public Delegates.Action<RegisteredState> onExit;
 
     protected float mSpeed = 1.0f;
     protected float mWeight;
+    protected float mTime;
 
     public void Enable(bool flag)
     {
@@ -33,6 +39,7 @@ public class RegisteredState : MonoBehaviour, IAnimationState
     public virtual void Clear()
     {
         mWeight = 0.0f;
+        mTime = 0.0f;
     }
 
     public virtual IAnimationState PeekNextState()
@@ -55,14 +62,23 @@ public class RegisteredState : MonoBehaviour, IAnimationState
         mSpeed = s;
     }
 
-    public virtual float GetBlendDurationFrom(IAnimationState prev)
+    public float GetCurrentTime()
     {
-        throw new System.NotImplementedException();
+        return mTime;
     }
 
+    public virtual float GetBlendDurationFrom(IAnimationState prev)
+    {
+        return prev != null ? kBlendDuration : 0.0f;
+    }
+
+    /// <summary>
+    /// Advances the state's time and returns the state that plays next (itself, another, or null).
+    /// </summary>
     public virtual IAnimationState UpdateState(float dt)
     {
-        throw new System.NotImplementedException();
+        mTime += dt * mSpeed;
+        return this;
     }
 
     public void ClearWeight()

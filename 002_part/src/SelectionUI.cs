@@ -176,7 +176,7 @@ public class SelectionUI : MonoBehaviour
 			return false;
 		}
 		Sprite sprite = info.collisionSprite != null ? info.collisionSprite : info.layer.KeySprite;
-		return sprite == null || sprite.visible;
+		return sprite != null ? sprite.visible && Anim.IsShown(sprite.transform) : Anim.IsShown(info.layer.transform);
 	}
 
 	private void CancelPress()

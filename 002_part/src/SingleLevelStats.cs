@@ -6,11 +6,22 @@ using System;
 [Serializable]
 public class SingleLevelStats
 {
+	public string levelName;
 	public bool reached;
+	// One entry per Difficulty, indexed by its value.
+	public LevelDifficultyStats[] difficulties = { new LevelDifficultyStats(), new LevelDifficultyStats(), new LevelDifficultyStats() };
 
+	/// <summary>
+	/// The best of every difficulty: a star earned at any difficulty counts.
+	/// </summary>
 	public LevelDifficultyStats GetBestStats()
 	{
-		throw new NotImplementedException();
+		LevelDifficultyStats best = new LevelDifficultyStats();
+		foreach (LevelDifficultyStats stats in difficulties)
+		{
+			best.Record(stats.completed, stats.mostZ, stats.bestTime, stats.highestScore);
+		}
+		return best;
 	}
 
 	public void CountStars(ref int earned, ref int possible, LevelData levelData)

@@ -2,7 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// A 2D canvas that holds an Anim with its sprites and texts, drawn from one atlas.
+/// A 2D canvas that holds an Anim with its sprites and texts, drawn from one atlas. The canvas is
+/// canvasWidth by canvasHeight units, its top-left corner at the batch's origin, y up.
 /// </summary>
 public class SpriteBatch : MonoBehaviour
 {
@@ -20,6 +21,7 @@ public class SpriteBatch : MonoBehaviour
 
 	public float canvasWidth;
 	public float canvasHeight;
+	public Atlas atlas;
 
 	public Anim GetAnim()
 	{
@@ -40,11 +42,15 @@ public class SpriteBatch : MonoBehaviour
 
 	public Atlas GetAtlas()
 	{
-		throw new NotImplementedException();
+		return atlas;
 	}
 
+	/// <summary>
+	/// Takes in layers added under the anim since it was built (duplicated layers).
+	/// </summary>
 	public void Reinitialize(bool rebuild)
 	{
-		throw new NotImplementedException();
+		Anim anim = GetAnim();
+		anim.Layers = anim.gameObject.GetComponentsInChildren<AnimLayer>(true);
 	}
 }

@@ -1,14 +1,22 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 
 /// <summary>
-/// Localised strings by key for the current language; child Text objects hold sub-tables.
+/// Localised strings by key for the current language, read in Awake from a `key=value` file. A
+/// child table (GetChildText) holds the keys written `ChildName.key` in the same file.
 /// </summary>
 public class Text : MonoBehaviour
 {
 	public static Text Inst;
 
 	public Language currentLanguage;
+
+	/// <summary>
+	/// Relative to the working directory, else to a folder above the game's assembly.
+	/// </summary>
+	public string dataPath = "002_part/data/text_en.txt";
 
 	private Dictionary<string, string> mStrings = new Dictionary<string, string>();
 
@@ -23,10 +31,12 @@ public class Text : MonoBehaviour
 
 	void Awake()
 	{
-		// Child tables are Text components too; only the first one becomes the singleton.
+		// Child tables are Text components too; only the first one becomes the singleton and reads
+		// the file.
 		if (Inst == null)
 		{
 			Inst = this;
+			Load();
 		}
 	}
 
@@ -41,7 +51,23 @@ public class Text : MonoBehaviour
 	public Text GetChildText(string childName)
 	{
 		Transform child = transform.Find(childName);
-		return child != null ? child.GetComponent<Text>() : null;
+		Text table = child != null ? child.GetComponent<Text>() : null;
+		if (table == null)
+		{
+			GameObject go = new GameObject(childName);
+			go.transform.parent = transform;
+			table = go.AddComponent<Text>();
+			table.currentLanguage = currentLanguage;
+			string prefix = childName + ".";
+			foreach (KeyValuePair<string, string> entry in mStrings)
+			{
+				if (entry.Key.StartsWith(prefix, StringComparison.Ordinal))
+				{
+					table.mStrings[entry.Key.Substring(prefix.Length)] = entry.Value;
+				}
+			}
+		}
+		return table;
 	}
 
 	public void SetIfContains(string key, ref string result)
@@ -49,6 +75,28 @@ public class Text : MonoBehaviour
 		if (mStrings.ContainsKey(key))
 		{
 			result = key;
+		}
+	}
+
+	private void Load()
+	{
+		string path = dataPath;
+		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); !File.Exists(path) && dir != null; dir = dir.Parent)
+		{
+			path = Path.Combine(dir.FullName, dataPath);
+		}
+		if (!File.Exists(path))
+		{
+			Debug.LogError("Text: no string table at " + dataPath);
+			return;
+		}
+		foreach (string line in File.ReadAllLines(path))
+		{
+			int split = line.IndexOf('=');
+			if (split > 0)
+			{
+				mStrings[line.Substring(0, split).Trim()] = line.Substring(split + 1).Trim();
+			}
 		}
 	}
 }

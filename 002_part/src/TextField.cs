@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// A line or block of text drawn by a SpriteBatch.
+/// A line or block of text drawn by a SpriteBatch; it keeps the string it shows, not glyphs.
 /// </summary>
 public class TextField : MonoBehaviour
 {
@@ -9,15 +9,25 @@ public class TextField : MonoBehaviour
 	public float maxWidth;
 	public int maxLines;
 	public Color modColor = Color.white;
-	public Transform Root;
 
-	private bool mIsRendering = true;
+	private bool mRendering = true;
 
-	public bool IsRendering
+	public Transform Root
 	{
-		get { return mIsRendering; }
+		get { return transform; }
 	}
 
+	/// <summary>
+	/// Whether the text is drawn: enabled itself and within a drawn layer and anim.
+	/// </summary>
+	public bool IsRendering
+	{
+		get { return mRendering && Anim.IsShown(transform); }
+	}
+
+	/// <summary>
+	/// Shows a string that the caller has already localised (looked up in Text).
+	/// </summary>
 	public void DrawLocalizedText(string localizedText, bool wrap = true)
 	{
 		text = localizedText;
@@ -25,7 +35,7 @@ public class TextField : MonoBehaviour
 
 	public void EnableRendering(bool enable)
 	{
-		mIsRendering = enable;
+		mRendering = enable;
 	}
 
 	public void SetMaxLines(int lines)
