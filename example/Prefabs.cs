@@ -8,7 +8,7 @@ namespace Example
     /// The prefabs, as blank placeholders built in code: only the children, components and values
     /// that the scripts look up. Built as assets (no messages) and copied by Instantiate.
     /// </summary>
-    public class Prefabs
+    public partial class Prefabs
     {
         readonly Dictionary<string, GameObject> mByName = new Dictionary<string, GameObject>();
 
@@ -20,12 +20,22 @@ namespace Example
                 Jack();
                 ZCollectible();
                 Prefab("MovingParametricTransform").AddComponent<MovingParametricTransform>();
+                Collectibles();
+                Weapons();
+                Enemies();
+                Menus();
             }
             finally
             {
                 EngineLoop.buildingAssets = false;
             }
         }
+
+        partial void Collectibles();
+        partial void Weapons();
+        partial void Enemies();
+        partial void Menus();
+        partial void JackWeapons(WeaponMgr weapons);
 
         public GameObject this[string name]
         {
@@ -59,7 +69,7 @@ namespace Example
             return Obj(name, parent).AddComponent<T>();
         }
 
-        GameObject Prefab(string name)
+        public GameObject Prefab(string name)
         {
             var go = Obj(name);
             mByName[name] = go;
@@ -116,6 +126,7 @@ namespace Example
             fx.playerShoot = Player("Shoot", go, "StartShooting", "EndShooting");
             var weapons = go.AddComponent<WeaponMgr>();
             weapons.weapons = new WeaponEntry[0];
+            JackWeapons(weapons);
             weapons.gunSpawnTransform = Mesh("Gun", go).transform;
             var jack = go.AddComponent<Jack>();
             jack.mainCollider = main;

@@ -7,7 +7,7 @@ namespace Example
     /// Builds each scene by name, as Unity would load it: the kept-alive managers once, and per
     /// level the gameplay objects with SceneMgr.trackerData read from levels/&lt;name&gt;.txt.
     /// </summary>
-    public class Scenes
+    public partial class Scenes
     {
         readonly Host mHost;
         public readonly Prefabs prefabs;
@@ -27,14 +27,29 @@ namespace Example
         {
             if (File.Exists(LevelPath(name)))
                 Level(name);
-            else
+            else if (!MenuScene(name))
                 Debug.LogError("No scene named " + name);
         }
 
         /// <summary>
+        /// Bootstrap and Title; true when name is one of them.
+        /// </summary>
+        bool MenuScene(string name)
+        {
+            bool built = false;
+            MenuScene(name, ref built);
+            return built;
+        }
+
+        partial void MenuScene(string name, ref bool built);
+        partial void MenuManagers(GameObject managers);
+        partial void MenuObjects(GameObject level);
+        partial void EnemyObjects(GameObject level);
+
+        /// <summary>
         /// The managers that live across loads (Bootstrap makes them; a level run on its own too).
         /// </summary>
-        void Managers()
+        public void Managers()
         {
             if (Options.Inst != null)
                 return;
@@ -42,6 +57,7 @@ namespace Example
             go.AddComponent<Options>();
             go.AddComponent<LevelLoader>();
             go.AddComponent<ButtonMgr>();
+            MenuManagers(go);
             var jukebox = go.AddComponent<Jukebox>();
             jukebox.music = Prefabs.Clips("ingame", "boss", "SpaceTheme");
             jukebox.sfx = Prefabs.Clips("AchievementPop", "Angler", "BarrelRoll", "BatAttack1", "BatStasisBomb",
@@ -55,7 +71,7 @@ namespace Example
             Object.DontDestroyOnLoad(go);
         }
 
-        void Level(string name)
+        public void Level(string name)
         {
             Managers();
             var level = new GameObject("Level");
@@ -71,6 +87,8 @@ namespace Example
             var tube = new GameObject("Tube");
             tube.AddComponent<DynamicTubePath>();
             tube.AddComponent<SceneMgr>().trackerData = LevelFile.Read(LevelPath(name), n => prefabs[n]);
+            EnemyObjects(level);
+            MenuObjects(level);
             level.AddComponent<GameFlowMgr>();
             Object.Instantiate(prefabs["Jack"]);
         }
