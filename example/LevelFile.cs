@@ -8,11 +8,13 @@ using UnityEngine;
 namespace Example
 {
     /// <summary>
-    /// Reads levels/&lt;name&gt;.txt into TrackerData. Lines: "uScale N" sets the track length; every
-    /// other line is one bar: "&lt;prefab&gt; key=value ...". Keys naming a Bar field (u, v, uRange,
+    /// Reads levels/&lt;name&gt;.txt into TrackerData. Lines: "uScale N" sets the track length; other
+    /// header lines "&lt;key&gt; &lt;value&gt;" (box, zForStar, timeForStar, type, starsRequired) are the
+    /// level's entry in the level database (Headers); every other line is one bar: "&lt;prefab&gt; key=value ...". Keys naming a Bar field (u, v, uRange,
     /// vRange, radius, uCount, vCount, minLoop, maxLoop, comboId, lowSpecOptions, hidingChance) set
-    /// it; any other key is a per-bar field of the prefab, its value converted to the field's type
-    /// (a prefab name for references).
+    /// it unless the prefab has a [PerBar] field of that name (TubeEvent's radius); any other key is
+    /// a per-bar field of the prefab, its value converted to the field's type (a prefab name for
+    /// references, x,y,z for a Vector3, a level name for a TrackerData).
     /// </summary>
     public static class LevelFile
     {
@@ -27,9 +29,10 @@ namespace Example
                 if (line.Length == 0)
                     continue;
                 string[] parts = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                if (parts[0] == "uScale")
+                if (IsHeader(parts))
                 {
-                    data.uScale = Parse<float>(parts[1]);
+                    if (parts[0] == "uScale")
+                        data.uScale = Parse<float>(parts[1]);
                     continue;
                 }
                 var bar = new Bar { prefab = prefabs(parts[0]).GetComponent<ParametricTransform>() };
@@ -38,13 +41,13 @@ namespace Example
                 for (int i = 1; i < parts.Length; i++)
                 {
                     string[] kv = parts[i].Split('=', 2);
+                    FieldInfo field = bar.prefab.GetType().GetField(kv[0], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                     FieldInfo barField = typeof(Bar).GetField(kv[0]);
-                    if (barField != null)
+                    if (barField != null && (field == null || !field.IsDefined(typeof(PerBarAttribute))))
                     {
                         barField.SetValue(bar, Convert(kv[1], barField.FieldType, prefabs));
                         continue;
                     }
-                    FieldInfo field = bar.prefab.GetType().GetField(kv[0], BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                     if (field == null)
                         throw new FormatException(path + ": " + parts[0] + " has no field " + kv[0]);
                     names.Add(kv[0]);
@@ -57,7 +60,27 @@ namespace Example
             return data;
         }
 
-        static T Parse<T>(string text)
+        /// <summary>
+        /// The header lines of a level file, by key.
+        /// </summary>
+        public static Dictionary<string, string> Headers(string path)
+        {
+            var headers = new Dictionary<string, string>();
+            foreach (string raw in File.ReadAllLines(path))
+            {
+                string[] parts = raw.Split('#')[0].Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+                if (IsHeader(parts))
+                    headers[parts[0]] = parts[1];
+            }
+            return headers;
+        }
+
+        static bool IsHeader(string[] parts)
+        {
+            return parts.Length == 2 && !parts[1].Contains('=');
+        }
+
+        public static T Parse<T>(string text)
         {
             return (T)System.Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
         }
@@ -70,6 +93,13 @@ namespace Example
                 return prefabs(text);
             if (typeof(Component).IsAssignableFrom(type))
                 return prefabs(text).GetComponent(type);
+            if (type == typeof(Vector3))
+            {
+                float[] xyz = Array.ConvertAll(text.Split(','), Parse<float>);
+                return new Vector3(xyz[0], xyz[1], xyz[2]);
+            }
+            if (type == typeof(TrackerData))
+                return Read(Scenes.LevelPath(text), prefabs);
             return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
     }

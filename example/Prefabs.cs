@@ -129,6 +129,7 @@ namespace Example
             JackWeapons(weapons);
             weapons.gunSpawnTransform = Mesh("Gun", go).transform;
             var jack = go.AddComponent<Jack>();
+            jack.rGravity = 100f;
             jack.mainCollider = main;
             jack.sleepStreamCollider = sleepStream;
             jack.stasisEffect = Obj("StasisEffect", go);

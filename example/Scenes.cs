@@ -88,8 +88,8 @@ namespace Example
             tube.AddComponent<DynamicTubePath>();
             tube.AddComponent<SceneMgr>().trackerData = LevelFile.Read(LevelPath(name), n => prefabs[n]);
             EnemyObjects(level);
-            MenuObjects(level);
             level.AddComponent<GameFlowMgr>();
+            MenuObjects(level);
             Object.Instantiate(prefabs["Jack"]);
         }
     }

@@ -156,7 +156,8 @@ public class ButtonMgr : MonoBehaviour
     }
 
     /// <summary>
-    /// The on-screen controls, live only while a level is in play. The right half of the screen
+    /// The on-screen controls, live only while a level is in play: the pause button in the top-left
+    /// corner (a tenth of the width, the top 15%); otherwise the right half of the screen
     /// shoots (with tilt steering, the whole screen does). On the left half the game pad has left
     /// (first quarter) and right (second quarter); the slider returns -1..1 across it, or NaN.
     /// </summary>
@@ -176,7 +177,11 @@ public class ButtonMgr : MonoBehaviour
                 continue;
             }
             float x = touch.position.x / Screen.width;
-            if (x >= 0.5f || scheme == ControlScheme.Accelerometer)
+            if (x < 0.1f && touch.position.y / Screen.height > 0.85f)
+            {
+                mTouched.Add(pauseButton);
+            }
+            else if (x >= 0.5f || scheme == ControlScheme.Accelerometer)
             {
                 mTouched.Add(shootButton);
             }

@@ -633,7 +633,7 @@ public class Jack : MonoBehaviour
         
         mMechActive = mCurrentMechPrefab != null;
 
-        if (mMechActive)
+        if (mMechActive && Facebook.Inst != null) // TEMP-I8
         {
             FBAchievement.Inst.Unlock("JackHammer");
         }

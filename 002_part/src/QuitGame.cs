@@ -7,6 +7,7 @@ public class QuitGame
 {
     public static CoroutineHandle Terminate()
     {
+        Debug.Log("QuitGame: quitting");
         Application.Quit();
         return null;
     }

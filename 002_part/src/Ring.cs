@@ -29,10 +29,9 @@ public class Ring : ParametricTransform
     }
 
     /// <summary>
-    /// Static cache shared by all rings; ResetFlyweight must run before the first Find or
-    /// sFlyweight is null.
+    /// Static cache shared by all rings; ResetFlyweight empties it.
     /// </summary>
-    private static List<Flyweight> sFlyweight;
+    private static List<Flyweight> sFlyweight = new List<Flyweight>();
 
     public static void ResetFlyweight()
     {

@@ -88,9 +88,16 @@ public class SelectionUI : MonoBehaviour
 		state = State.Inactive;
 	}
 
+	/// <summary>
+	/// The focused button's hit sprite, or its layer's key sprite when it has none.
+	/// </summary>
 	public Sprite GetCurrentTarget()
 	{
-		return mInfos != null && mCurrent != null ? mCurrent.collisionSprite : null;
+		if (mInfos == null || mCurrent == null)
+		{
+			return null;
+		}
+		return mCurrent.collisionSprite != null || mCurrent.layer == null ? mCurrent.collisionSprite : mCurrent.layer.KeySprite;
 	}
 
 	void Update()

@@ -663,7 +663,8 @@ public class WorldSelectUI : MonoBehaviour
 				}
 			}
 
-			if (SelectionUI.Inst[SelectionUI.Index.Menu].state == SelectionUI.State.KeyboardMode && ButtonMgr.Inst.confirmButton.IsJustPressed)
+			// Confirm enters the box only while the focus is on it; other buttons click on release.
+			if (select_btn_boxMiddle.selected && ButtonMgr.Inst.confirmButton.IsJustPressed)
 			{
 				btn_boxMiddle.clicked = true;
 			}

@@ -142,13 +142,13 @@ namespace UnityEngine
             set { mColors = (Color[])value.Clone(); }
         }
 
-        // Assigning triangles recalculates the bounds, as in Unity.
+        // Assigning triangles recalculates the bounds, as in Unity; null clears them.
         public int[] triangles
         {
             get { return (int[])mTriangles.Clone(); }
             set
             {
-                mTriangles = (int[])value.Clone();
+                mTriangles = value == null ? new int[0] : (int[])value.Clone();
                 RecalculateBounds();
             }
         }
