@@ -50,6 +50,12 @@ namespace Example
         public void Start(string scene)
         {
             EngineLoop.Reset();
+            // A fresh launch: the game's statics that outlive a scene start over.
+            GameFlowMgr.Checkpoint = 0;
+            GameFlowMgr.Checkpoint_hadWeapon = false;
+            GameFlowMgr.Checkpoint_gameTime = 0;
+            GameFlowMgr.Checkpoint_zCount = GameFlowMgr.Checkpoint_extraScore = GameFlowMgr.Checkpoint_zComboCount = 0;
+            Title.showEndingQueued = Title.finishedEndingQueued = false;
             UnityEngine.Random.InitState(1);
             mFrames = 0;
             mSpawned.Clear();
@@ -83,7 +89,7 @@ namespace Example
         public void Run(List<InputEvent> events, float seconds)
         {
             int next = 0;
-            float nextStatus = 1;
+            float nextStatus = Mathf.Floor(Time + 1e-4f) + 1;
             while (Time < seconds - 1e-4f && !Application.quitRequested)
             {
                 while (next < events.Count && events[next].time <= Time + 1e-4f)

@@ -8,7 +8,8 @@ namespace Example
 {
     /// <summary>
     /// One event a line: "&lt;seconds&gt; &lt;verb&gt; &lt;args&gt;". Verbs: press KEY, release KEY,
-    /// touch X Y, move X Y, lift (a finger at a normalised point), tilt X (sideways tilt, -1..1).
+    /// touch X Y, move X Y, lift (a finger at a normalised point), tilt X (sideways tilt, -1..1),
+    /// orient SIDE (the device turned to LandscapeLeft or LandscapeRight).
     /// </summary>
     public class InputEvent
     {
@@ -26,6 +27,7 @@ namespace Example
                 case "move": Input.MoveTouch(0, Point()); break;
                 case "lift": Input.EndTouch(0); break;
                 case "tilt": Input.acceleration = new Vector3(Num(0), 0, -1); break;
+                case "orient": Input.deviceOrientation = (DeviceOrientation)Enum.Parse(typeof(DeviceOrientation), args[0], true); break;
                 default: throw new FormatException("unknown verb: " + verb);
             }
         }

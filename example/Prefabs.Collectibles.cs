@@ -15,6 +15,7 @@ namespace Example
         partial void Collectibles()
         {
             this["Jack"].AddComponent<PlayLog>();
+
             var shield = Prefab("Shield");
             Mesh("mesh", shield);
 
@@ -103,12 +104,12 @@ namespace Example
             go.AddComponent<T>();
             Body(go, CollisionLayer.PlayerTrigger, CollisionTag.None, kEventExtent).shape = CollisionShapeType.ParametricCrossSection;
         }
-    
+
         /// <summary>
         /// Rides on Jack and prints what the placed kinds do to him and the level: the game's
-        /// events, and each change of slow motion, shield, mech, sleep stream, jump, stasis, the
-        /// streams' pause, checkpoint, camera, gravity, lanes, tube radius, game clock, bonus mech
-        /// and the sound effect played.
+        /// events, and each change of slow motion, the game clock, combos, shield, sleep stream,
+        /// jump, stasis, the streams' pause, checkpoint, camera, gravity, lanes, tube radius, bomb
+        /// slot, bonus mech and the sound effect played.
         /// </summary>
         class PlayLog : MonoBehaviour
         {
@@ -134,8 +135,8 @@ namespace Example
                     Show("game clock", update.deltaTime > 0f && HudUI.Inst.gameTime == mGameTime ? "stopped" : "running");
                 }
                 mGameTime = HudUI.Inst.gameTime;
+                Show("combos", TutorialUI.Inst.ZComboCount.ToString());
                 Show("shield", jack.HasShield ? "on" : "off");
-                Show("mech", jack.HasMech ? "on" : "off");
                 Show("sleep stream", jack.InSleepStream ? "on" : "off");
                 Show("jump", jack.ParametricTransform.GetDistanceAboveGround() > 0.1f ? "up" : "down");
                 Show("stasis", jack.stasisEffect.active ? "on" : "off");
@@ -145,6 +146,7 @@ namespace Example
                 Show("gravity", jack.extraGravity.anyOn ? "on" : "off");
                 Show("lanes", jack.gridCount.ToString());
                 Show("tube radius", Host.F(SceneMgr.Inst.primarySpline.Radius));
+                Show("bomb", WeaponMgr.Inst.Secondary != null ? WeaponMgr.Inst.Secondary.name : "none");
                 Show("bonus mech", WeaponMgr.Inst.disableBonusMech ? "disabled" : "enabled");
                 Show("sfx", Jukebox.Inst.sfxCount + " " + Jukebox.Inst.lastSfxId);
             }

@@ -30,6 +30,7 @@ namespace Example
             LevelSelectAnim();
             DialogAnim();
             SocialAnim();
+            Extras();
         }
 
         void Singletons()
@@ -161,6 +162,7 @@ namespace Example
             MenuLayer(anim, "txt_message", -1, 0, 0, true);
             for (int i = 0; i < 3; i++)
                 MenuLayer(anim, "btn_" + i, SymButton, 0.25f + 0.25f * i, 0.3f, true);
+            anim.gameObject.AddComponent<PopUpLog>();
             Dialog.prefab = anim;
         }
 

@@ -15,13 +15,15 @@ namespace Example
         /// </summary>
         partial void JackWeapons(WeaponMgr weapons)
         {
-            var blaster = Shot<MovingBullet>("Blaster", CollisionLayer.PlayerBullet, new Vector3(0f, 0f, 40f), 1.5f);
+            var blaster = Shot<MovingBullet>("Blaster", CollisionLayer.PlayerBullet);
+            blaster.velocity = new Vector3(0f, 0f, 40f);
+            blaster.lifetime = 1.5f;
             blaster.playerRelative = true;
 
             var spread = Prefab("Spread").AddComponent<ChargeBullet>();
             spread.bulletPrefab = blaster;
 
-            var rocket = Shot<PlayerRocket>("PlayerRocket", CollisionLayer.PlayerBullet, new Vector3(0f, 0f, 10f), 2f);
+            var rocket = Shot<PlayerRocket>("PlayerRocket", CollisionLayer.PlayerBullet);
             Child<ParticleEmitter>("Trail", rocket.gameObject);
             var rockets = Prefab("Rockets").AddComponent<ChargeRocket>();
             rockets.rocketPrefab = rocket;
@@ -64,11 +66,13 @@ namespace Example
 
         partial void Weapons()
         {
-            var enemyShot = Shot<MovingBullet>("EnemyShot", CollisionLayer.EnemyBullet, new Vector3(0f, 0f, -10f), 4f);
+            var enemyShot = Shot<MovingBullet>("EnemyShot", CollisionLayer.EnemyBullet);
+            enemyShot.velocity = new Vector3(0f, 0f, -10f);
             enemyShot.aimAtJack = true;
             enemyShot.killWhenBehindOfJack = true;
             Beam("EnemyLaser", CollisionLayer.EnemyBullet, false).duration = 0.4f;
-            var rocket = Shot<Rocket>("EnemyRocket", CollisionLayer.EnemyBullet, new Vector3(0f, 0f, -15f), 0f);
+            var rocket = Shot<Rocket>("EnemyRocket", CollisionLayer.EnemyBullet);
+            rocket.velocity = new Vector3(0f, 0f, -15f);
             rocket.sidewindTime = 0.2f;
             var seeker = Prefab("SquidSeeker");
             seeker.AddComponent<SquidSeeker>().rotor = Mesh("rotor", seeker).transform;
@@ -101,9 +105,9 @@ namespace Example
         }
 
         /// <summary>
-        /// A moving shot (or a bomb or rocket) with its body, tagged Bullet.
+        /// A shot (a moving bullet, bomb or rocket) with its body, tagged Bullet.
         /// </summary>
-        T Shot<T>(string name, CollisionLayer layer, Vector3 velocity, float lifetime) where T : Bullet
+        T Shot<T>(string name, CollisionLayer layer) where T : Bullet
         {
             var go = Prefab(name);
             var shot = go.AddComponent<T>();
@@ -112,19 +116,8 @@ namespace Example
             var moving = shot as MovingBullet;
             if (moving != null)
             {
-                moving.velocity = velocity;
-                moving.lifetime = lifetime;
                 moving.spawnOnWake = new Transform[0];
                 moving.hideList = new GameObject[0];
-            }
-            var rocket = shot as Rocket;
-            if (rocket != null)
-                rocket.velocity = velocity;
-            var playerRocket = shot as PlayerRocket;
-            if (playerRocket != null)
-            {
-                playerRocket.velocity = velocity;
-                playerRocket.lifetime = lifetime;
             }
             return shot;
         }
@@ -138,7 +131,7 @@ namespace Example
             var go = Prefab(name);
             var laser = go.AddComponent<Laser>();
             laser.isPlayer = player;
-            laser.segmentLength = 5f;
+            laser.segmentLength = 10f;
             var body = Body(go, layer, CollisionTag.Bullet, new Vector3(0.5f, 1f, laser.totalLength * 0.5f));
             body.offset.z = player ? body.extent.z : -body.extent.z;
             laser.effect = this["LaserSegment"].GetComponent<ParametricTransform>();
@@ -151,7 +144,7 @@ namespace Example
         /// </summary>
         Bomb BombPrefab(string name, CollisionLayer layer, CollisionTag tag)
         {
-            var bomb = Shot<Bomb>(name, layer, Vector3.zero, 10f);
+            var bomb = Shot<Bomb>(name, layer);
             var body = bomb.GetComponent<CollisionBody>();
             body.tag = tag;
             body.shape = CollisionShapeType.ParametricCrossSection;

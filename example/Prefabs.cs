@@ -24,6 +24,12 @@ namespace Example
                 Weapons();
                 Enemies();
                 Menus();
+                EnemyKindsA();
+                EnemyKindsB();
+                EnemyKindsC();
+                BossRobotank();
+                BossScorpion();
+                BossSquids();
             }
             finally
             {
@@ -35,6 +41,12 @@ namespace Example
         partial void Weapons();
         partial void Enemies();
         partial void Menus();
+        partial void EnemyKindsA();
+        partial void EnemyKindsB();
+        partial void EnemyKindsC();
+        partial void BossRobotank();
+        partial void BossScorpion();
+        partial void BossSquids();
         partial void JackWeapons(WeaponMgr weapons);
 
         public GameObject this[string name]

@@ -5,8 +5,9 @@ using UnityEngine;
 namespace Example
 {
     /// <summary>
-    /// The enemies' part of a level scene: EnemyMgr's effects, and a log of the fight (shots with
-    /// the ammo left, weapon changes, the mech, Jack's hits, enemies attacking, hit and killed).
+    /// The enemies' part of a level scene: EnemyMgr's effects, and a log of the fight beside the
+    /// events' own: each shot and pickup with the ammo left, the mech on and off, and each enemy's
+    /// health and attacks.
     /// </summary>
     public partial class Scenes
     {
@@ -34,6 +35,7 @@ namespace Example
         {
             readonly List<Enemy> mEnemies = new List<Enemy>();
             readonly Dictionary<Enemy, string> mShown = new Dictionary<Enemy, string>();
+            bool mMech;
 
             void Start()
             {
@@ -58,6 +60,11 @@ namespace Example
                     if (line != null && line != before)
                         Log(enemy.name + "#" + mEnemies.IndexOf(enemy) + line);
                     mShown[enemy] = line;
+                }
+                if (Jack.Inst.HasMech != mMech)
+                {
+                    mMech = Jack.Inst.HasMech;
+                    Log(mMech ? "mech on" : "mech off");
                 }
             }
 

@@ -8,8 +8,9 @@ namespace Example
 {
     /// <summary>
     /// The menus' part of the scenes: Bootstrap (the kept-alive managers and singletons, then the
-    /// title), the menu managers, each level's menus and the title on the "Title" level; and a log
-    /// of what the menus show.
+    /// title), the menu managers, each level's menus, tutorial overlay and (for a "type Music"
+    /// level) MusicLevel, and the title on the "Title" level; and logs of what the menus and the
+    /// extras show.
     /// </summary>
     public partial class Scenes
     {
@@ -35,6 +36,10 @@ namespace Example
             Prefabs.Child<Text>("Text", managers);
             managers.AddComponent<SocialUI>().socialPrefab = prefabs["Social"].GetComponent<Anim>();
             managers.AddComponent<MenuLog>();
+            managers.AddComponent<ExtrasLog>();
+            // A scene run on its own gets the singletons that Bootstrap's RuntimeStuff makes.
+            if (Application.loadedLevelName != "Bootstrap")
+                UnityEngine.Object.Instantiate(prefabs["Singletons"]);
         }
 
         partial void MenuObjects(GameObject level)
@@ -46,6 +51,10 @@ namespace Example
             level.AddComponent<LevelSelectUI>().levelSelectPrefab = prefabs["LevelSelect"].GetComponent<Anim>();
             if (Application.loadedLevelName == "Title")
                 level.AddComponent<Title>().titlePrefab = prefabs["Title"].GetComponent<Anim>();
+            UnityEngine.Object.Instantiate(prefabs["TutorialUI"]);
+            string type;
+            if (LevelFile.Headers(LevelPath(Application.loadedLevelName)).TryGetValue("type", out type) && type == "Music")
+                level.AddComponent<MusicLevel>();
         }
 
         /// <summary>
@@ -84,6 +93,61 @@ namespace Example
             for (int i = 0; i < database.data.Length; i++)
                 database.data[i].globalLevelNumber = i + 1;
             database.boxData = boxes.Values.ToArray();
+        }
+
+        /// <summary>
+        /// Prints what the extras do as it changes: a tutorial prompt shown and hidden (with the
+        /// buttons it pulses and the time scale), each achievement's state, the screen turned, and
+        /// each second of a music level the music's pitch and the beat box's state and speed.
+        /// </summary>
+        class ExtrasLog : MonoBehaviour
+        {
+            readonly Dictionary<object, string> mShown = new Dictionary<object, string>();
+            ScreenRotator mRotator;
+            float mNextMusic;
+
+            void LateUpdate()
+            {
+                if (ScreenRotator.Inst != null && ScreenRotator.Inst != mRotator)
+                {
+                    mRotator = ScreenRotator.Inst;
+                    mRotator.onOrientationChanged += side => Log("screen turned " + side);
+                }
+                foreach (FBAchievement.Achievement achievement in FBAchievement.Inst != null ? FBAchievement.Inst.DB : new FBAchievement.Achievement[0])
+                    Show(achievement, "achievement " + achievement.ID + " " + achievement.state);
+                if (TutorialUI.Inst != null && UpdateMgr.Inst != null)
+                {
+                    string shown = TutorialUI.Inst.GetComponent<SpriteBatch>().GetTextField("txt_instructions").text;
+                    string pulse = string.Join(" ", ControlUI.Inst.pulsing.Where(b => b != ControlUI.ButtonName.None));
+                    string scale = Host.F(UpdateMgr.Inst.deltaTime / Mathf.Max(UpdateMgr.Inst.unscaledCappedDeltaTime, 1e-6f));
+                    Show(TutorialUI.Inst, TutorialUI.Inst.MessageShowing ? "tutorial shows \"" + shown + "\"" : "tutorial hidden",
+                        TutorialUI.Inst.MessageShowing ? " (pulse " + pulse + ", time x" + scale + ")" : "");
+                }
+                if (MusicLevel.Inst != null && Jukebox.Inst.GetCurrentMusic() != null && Time.realtimeSinceStartup >= mNextMusic)
+                {
+                    mNextMusic = Time.realtimeSinceStartup + 1;
+                    AnimationPlayer beat = Jack.Inst.GetComponentInChildren<BeatBox>().GetComponentInChildren<AnimationPlayer>();
+                    Log("music pitch " + Host.F(Jukebox.Inst.GetCurrentMusic().pitch) + " beat box " +
+                        (beat.CurrentState != null ? beat.CurrentState.stateName : "still") + " x" + Host.F(beat.timeScale));
+                }
+            }
+
+            /// <summary>
+            /// Prints line (with its detail) when it differs from the last one for key; what is there at
+            /// first sight is not printed.
+            /// </summary>
+            void Show(object key, string line, string detail = "")
+            {
+                string before;
+                if (mShown.TryGetValue(key, out before) && before != line)
+                    Log(line + detail);
+                mShown[key] = line;
+            }
+
+            static void Log(string line)
+            {
+                Debug.Log("[" + Host.F(Time.realtimeSinceStartup) + "s] " + line);
+            }
         }
 
         /// <summary>

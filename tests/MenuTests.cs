@@ -124,7 +124,7 @@ public class MenuTests
     [Fact]
     public void AfterTheLastLevelTheEndingPlaysAndPlayGoesStraightToBoxSelection()
     {
-        var play = new Play("West1").Seconds(13f);
+        var play = new Play("West1").Seconds(25f, "21.5 press Escape\n21.6 release Escape");
         play.Seconds(9f, Script("Return@0 Return@2 Return@4 Return@7"));
         string log = play.log.ToString();
         int ending = At(log, "You made it through every dream");

@@ -980,7 +980,7 @@ public class Enemy : ParametricTransform {
                 if (mHP > 0) {
                     int damage = Bullet.GetDamage(other, bullet);
                     mHP -= damage;
-                    if (damage > 0 && (TutorialUI.Inst == null || !TutorialUI.Inst.MessageShowing)) { // TEMP-I8
+                    if (damage > 0 && !TutorialUI.Inst.MessageShowing) {
                         HudUI.Inst.extraScore += 50;
                     }
                     

@@ -194,7 +194,7 @@ public class EnemyMgr : MonoBehaviour {
 			mRows[i].SetTargetUFromJack(totalDist);
 			mRows[i].StartSequence(null);
 			totalDist += mRows[i].GetDepth() * 0.5f;
-			if (i > 1) {
+			if (i > 0) {
 				totalDist += mRows[i-1].GetDepth() * 0.5f;
 
 			}

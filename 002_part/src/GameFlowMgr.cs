@@ -203,8 +203,9 @@ public class GameFlowMgr : MonoBehaviour
     }
 
     /// <summary>
-    /// Ends the level once and records its stats: completed goes on to the next level after the
-    /// end cutscene, failed restarts this level from the last checkpoint.
+    /// Ends the level once (a music level's music stops driving Jack) and records its stats:
+    /// completed goes on to the next level after the end cutscene, failed restarts this level from
+    /// the last checkpoint.
     /// </summary>
     public void EndGame(bool completed)
     {
@@ -215,6 +216,10 @@ public class GameFlowMgr : MonoBehaviour
         mEnding = true;
         Debug.Log("GameFlow: EndGame " + (completed ? "completed" : "failed"));
         HudUI.Inst.PauseGameTimeCount(true);
+        if (MusicLevel.Inst != null)
+        {
+            MusicLevel.Inst.stop = true;
+        }
         UpdateMgr.Inst.StartSequence(null, DoEndGame(completed), SequenceType.RealTime);
     }
 

@@ -633,7 +633,7 @@ public class Jack : MonoBehaviour
         
         mMechActive = mCurrentMechPrefab != null;
 
-        if (mMechActive && Facebook.Inst != null) // TEMP-I8
+        if (mMechActive)
         {
             FBAchievement.Inst.Unlock("JackHammer");
         }

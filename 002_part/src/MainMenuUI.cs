@@ -78,13 +78,18 @@ public class MainMenuUI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The achievements screen is the game network's; the menu waits one frame for it to open.
+	/// The achievements screen is the game network's; until the player is logged in it asks to use
+	/// the network instead. The menu waits one frame for it to open.
 	/// </summary>
 	private IEnumerator DoShowAchievements()
 	{
-		if (OpenFeint.Inst != null)
+		if (OpenFeint.Inst != null && OpenFeint.Inst.IsLoggedInToOpenFeint())
 		{
 			OpenFeint.Inst.OpenAchievements();
+		}
+		else if (OpenFeint.Inst != null)
+		{
+			OpenFeint.Inst.UseOpenFeint();
 		}
 		yield return null;
 	}

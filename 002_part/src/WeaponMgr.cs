@@ -222,9 +222,9 @@ public class WeaponMgr : MonoBehaviour
                 PickupWeapon(Slot.Secondary, "MechSuit", 1);
             }
 
-            // Auto-equips into Primary/Secondary only while inventory is not full.
-            // ChangeWeapon(Slot,string) fires no SwitchWeapon event.
-            if (mCurrent[(int)Slot.Weapon3] == null)
+            // Auto-equips into Primary/Secondary only while that inventory (weapons or bombs) is
+            // not full. ChangeWeapon(Slot,string) fires no SwitchWeapon event.
+            if (mCurrent[(int)(slot == Slot.Primary ? Slot.Weapon3 : Slot.Bomb3)] == null)
             {
                 ChangeWeapon(slot, name);
             }

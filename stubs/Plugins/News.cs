@@ -1,23 +1,13 @@
-// Stand-in for the news-feed service: nothing is fetched; a feed's Link is empty unless the host sets it.
-using System.Collections.Generic;
-
+// Stand-in for the news-feed service: nothing is fetched, so no feed is found.
 public static class News
 {
 	public class Feed
 	{
-		public string Link = string.Empty;
+		public string Link;
 	}
-
-	private static Dictionary<string, Feed> sFeeds = new Dictionary<string, Feed>();
 
 	public static Feed GetFeed(string feedName)
 	{
-		Feed feed;
-		if (!sFeeds.TryGetValue(feedName, out feed))
-		{
-			feed = new Feed();
-			sFeeds[feedName] = feed;
-		}
-		return feed;
+		return null;
 	}
 }

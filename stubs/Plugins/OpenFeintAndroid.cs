@@ -5,7 +5,7 @@ public static class OpenFeintAndroid
 {
 	public static void Init(string appName, string productKey, string productSecret, string appId, int orientation)
 	{
-		Debug.Log("OpenFeintAndroid.Init " + appName);
+		Debug.Log("OpenFeintAndroid.Init");
 	}
 
 	public static bool isUserLoggedIn()
