@@ -71,10 +71,16 @@ namespace Example
         {
             spawnMgr.onWillSpawn += item =>
             {
+                Delegates.Action despawned = () => Print("despawn " + item.name + " u=" + F(item.u));
+                var enemy = item as Enemy;
+                // An enemy's sleep skips the base callbacks; its own onSleep is cleared after each.
+                if (enemy != null)
+                    enemy.onSleep += despawned;
                 if (!mSpawned.Contains(item))
                 {
                     mSpawned.Add(item);
-                    item.onSleepCallbacks += () => Print("despawn " + item.name + " u=" + F(item.u));
+                    if (enemy == null)
+                        item.onSleepCallbacks += despawned;
                 }
                 Print("spawn " + item.name + " u=" + F(item.u) + " v=" + F(item.v));
             };

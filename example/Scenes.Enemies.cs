@@ -24,6 +24,7 @@ namespace Example
             enemies.clankPrefab = Fx("Clank");
             enemies.stasisImpactPrefab = Fx("StasisImpact");
             level.AddComponent<CombatLog>();
+            Object.Instantiate(prefabs["InkSplashes"]);
         }
 
         ParametricTransform Fx(string name)

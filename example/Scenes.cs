@@ -60,9 +60,9 @@ namespace Example
             MenuManagers(go);
             var jukebox = go.AddComponent<Jukebox>();
             jukebox.music = Prefabs.Clips("ingame", "boss", "SpaceTheme");
-            jukebox.sfx = Prefabs.Clips("AchievementPop", "Angler", "BarrelRoll", "BatAttack1", "BatStasisBomb",
+            jukebox.sfx = Prefabs.Clips("AchievementPop", "Angler", "BarrelRoll", "BatAttack1", "BatStasisBomb", "BossGun", "BossLegExplosion", "BossLoseLeg", "BossPanic", "BossRocket", "BossSummon", "BossTaunt", "BossTransform",
                 "BeardedDragonPropeller", "BeardedDragonRoar", "Boost", "ButtonPress1", "ButtonPress2", "ButtonPress3",
-                "ButtonPress4", "ChameleonHiss2", "Clock2", "CollectZ", "Combo", "ComboMiss", "EnemyExplode1", "EnemyShot", "Freeze", "Hit",
+                "ButtonPress4", "ChameleonHiss2", "Clock2", "CollectZ", "Combo", "ComboMiss", "EnemyExplode1", "EnemyExplode2", "EnemyShot", "Freeze", "Hit",
                 "JackFlight", "JackOuch0", "JackOuch1", "JackOuch2", "JackOuch3", "JackOuch4", "JackWeaponChange", "JackWeee", "JackWhaahoo2", "JackYeah", "Jelly", "Laser", "Magnet",
                 "RampHigh", "RampLow", "RampMega", "Ring0", "Ring1", "Ring2", "Ring3", "Ring4", "Ring5", "Ring6",
                 "ScorpionAttack", "ScorpionIntro", "ScorpionReform", "ScorpionReformFail", "ScorpionRoar", "ScorpionWalk",

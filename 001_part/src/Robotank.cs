@@ -207,7 +207,7 @@ public class Robotank : Enemy {
 		AttackPattern pattern = GetAttackPattern("foreshadow");
 		Quaternion rot = new Quaternion();
 
-		// The pattern runs in reverse; MoveAttackPattern returning a negative value marks its end.
+		// MoveAttackPattern returning a negative value marks the end of the pattern.
 		this.StartAttackPattern(pattern);
 
 		while (true) {

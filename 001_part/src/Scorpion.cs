@@ -118,6 +118,8 @@ public class Scorpion : Enemy
 		{
 			parts[i].Initialize(firstTime, this, OnWeakPointHit, OnWeakPointBreak, true);
 		}
+		// Initialize puts the points on the Enemy layer; they stay hidden until a retreat shows them.
+		EnableWeakPoints(false);
 
 		for (int i = 0; i < invincibleParts.Length; ++i)
 			invincibleParts[i].Initialize(firstTime, this);
@@ -161,6 +163,9 @@ public class Scorpion : Enemy
 		{
 			parts[i].Reset(round);
 		}
+
+		// Reset puts the points on the Enemy layer; they stay hidden until a retreat shows them.
+		EnableWeakPoints(false);
 
 		// Each reset moves the health bar down one band in GetDisplayHP. Round 1 ends at 1, round
 		// 2 at 2, and the final reset at 3.
