@@ -56,6 +56,7 @@ namespace Example
             GameFlowMgr.Checkpoint_gameTime = 0;
             GameFlowMgr.Checkpoint_zCount = GameFlowMgr.Checkpoint_extraScore = GameFlowMgr.Checkpoint_zComboCount = 0;
             Title.showEndingQueued = Title.finishedEndingQueued = false;
+            SquidMini.killedOnce = false;
             UnityEngine.Random.InitState(1);
             mFrames = 0;
             mSpawned.Clear();

@@ -38,7 +38,7 @@ namespace Example
             Mesh("body", mini.rotor.gameObject);
             mini.shootOffset = Obj("muzzle", mini.rotor.gameObject).transform;
             mini.shootOffset.localPosition = new Vector3(0f, 0.5f, -1.5f);
-            mini.weakPoints = new[] { SquidPoint("handL", mini.rotor, new Vector3(-1.2f, 0.3f, -1f), 3), SquidPoint("handR", mini.rotor, new Vector3(1.2f, 0.3f, -1f), 3) };
+            mini.weakPoints = new[] { SquidPoint("handL", mini.rotor, new Vector3(-1.2f, 0.3f, -1f), 0.8f, 2), SquidPoint("handR", mini.rotor, new Vector3(1.2f, 0.3f, -1f), 0.8f, 2) };
             var fx = go.AddComponent<SquidMiniFX>();
             var swim = Player("Base", go, "Intro", "Foreshadow", "Taunt", "Chorus", "Suit", "HitReaction");
             swim.gameObject.AddComponent<ParametricState>().stateName = "Idle";
@@ -70,17 +70,16 @@ namespace Example
             Mesh("suit", go);
             var fx = go.AddComponent<SquidGiantFX>();
             fx.spinner = Obj("spinner", go).transform;
-            // It rides the tube's axis: the weak points sit round it near the wall, a quarter turn
-            // apart, and its shots leave from them.
+            // It rides the tube's axis: its four weak points ring it near the wall, each covering a
+            // quarter of the way round (0 and 1 face each other); its shots leave from 0 and 1.
             giant.weakPoints = new WeakPoint[4];
-            giant.shootingPoints = new Transform[4];
             for (int i = 0; i < 4; i++)
             {
-                float a = i * Mathf.PI * 0.5f;
+                float a = (i < 2 ? 2 * i : 2 * i - 3) * Mathf.PI * 0.5f;
                 var at = new Vector3(3.8f * Mathf.Sin(a), -3.8f * Mathf.Cos(a), -1.5f);
-                giant.weakPoints[i] = SquidPoint("weakPoint" + i, fx.spinner, at, 2, 3, 4);
-                giant.shootingPoints[i] = giant.weakPoints[i].target;
+                giant.weakPoints[i] = SquidPoint("weakPoint" + i, fx.spinner, at, 3.2f, 1, 2, 3);
             }
+            giant.shootingPoints = new[] { giant.weakPoints[0].target, giant.weakPoints[1].target };
             giant.boxingTargets = new[] { Fist("fistL", go, -2.5f), Fist("fistR", go, 2.5f) };
             giant.boxingCollisions = System.Array.ConvertAll(giant.boxingTargets, t => t.GetComponent<CollisionBody>());
             giant.explosionPoint = Obj("explosionPoint", go).transform;
@@ -102,17 +101,17 @@ namespace Example
         }
 
         /// <summary>
-        /// A weak point at a place on its parent: its body (off until exposed) on a plain transform,
-        /// and the piece that breaks off; its hit points per round.
+        /// A weak point at a place on its parent: its body (width metres each side, off until
+        /// exposed) on a plain transform, and the piece that breaks off; its hit points per round.
         /// </summary>
-        static WeakPoint SquidPoint(string name, Transform parent, Vector3 at, params int[] hps)
+        static WeakPoint SquidPoint(string name, Transform parent, Vector3 at, float width, params int[] hps)
         {
             var target = Obj(name, parent.gameObject).transform;
             target.localPosition = at;
             return new WeakPoint
             {
                 target = target,
-                collision = Body(target.gameObject, CollisionLayer.Disabled, CollisionTag.None, new Vector3(0.8f, 1f, 1f)),
+                collision = Body(target.gameObject, CollisionLayer.Disabled, CollisionTag.None, new Vector3(width, 1f, 1f)),
                 renderer = Mesh("piece", target.gameObject),
                 HPs = hps
             };
@@ -138,8 +137,7 @@ namespace Example
         class SquidLog : MonoBehaviour
         {
             string mShown;
-            static ParametricTransform sB;
-            void Start() { SpawnMgr.Inst.onWillSpawn += i => { if (i.name.StartsWith("Blaster")) sB = i; }; }
+            Quaternion mSpin;
 
             void LateUpdate()
             {
@@ -151,7 +149,8 @@ namespace Example
                 string line = "anim " + (state != null ? state.stateName : "none");
                 if (giant != null)
                 {
-                    line += GetComponentInChildren<MeshRenderer>().enabled ? "" : ", hidden";
+                    var suit = GetComponentInChildren<MeshRenderer>();
+                    line += suit == null ? ", in pieces" : suit.enabled ? "" : ", hidden";
                     line += ", weak points " + players[3].CurrentState.stateName.Replace("WeakPoints", "").ToLower();
                     for (int i = 1; i <= 2; i++)
                     {
@@ -159,7 +158,9 @@ namespace Example
                         if (box != null && box.GetCurrentTime() < box.clip.length)
                             line += ", " + box.stateName;
                     }
-                    line += GetComponent<SquidGiantFX>().spinner.localRotation.w < 0.9999f ? ", spinning" : "";
+                    Quaternion spin = GetComponent<SquidGiantFX>().spinner.localRotation;
+                    line += !spin.Equals(mSpin) ? ", spinning" : "";
+                    mSpin = spin;
                 }
                 WeakPoint[] points = mini != null ? mini.weakPoints : giant.weakPoints;
                 for (int i = 0; i < points.Length; i++)
@@ -172,7 +173,6 @@ namespace Example
                 int splashes = System.Array.FindAll(InkSplashFX.Inst.splashes, s => s.enabled).Length;
                 line += splashes > 0 ? ", ink splashes " + splashes : "";
                 line += HudUI.Inst.IsWatching ? ", boss bar on" : "";
-                if (Time.frameCount % 15 == 0) { string d = "DBG jack u=" + global::Jack.Inst.u + " v=" + global::Jack.Inst.v + " r=" + global::Jack.Inst.ParametricTransform.r + " boss u=" + boss.u + " v=" + boss.v + " r=" + boss.r; foreach (var p in points) d += " | " + p.target.name + " off=" + p.collision.offset + " layer=" + p.collision.layer; if (sB != null && sB.IsAlive) d += " | bullet u=" + sB.u + " v=" + sB.v + " r=" + sB.r; Debug.Log(d); }
                 if (line != mShown)
                     Debug.Log("[" + Host.F(Time.realtimeSinceStartup) + "s] " + boss.GetType().Name + " " + line);
                 mShown = line;

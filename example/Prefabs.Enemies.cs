@@ -50,7 +50,7 @@ namespace Example
             bat.GunOffset = new Vector3(0f, 1f, 0f);
             Swoops(bat, "swoop");
             bat.attackPatterns = new[] { bat.attackPatterns[0], Pattern(bat, "exit", new Vector3(0f, 0f, 0f), new Vector3(0f, 0f, -15f), new Vector3(0f, 0f, -30f)) };
-            Group<BatGroup>("BatGroup", bat, -5f, 0f, 5f);
+            Group<BatGroup>("BatGroup", bat, -6f, -3f, 0f, 3f, 6f);
 
             var turret = Prefab("StationaryEnemy").AddComponent<StationaryEnemy>();
             turret.gameObject.AddComponent<EnemyIntroFX>();

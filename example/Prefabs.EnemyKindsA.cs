@@ -103,7 +103,7 @@ namespace Example
             LogKindA(barrel);
         }
 
-        void DragonParts(Enemy dragon, out Transform body, out Transform head)
+        static void DragonParts(Enemy dragon, out Transform body, out Transform head)
         {
             body = Mesh("body", dragon.gameObject).transform;
             head = Mesh("head", body.gameObject).transform;
@@ -128,7 +128,7 @@ namespace Example
         /// <summary>
         /// Prints a kind's life as it changes: its state (intro, coming in, idle, attack with the
         /// path), whether hits hurt it (open) or clank (shielded), its intro blink, hovering up, the
-        /// animation state and rotor heading, each shot with where it was fired from, and its going.
+        /// animation state and rotor heading, and each shot with where it was fired from.
         /// </summary>
         class KindALog : MonoBehaviour
         {
@@ -151,7 +151,7 @@ namespace Example
             {
                 if (!mEnemy.IsAlive)
                 {
-                    OnDisable();
+                    mShown = null;
                     return;
                 }
                 string line;
@@ -177,20 +177,13 @@ namespace Example
                     line += ", anim " + player.CurrentState.stateName;
                 var direction = GetComponent<DirectionFX>();
                 if (direction != null)
-                    {
+                {
                     Vector3 facing = direction.rotor.localRotation * Vector3.forward;
                     line += ", rotor " + (Mathf.Round(Mathf.Atan2(facing.x, facing.z) * Mathf.Rad2Deg / 90f) * 90 + 0f);
                 }
                 if (line != mShown)
                     Log(line + " (u=" + Host.F(mEnemy.u) + " v=" + Host.F(mEnemy.v) + ")");
                 mShown = line;
-            }
-
-            void OnDisable()
-            {
-                if (mShown != null)
-                    Log("gone");
-                mShown = null;
             }
 
             void Log(string text)

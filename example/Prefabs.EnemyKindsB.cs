@@ -5,17 +5,16 @@ namespace Example
     /// <summary>
     /// Regular enemy kinds (share B): the chameleon snakes and their spinning ring, the galaxianoid
     /// snake, the lone laser enemy, the twins, the galaga formation with its bosses and escorts,
-    /// the drifting groups (CasoGroup, SimpleGroupAI) and the mini squid's activator; each with a
-    /// log of its phases beside the combat log.
+    /// the drifting groups (CasoGroup, SimpleGroupAI) and the mini squid's activator; each kind
+    /// here and of the enemy core with a log of its phases beside the combat log.
     /// </summary>
     public partial class Prefabs
     {
         partial void EnemyKindsB()
         {
             var z = this["ZCollectible"].GetComponent<ParametricTransform>();
-            
+
             var snake = Kind<ChameleonSnake>("ChameleonSnake", "EnemyShot", z);
-            snake.gameObject.AddComponent<KindsBLog>();
             Mesh("body", snake.gameObject);
             snake.gunOffset = Obj("gun", snake.gameObject).transform;
             snake.gunOffset.localPosition = new Vector3(0f, 0f, -1f);
@@ -31,7 +30,6 @@ namespace Example
             Drops(ring, z);
 
             var galSnake = Kind<GalaxianoidSnake>("GalaxianoidSnake", "EnemyShot", z);
-            galSnake.gameObject.AddComponent<KindsBLog>();
             galSnake.body = Mesh("body", galSnake.gameObject).transform;
             galSnake.gunOffset = Obj("gun", galSnake.gameObject).transform;
             galSnake.gunOffset.localPosition = new Vector3(0f, 0f, -1f);
@@ -44,14 +42,13 @@ namespace Example
             Drops(line, z);
 
             var single = Kind<SingleEnemy>("SingleEnemy", "EnemyLaser", z);
-            single.gameObject.AddComponent<KindsBLog>();
             single.body = Mesh("body", single.gameObject).transform;
             Swoops(single, "dive");
-            single.attackPatterns = new[] { single.attackPatterns[0], Pattern(single, "Intro", Vector3.zero, new Vector3(4f, 0f, 15f), new Vector3(0f, 0f, 30f), new Vector3(-4f, 0f, 40f), new Vector3(0f, 0f, 60f)) };
+            var intro = Pattern(single, "Intro", Vector3.zero, new Vector3(4f, 0f, 15f), new Vector3(0f, 0f, 30f), new Vector3(-4f, 0f, 40f), new Vector3(0f, 0f, 60f));
+            single.attackPatterns = new[] { single.attackPatterns[0], intro };
             Drops(Group<CasoGroup>("CasoGroup", single, -6f, -2f, 2f, 6f), z);
 
             var twin = Kind<TandemTwinAI>("TandemTwinAI", "EnemyShot", z);
-            twin.gameObject.AddComponent<KindsBLog>();
             twin.headjoint = Mesh("head", twin.gameObject).transform;
             twin.body = Mesh("body", twin.gameObject).transform;
             twin.leftGunOffset = new Vector3(-0.5f, 0f, -1f);
@@ -70,7 +67,12 @@ namespace Example
             galaga.children[2].offsetU = galaga.children[3].offsetU = -2.5f;
             Drops(galaga, z);
 
-            Prefab("SquidMiniActivator").AddComponent<SquidMiniActivator>().gameObject.AddComponent<KindsBLog>();
+            Prefab("SquidMiniActivator").AddComponent<SquidMiniActivator>();
+
+            foreach (string kind in new[] { "ChameleonSnake", "ChameleonSnakeGroup", "GalaxianoidSnake", "SimpleGroupAI", "SingleEnemy",
+                "CasoGroup", "TandemTwinAI", "Twin", "TandemTwins", "GalagaBoss", "GalagaGroup",
+                "Galaxianoid", "GalaxianoidGroup", "LaserGunner", "LaserGunnerGroup", "Bat", "BatGroup" })
+                this[kind].AddComponent<KindsBLog>();
         }
 
         /// <summary>
@@ -85,58 +87,48 @@ namespace Example
         }
 
         /// <summary>
-        /// The group's item, dropped when its last member goes, and its log.
+        /// The group's item, dropped when its last member goes.
         /// </summary>
         static T Drops<T>(T group, ParametricTransform item) where T : EnemyGroup
         {
             group.dropItemPrefab = item;
             group.dropItemChanceOnHit = 0f;
-            group.gameObject.AddComponent<KindsBLog>();
             return group;
         }
 
         /// <summary>
         /// Prints each change of an enemy's phase (custom intro, intro from behind Jack, in its row,
-        /// attack on a named path), its hops, its intro blink and its drift round the tube (at most
-        /// every half second); on the activator, SquidMini.killedOnce before and after it wakes.
+        /// attack on a named path), its hops, its intro effect starting and a group's drift round
+        /// the tube (at most every half second).
         /// </summary>
         class KindsBLog : MonoBehaviour
         {
             string mShown;
             float mV;
             float mShownTime;
-            bool mKilledOnce;
+            bool mIntro;
 
             void OnEnable()
             {
                 mShown = null;
-                mKilledOnce = SquidMini.killedOnce;
+                mIntro = false;
             }
 
             void LateUpdate()
             {
                 var enemy = GetComponent<Enemy>();
-                if (enemy == null)
-                {
-                    if (mShown == null)
-                        Log(name + " SquidMini.killedOnce " + mKilledOnce + " -> " + SquidMini.killedOnce);
-                    mShown = "shown";
-                    return;
-                }
                 if (!enemy.IsAlive)
                     return;
+                if (mIntro && !enemy.enemyIntro)
+                    Log(name + " intro effect");
+                mIntro = enemy.enemyIntro;
                 string phase = enemy.CurrentState == Enemy.State.CustomIntro ? "custom intro"
                     : enemy.CurrentState == Enemy.State.Intro ? "intro"
                     : enemy.CurrentState == Enemy.State.Attack ? "attack" + (enemy.currentAttackPattern != null ? " " + enemy.currentAttackPattern.name : "")
                     : "row";
                 if (!(enemy is EnemyGroup) && enemy.GetRDistFromFloor() > 0.75f)
                     phase += ", up";
-                foreach (var renderer in GetComponentsInChildren<Renderer>())
-                {
-                    if (!renderer.enabled)
-                        phase = phase.Replace(", blinks", "") + ", blinks";
-                }
-                bool drifted = Mathf.Abs(MathUtil.DiffWrappedPlusMinusHalf(enemy.v, mV)) > 0.1f && Time.time > mShownTime + 0.5f;
+                bool drifted = enemy is EnemyGroup && Mathf.Abs(MathUtil.DiffWrappedPlusMinusHalf(enemy.v, mV)) > 0.1f && Time.time > mShownTime + 0.5f;
                 if (phase != mShown || drifted)
                 {
                     Log(name + " " + phase + " v=" + Host.F(MathUtil.Wrap01(enemy.v)) + " du=" + Host.F(enemy.GetUDistFromJack()));

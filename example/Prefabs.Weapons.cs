@@ -40,7 +40,11 @@ namespace Example
             ghost.ghost = true;
             var bomb = BombPrefab("Bomb", CollisionLayer.EraserPlayerBullet, CollisionTag.Bomb);
             bomb.bombGhostPrefab = ghost;
-            bomb.childBulletPrefab = blaster;
+            // A prefab of its own: the bomb marks its child shots bullet-relative for good.
+            var bombShot = Shot<MovingBullet>("BombShot", CollisionLayer.PlayerBullet);
+            bombShot.velocity = blaster.velocity;
+            bombShot.lifetime = blaster.lifetime;
+            bomb.childBulletPrefab = bombShot;
             bomb.numChildBullets = 3;
             var stasis = BombPrefab("StasisBomb", CollisionLayer.EraserPlayerBullet, CollisionTag.Stasis);
             stasis.bombGhostPrefab = ghost;

@@ -10,7 +10,7 @@ using Xunit;
 /// </summary>
 public class EnemyTests
 {
-    static List<T> Watch<T>() where T : ParametricTransform
+    internal static List<T> Watch<T>() where T : ParametricTransform
     {
         var seen = new List<T>();
         SpawnMgr.Inst.onWillSpawn += item =>
@@ -24,7 +24,7 @@ public class EnemyTests
     /// <summary>
     /// The spawn lines starting with text printed since the given length of the log.
     /// </summary>
-    static int Spawns(Play play, string text, int from = 0)
+    internal static int Spawns(Play play, string text, int from = 0)
     {
         return play.log.ToString().Substring(from).Split("] spawn " + text).Length - 1;
     }

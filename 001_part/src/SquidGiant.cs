@@ -139,6 +139,8 @@ public class SquidGiant : Enemy {
 		{
 			weakPoints[i].Initialize(firstTime, this, OnWeakPointHit, OnWeakPointBreak, true);
 		}
+		// Initialize leaves the points hittable; they stay off until a round exposes them.
+		EnableWeakPoints(false);
 
 		EnableRendering(false);
 		// This is added on every wake and removed in OnSleep, so wakes and sleeps must stay paired
@@ -404,7 +406,7 @@ public class SquidGiant : Enemy {
 			uDist = GetUDistFromJack();
 			// Timers only advance while the boss sits within the band from minDistFromJack to
 			// minDistFromJack + 4 ahead of the player. Outside that band the outer loop keeps
-			// moving it back into place.
+			// moving it back into place, a frame at a time.
 			while(uDist >= minDistFromJack-0.01f && uDist <= minDistFromJack+4f && (timer < pauseTime || pauseTime < 0))
 			{
 				float diff = UpdateMgr.Inst.deltaTime;
@@ -434,6 +436,7 @@ public class SquidGiant : Enemy {
 				uDist = GetUDistFromJack();
 				yield return null;
 			}
+			yield return null;
 		}
 	}
 

@@ -109,6 +109,8 @@ public class SquidMini : Enemy {
 		for(int i = 0; i < weakPoints.Length; ++i) {
 			weakPoints[i].Initialize(firstTime, this, OnWeakPointHit, OnWeakPointBreak, true);
 		}
+		// Initialize leaves the hands hittable; they stay off until the first attack round.
+		EnableWeakPoints(false);
 		die = false;
 		Jukebox.Inst.PlayMusic("boss", 0.2f);
 	}

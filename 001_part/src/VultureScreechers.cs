@@ -103,12 +103,12 @@ public class VultureScreechers : Enemy
         
         mDirectionFX.Initialize(firstTime);
         
-        mGunOffset = GetParametricOffsetFromTransform(gunOffset, true);
         mAngleSpeed = Random.Range(-0.4f, 0.4f);
         mAttackTimer = 0;
         v = -mAngleSpeed * 0.5f + mJack.ParametricTransform.v;
         SnapToGround();
         ApplyToTransform();			
+        mGunOffset = GetParametricOffsetFromTransform(gunOffset, true);
         mVulnerable = false;
         mDirectionFX.rotate = true;
 		// Wakes posed in the dash clip; SetTo plus Refresh applies it immediately rather than
