@@ -5,7 +5,7 @@ namespace Example
     /// <summary>
     /// The squid bosses: the small squid (a rotor holding its body, two hands as weak points, an
     /// ink muzzle, its paths and its animation layers) and the giant it suits up as (four weak
-    /// points round a spinner that also shoot, two fists that hurt, its animation layers, its
+    /// points round a spinner that also shoot, two fists, its animation layers, its
     /// seeker, orb and ink slots and its break-apart parts); the ink with the screen splashes it
     /// leaves, and a log of each fight beside the combat log.
     /// </summary>
@@ -26,7 +26,6 @@ namespace Example
             var splashes = Prefab("InkSplashes").AddComponent<InkSplashFX>();
             splashes.splashPrefab = splat;
             splashes.splashes = new Renderer[] { Mesh("splash0", splashes.gameObject), Mesh("splash1", splashes.gameObject), Mesh("splash2", splashes.gameObject) };
-            Prefab("SquidMiniActivator").AddComponent<SquidMiniActivator>();
 
             var mini = Prefab("SquidMini").AddComponent<SquidMini>();
             var go = mini.gameObject;
@@ -65,8 +64,9 @@ namespace Example
             go.AddComponent<EnemyIntroFX>();
             go.AddComponent<PartsFX>().auto = true;
             go.AddComponent<SquidLog>();
-            // Off until the intro ends; then on the Enemy layer, where Jack's shots clank.
-            Body(go, CollisionLayer.Disabled, CollisionTag.None, new Vector3(3f, 3f, 2f));
+            // Off until the intro ends; then on the Enemy layer, out to the wall, where Jack's shots
+            // clank.
+            Body(go, CollisionLayer.Disabled, CollisionTag.None, new Vector3(3f, 4.2f, 1f));
             Mesh("suit", go);
             var fx = go.AddComponent<SquidGiantFX>();
             fx.spinner = Obj("spinner", go).transform;
@@ -118,7 +118,7 @@ namespace Example
         }
 
         /// <summary>
-        /// A fist x metres to the side near the wall, its body hurting Jack.
+        /// A fist x metres to the side near the wall, its body on the enemy bullets' layer.
         /// </summary>
         static Transform Fist(string name, GameObject parent, float x)
         {
