@@ -248,7 +248,7 @@ public class Robotank : Enemy {
 			UpdateMgr.Inst.StartSequence(this, DoFreeze(8.0f));
 		}
 
-		if (other.tag == CollisionTag.Bullet || other.tag == CollisionTag.Bomb || other.tag == CollisionTag.Bullet || other.tag == CollisionTag.Bullet) {
+		if (other.tag == CollisionTag.Bullet || other.tag == CollisionTag.Bomb) {
 			this.mHP -= Bullet.GetDamage(other);
 
 			this.mFX.TransformHit();
@@ -277,7 +277,7 @@ public class Robotank : Enemy {
 		// 0.4 seconds at the start of each pattern.
 		if (this.mLeftHit > 0.0f) return;
 
-		if (other.tag == CollisionTag.Bullet || other.tag == CollisionTag.Bomb || other.tag == CollisionTag.Bullet) {
+		if (other.tag == CollisionTag.Bullet || other.tag == CollisionTag.Bomb) {
 			// A hidden ball still collides when the layer is Enemy, so the shot clanks with no
 			// damage.
 			if (this.mLeftHidden) {
@@ -320,7 +320,7 @@ public class Robotank : Enemy {
 
 		if (this.mRightHit > 0.0f) return;
 
-		if (other.tag == CollisionTag.Bullet || other.tag == CollisionTag.Bomb || other.tag == CollisionTag.Bullet) {
+		if (other.tag == CollisionTag.Bullet || other.tag == CollisionTag.Bomb) {
 			if (this.mRightHidden) {
 				ExplosionHelper.Show(EnemyMgr.Inst.clankPrefab, other.root.position, this.target.rotation, this.missedSound);
 			} else {

@@ -721,7 +721,7 @@ public class SquidGiant : Enemy {
 		IEnumerator intro = Intro();
 		while(intro.MoveNext()) yield return null;
 
-		// From here the main body sits on the weak-point layer and receives weak-point collisions.
+		// From here the main body sits on the Enemy layer and receives the weak-point hits.
 		mMainBody.layer = CollisionLayer.Enemy;
 		mFX.ShowWeakPoints(false);
 		EnableWeakPoints(false);

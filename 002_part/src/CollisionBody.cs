@@ -34,10 +34,7 @@ public class CollisionBody : MonoBehaviour
         registered = false;
         if (parametricTransform == null)
         {
-            for (Transform t = transform; t != null && parametricTransform == null; t = t.parent)
-            {
-                parametricTransform = t.GetComponent<ParametricTransform>();
-            }
+            parametricTransform = SceneHelper.SearchUpwardsFor<ParametricTransform>(transform);
         }
         if (root == null)
         {

@@ -12,7 +12,7 @@ public class GameEvent : ParametricTransform {
 	}
 
 	private void OnCollision(CollisionBody other, CollisionBody self) {
-		// A None type is ignored so empty events never reach the manager.
+		// A Nothing type is ignored so empty events never reach the manager.
 		if(other.tag == CollisionTag.Player && type != GameEventType.Nothing) {
 			GameEventMgr.Inst.TriggerEvent(this, type, data);
 		}

@@ -59,7 +59,7 @@ public class PauseEvent : ParametricTransform {
 						// satisfy all
 						SatisfyAndDropComboRequirement();
 					}
-					// Triggered even when the type is None.
+					// Triggered even when the type is Nothing.
 					GameEventMgr.Inst.TriggerEvent(this, gameEventType, gameEventData);
 				}
 

@@ -38,7 +38,6 @@ public class UpdateMgr : MonoBehaviour
     void Awake()
     {
         Inst = this;
-        mSequences = new List<CoroutineHandle>();
     }
 
     void Update()
@@ -203,7 +202,7 @@ public class UpdateMgr : MonoBehaviour
         }
         else if (mSlomoEaseIn || mSlomoTarget == 1f)
         {
-            mTimeScale = mSlomoTarget + (mTimeScale - mSlomoTarget) * Mathf.Pow(1f - mSlomoEase, dt);
+            mTimeScale = Ease.Towards(mTimeScale, mSlomoTarget, mSlomoEase, dt);
             if (Mathf.Abs(mTimeScale - mSlomoTarget) < 0.001f)
             {
                 mTimeScale = mSlomoTarget;
