@@ -1,3 +1,4 @@
+using static Play;
 using System;
 using System.IO;
 using System.Linq;
@@ -19,13 +20,6 @@ public class ExtrasTests
     const string Rolls = Prompts + "16 press Q\n16.1 release Q\n17.5 press E\n17.6 release E\n19 press Q\n19.1 release Q\n" +
         "20.5 press E\n20.6 release E\n22 press Q\n22.1 release Q\n23.5 press E\n23.6 release E\n25 press Q\n25.1 release Q\n" +
         "26.5 press E\n26.6 release E\n";
-
-    static int At(string log, string text, int from = 0)
-    {
-        int i = log.IndexOf(text, from);
-        Assert.True(i >= 0, "missing: " + text + "\n" + log);
-        return i;
-    }
 
     /// <summary>
     /// Runs body with progress saved to a fresh folder (the run before saves on its way out first).

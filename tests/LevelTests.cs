@@ -1,3 +1,4 @@
+using static Play;
 using UnityEngine;
 using Xunit;
 
@@ -7,13 +8,6 @@ using Xunit;
 /// </summary>
 public class LevelTests
 {
-    static int At(string log, string text)
-    {
-        int i = log.IndexOf(text);
-        Assert.True(i >= 0, "missing: " + text + "\n" + log);
-        return i;
-    }
-
     [Fact]
     public void LevelPlaysFromItsIntroToTheEndOfTheTrack()
     {

@@ -1,3 +1,4 @@
+using static Play;
 using System;
 using System.IO;
 using System.Linq;
@@ -28,13 +29,6 @@ public class MenuTests
                 ? parts[1] + " touch " + parts[0].Replace(',', ' ') + "\n" + end + " lift\n"
                 : parts[1] + " press " + parts[0] + "\n" + end + " release " + parts[0] + "\n";
         }));
-    }
-
-    static int At(string log, string text, int from = 0)
-    {
-        int i = log.IndexOf(text, from);
-        Assert.True(i >= 0, "missing: " + text + "\n" + log);
-        return i;
     }
 
     static int Count(string log, string text)

@@ -36,6 +36,16 @@ public class Play
         return SpawnMgr.Inst.SpawnObject(p, Jack.Inst.spline, new ParametricCoords(u, v, Jack.Inst.spline.GetRadiusAt(u)));
     }
 
+    /// <summary>
+    /// Where text first stands in the log after from; fails when it is missing.
+    /// </summary>
+    public static int At(string log, string text, int from = 0)
+    {
+        int i = log.IndexOf(text, from);
+        Assert.True(i >= 0, "missing: " + text + "\n" + log);
+        return i;
+    }
+
     public void NoExceptions()
     {
         Assert.True(EngineLoop.exceptionCount == 0, log.ToString());
