@@ -119,6 +119,7 @@ public class ExtrasTests
         int network = At(log, "OpenFeintAndroid.Init", At(log, "BoxSelected=Achievements"));
         Assert.True(At(log, "OpenURL: http://games.example/games/", At(log, "menu txt_dreamBoxTitle: More Games", network))
             < At(log, "BoxSelected=More Games"));
+        Assert.Equal(log.IndexOf("OpenURL"), log.LastIndexOf("OpenURL"));
         play.NoExceptions();
     }
 

@@ -663,8 +663,9 @@ public class WorldSelectUI : MonoBehaviour
 				}
 			}
 
-			// Confirm enters the box only while the focus is on it; other buttons click on release.
-			if (select_btn_boxMiddle.selected && ButtonMgr.Inst.confirmButton.IsJustPressed)
+			// With no keyboard focus shown, confirm enters the box; with focus, the focused button
+			// is clicked by the selection.
+			if (SelectionUI.Inst[SelectionUI.Index.Menu].state == SelectionUI.State.Inactive && ButtonMgr.Inst.confirmButton.IsJustPressed)
 			{
 				btn_boxMiddle.clicked = true;
 			}
