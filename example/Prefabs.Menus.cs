@@ -132,7 +132,8 @@ namespace Example
         }
 
         /// <summary>
-        /// Tracks 0 appear, 1 hover, 2 pulse, 3 press, 4 release, 5 vanish; one row of five levels.
+        /// Tracks 0 appear, 1 hover, 2 pulse, 3 press, 4 release, 5 vanish; one row of five levels
+        /// below the world select's boxes, its buttons between the world select's, clear of them.
         /// </summary>
         void LevelSelectAnim()
         {
@@ -142,18 +143,19 @@ namespace Example
                 var level = MenuLayer(anim, "level" + i);
                 foreach (string name in new[] { "levelPanel", "perfectNightSLeep", "greatNightSleep", "goodNightSleep", "currentLevel", "locked",
                     "star_completionFull", "star_completionEmpty", "star_zFull", "star_zEmpty", "star_timeFull", "star_timeEmpty" })
-                    MenuSprite(level, name, name == "levelPanel" ? SymPanel : SymIcon, 0.18f * i - 0.04f, 0.6f);
+                    MenuSprite(level, name, name == "levelPanel" ? SymPanel : SymIcon, 0.18f * i - 0.04f, 0.25f);
                 Child<TextField>("txt_levelNum", level.gameObject);
             }
             foreach (string name in new[] { "currentNum", "_", "totalNum", "txt_back", "txt_continue", "txt_dreamBoxTitle" })
                 MenuLayer(anim, name, -1, 0, 0, true);
-            MenuLayer(anim, "btn_back", SymSmall, 0.12f, 0.1f);
-            MenuLayer(anim, "btn_continue", SymSmall, 0.88f, 0.1f);
-            MenuLayer(anim, "btn_buy", SymSmall, 0.88f, 0.9f, true);
+            MenuLayer(anim, "btn_back", SymSmall, 0.35f, 0.1f);
+            MenuLayer(anim, "btn_continue", SymSmall, 0.65f, 0.1f);
+            MenuLayer(anim, "btn_buy", SymSmall, 0.5f, 0.1f, true);
         }
 
         /// <summary>
-        /// Dialog.prefab: tracks 0 appear, 1 press, 2 release.
+        /// Dialog.prefab: tracks 0 appear, 1 press, 2 release; its buttons above the world select's
+        /// boxes and between its corner buttons.
         /// </summary>
         void DialogAnim()
         {
@@ -161,7 +163,7 @@ namespace Example
             MenuLayer(anim, "txt_title", -1, 0, 0, true);
             MenuLayer(anim, "txt_message", -1, 0, 0, true);
             for (int i = 0; i < 3; i++)
-                MenuLayer(anim, "btn_" + i, SymButton, 0.25f + 0.25f * i, 0.3f, true);
+                MenuLayer(anim, "btn_" + i, SymButton, 0.29f + 0.21f * i, 0.805f, true);
             anim.gameObject.AddComponent<PopUpLog>();
             Dialog.prefab = anim;
         }

@@ -65,7 +65,7 @@ public class MenuTests
     public void TouchesLeadPastALockedBoxAndLevelIntoTheChosenLevel()
     {
         var play = new Play("Bootstrap").Seconds(14f, Script("0.5,0.3@2 0.75,0.6@3 0.5,0.85@4 0.5,0.55@7.5 0.05,0.55@8.5 " +
-            "0.5,0.55@9.5 0.32,0.6@11 0.14,0.6@12") + "6 touch 0.7 0.55\n6.05 move 0.55 0.55\n6.1 move 0.4 0.55\n6.15 lift");
+            "0.5,0.55@9.5 0.32,0.25@11 0.14,0.25@12") + "6 touch 0.7 0.55\n6.05 move 0.55 0.55\n6.1 move 0.4 0.55\n6.15 lift");
         string log = play.log.ToString();
         Assert.Equal(Difficulty.Hard, Options.Inst.difficulty);
         Assert.Equal(ControlScheme.TouchSlide, Options.Inst.controlScheme);
@@ -97,10 +97,10 @@ public class MenuTests
     public void ChoosingTheLevelBeingPlayedOffersResumeRestartAndCancel()
     {
         var play = new Play("Space1").Seconds(5f);
-        play.Seconds(6f, Script("0.05,0.95@0 0.5,0.55@1 0.14,0.6@2.5 0.75,0.3@3.5 0.14,0.6@4.5 0.25,0.3@5.5"));
+        play.Seconds(6f, Script("0.05,0.95@0 0.5,0.55@1 0.14,0.25@2.5 0.71,0.805@3.5 0.14,0.25@4.5 0.29,0.805@5.5"));
         Assert.Equal(GameFlowMgr.Status.GamePlay, GameFlowMgr.Inst.GetStatus());
         float u = Jack.Inst.u;
-        play.Seconds(5.5f, Script("0.05,0.95@0.8 0.5,0.55@1.8 0.14,0.6@3.3 0.5,0.3@4.3"));
+        play.Seconds(7f, Script("0.05,0.95@0.8 0.5,0.55@1.8 0.14,0.25@3.3 0.5,0.805@4.3"));
         string log = play.log.ToString();
         int cancel = At(log, "\"Level in progress\": Cancel");
         Assert.True(cancel < At(log, "\"Level in progress\": Resume") && cancel < At(log, "\"Level in progress\": Restart"));
@@ -146,6 +146,9 @@ public class MenuTests
             Assert.True(At(log, "lock: locked") < At(log, "lock hidden") && At(log, "lock hidden") < At(log, "BoxSelected=Wild West Dream"));
             Assert.Equal("West1", Application.loadedLevelName);
             play.NoExceptions();
+            // The box of the chosen level is where the world select opens next.
+            log = new Play("Bootstrap").Seconds(6f, Script(ToWorldSelect)).log.ToString();
+            Assert.True(At(log, "txt_dreamBoxTitle: Wild West Dream") > 0 && !log.Contains("Space Dream"));
         }
         finally
         {

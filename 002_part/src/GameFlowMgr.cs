@@ -172,7 +172,8 @@ public class GameFlowMgr : MonoBehaviour
     }
 
     /// <summary>
-    /// Sets the next level; with load it also leaves for it, behind a closing iris with fade.
+    /// Sets the next level; with load it also leaves for it, behind a closing iris with fade, once
+    /// the world select has finished its exit.
     /// Leaving for another level forgets the checkpoint.
     /// </summary>
     public void GoToLevel(string levelName, bool load, bool fade)
@@ -198,6 +199,11 @@ public class GameFlowMgr : MonoBehaviour
             {
                 yield return null;
             }
+        }
+        // The world select saves the box it shows at the end of its exit.
+        while (WorldSelectUI.Inst != null && WorldSelectUI.Inst.IsActive())
+        {
+            yield return null;
         }
         LevelLoader.Inst.LoadLevel(levelName);
     }
