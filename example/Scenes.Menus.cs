@@ -20,7 +20,7 @@ namespace Example
                 return;
             Managers();
             new GameObject("RuntimeStuff").AddComponent<RuntimeStuff>().prefabs = new[] { prefabs["Singletons"] };
-            new GameObject("Boot").AddComponent<Boot>();
+            new GameObject("Bootstrap").AddComponent<Bootstrap>();
             built = true;
         }
 
@@ -147,17 +147,6 @@ namespace Example
             static void Log(string line)
             {
                 Debug.Log("[" + Host.F(Time.realtimeSinceStartup) + "s] " + line);
-            }
-        }
-
-        /// <summary>
-        /// Bootstrap's loader: the title follows once the singletons are up.
-        /// </summary>
-        class Boot : MonoBehaviour
-        {
-            void Start()
-            {
-                LevelLoader.Inst.LoadLevel("Title");
             }
         }
 

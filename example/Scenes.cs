@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
@@ -5,7 +6,8 @@ namespace Example
 {
     /// <summary>
     /// Builds each scene by name, as Unity would load it: the kept-alive managers once, and per
-    /// level the gameplay objects with SceneMgr.trackerData read from levels/&lt;name&gt;.txt.
+    /// level the gameplay objects with SceneMgr.trackerData read from levels/&lt;name&gt;.txt and its
+    /// LevelSettings from that file's header lines.
     /// </summary>
     public partial class Scenes
     {
@@ -81,7 +83,13 @@ namespace Example
             level.AddComponent<BatchManager>();
             level.AddComponent<FlareMgr>();
             level.AddComponent<HudUI>();
-            level.AddComponent<LevelSettings>();
+            var settings = level.AddComponent<LevelSettings>();
+            Dictionary<string, string> header = LevelFile.Headers(LevelPath(name));
+            string value;
+            if (header.TryGetValue("jackIntroSoundId", out value))
+                settings.jackIntroSoundId = value;
+            if (header.TryGetValue("underwater", out value))
+                settings.underwater = LevelFile.Parse<bool>(value);
             level.AddComponent<EnemyMgr>();
             mHost.Watch(level.AddComponent<SpawnMgr>());
             var tube = new GameObject("Tube");

@@ -17,7 +17,8 @@ public class LevelTests
         Assert.InRange(Jack.Inst.u - u, 0.9f * Jack.Inst.speed, 1.1f * Jack.Inst.speed);
         play.Seconds(20f);
         string log = play.log.ToString();
-        Assert.True(At(log, "GameFlow: Intro") < At(log, "GameFlow: StartingDelay"));
+        // The level's intro voice, 1.8 s into Jack's intro.
+        Assert.True(At(log, "[1.93s] sfx JackWhaahoo2") < At(log, "GameFlow: StartingDelay"));
         Assert.True(At(log, "GameFlow: StartingDelay") < At(log, "GameFlow: GamePlay"));
         Assert.True(At(log, "GameFlow: GamePlay") < At(log, "GameFlow: EndGame completed"));
         Assert.True(At(log, "spawn ZCollectible") < At(log, "despawn ZCollectible"));
