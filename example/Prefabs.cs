@@ -26,7 +26,6 @@ namespace Example
                 Menus();
                 EnemyKindsA();
                 EnemyKindsB();
-                EnemyKindsC();
                 BossRobotank();
                 BossScorpion();
                 BossSquids();
@@ -43,7 +42,6 @@ namespace Example
         partial void Menus();
         partial void EnemyKindsA();
         partial void EnemyKindsB();
-        partial void EnemyKindsC();
         partial void BossRobotank();
         partial void BossScorpion();
         partial void BossSquids();

@@ -32,12 +32,6 @@ namespace UnityEngine
             get { return mPlaying; }
         }
 
-        public float time
-        {
-            get { return mTime; }
-            set { mTime = value; }
-        }
-
         public void Play()
         {
             mTime = 0f;

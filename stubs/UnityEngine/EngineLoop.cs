@@ -15,7 +15,6 @@ namespace UnityEngine
         // Exceptions thrown by game code inside messages and coroutines are printed and counted,
         // and the frame goes on, as in Unity.
         public static int exceptionCount;
-        public static Exception lastException;
 
         internal static readonly List<GameObject> sObjects = new List<GameObject>();
         private static readonly List<MonoBehaviour> sBehaviours = new List<MonoBehaviour>();
@@ -123,7 +122,6 @@ namespace UnityEngine
             sPendingDestroys.Clear();
             buildingAssets = false;
             exceptionCount = 0;
-            lastException = null;
             Time.Reset();
             Input.Reset();
             Screen.Reset();
@@ -334,7 +332,6 @@ namespace UnityEngine
         private static void Report(Exception e, MonoBehaviour mb, string where)
         {
             exceptionCount++;
-            lastException = e;
             string frame = "";
             if (e.StackTrace != null)
             {
@@ -419,12 +416,6 @@ namespace UnityEngine
                     inner.mWaiters.Add(co);
                     return;
                 }
-                WaitForSeconds wait = yielded as WaitForSeconds;
-                if (wait != null)
-                {
-                    co.mWait = wait;
-                    co.mWaitUntil = Time.sTime + wait.mSeconds;
-                }
                 return;
             }
         }
@@ -452,10 +443,6 @@ namespace UnityEngine
                     continue;
                 }
                 if (co.mWait == null)
-                {
-                    Advance(co);
-                }
-                else if (co.mWait is WaitForSeconds && Time.sTime + 1e-5 >= co.mWaitUntil)
                 {
                     Advance(co);
                 }

@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
         Return = 13,
         Escape = 27,
         Space = 32,
@@ -23,11 +22,7 @@ namespace UnityEngine
         E = 101,
         P = 112,
         Q = 113,
-        S = 115,
         V = 118,
-        W = 119,
-        X = 120,
-        Z = 122,
         UpArrow = 273,
         DownArrow = 274,
         RightArrow = 275,
@@ -49,7 +44,6 @@ namespace UnityEngine
     {
         internal int mFingerId;
         internal Vector2 mPosition;
-        internal Vector2 mDeltaPosition;
         internal TouchPhase mPhase;
         internal bool mEndPending;
 
@@ -61,11 +55,6 @@ namespace UnityEngine
         public Vector2 position
         {
             get { return mPosition; }
-        }
-
-        public Vector2 deltaPosition
-        {
-            get { return mDeltaPosition; }
         }
 
         public TouchPhase phase
@@ -83,7 +72,6 @@ namespace UnityEngine
 
     public enum ScreenOrientation
     {
-        Unknown = 0,
         LandscapeLeft = 3,
         LandscapeRight = 4
     }
@@ -93,7 +81,6 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> sHeld = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> sDown = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> sUp = new HashSet<KeyCode>();
         private static readonly List<Touch> sTouches = new List<Touch>();
 
         public static Vector3 acceleration { get; set; }
@@ -109,31 +96,21 @@ namespace UnityEngine
             return sDown.Contains(key);
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return sUp.Contains(key);
-        }
-
         public static void SetKey(KeyCode key, bool down)
         {
             if (down && sHeld.Add(key))
             {
                 sDown.Add(key);
             }
-            else if (!down && sHeld.Remove(key))
+            else if (!down)
             {
-                sUp.Add(key);
+                sHeld.Remove(key);
             }
         }
 
         public static int touchCount
         {
             get { return sTouches.Count; }
-        }
-
-        public static Touch GetTouch(int index)
-        {
-            return sTouches[index];
         }
 
         public static Touch[] touches
@@ -160,7 +137,6 @@ namespace UnityEngine
                 return;
             }
             Touch t = sTouches[i];
-            t.mDeltaPosition += position - t.mPosition;
             t.mPosition = position;
             if (t.mPhase != TouchPhase.Began)
             {
@@ -203,14 +179,12 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             sDown.Clear();
-            sUp.Clear();
             sTouches.RemoveAll(t => t.mPhase == TouchPhase.Ended || t.mPhase == TouchPhase.Canceled);
             for (int i = 0; i < sTouches.Count; i++)
             {
                 Touch t = sTouches[i];
                 t.mPhase = t.mEndPending ? TouchPhase.Ended : TouchPhase.Stationary;
                 t.mEndPending = false;
-                t.mDeltaPosition = Vector2.zero;
                 sTouches[i] = t;
             }
         }
@@ -219,7 +193,6 @@ namespace UnityEngine
         {
             sHeld.Clear();
             sDown.Clear();
-            sUp.Clear();
             sTouches.Clear();
             acceleration = Vector3.zero;
             deviceOrientation = DeviceOrientation.Unknown;

@@ -36,11 +36,6 @@ namespace UnityEngine
             mName = value;
         }
 
-        public int GetInstanceID()
-        {
-            return mId;
-        }
-
         internal static bool IsNull(Object o)
         {
             return (object)o == null || o.mDestroyed;
@@ -208,12 +203,9 @@ namespace UnityEngine
         {
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type t in new Type[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                if (req.m_Type0 != null && GetComponent(req.m_Type0) == null)
                 {
-                    if (t != null && GetComponent(t) == null)
-                    {
-                        AddComponent(t);
-                    }
+                    AddComponent(req.m_Type0);
                 }
             }
             Component c = AttachNew(componentType);
@@ -381,27 +373,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         internal bool mEnabled = true;
-
-        public bool enabled
-        {
-            get { return mEnabled; }
-            set
-            {
-                if (mEnabled == value)
-                {
-                    return;
-                }
-                mEnabled = value;
-                if (value)
-                {
-                    EngineLoop.Activate(this);
-                }
-                else
-                {
-                    EngineLoop.Deactivate(this, false);
-                }
-            }
-        }
     }
 
     public class MonoBehaviour : Behaviour
@@ -411,19 +382,6 @@ namespace UnityEngine
         internal Action mUpdate;
         internal Action mLateUpdate;
         internal readonly List<Coroutine> mCoroutines = new List<Coroutine>();
-
-        public Coroutine StartCoroutine(IEnumerator routine)
-        {
-            return EngineLoop.StartCoroutine(this, routine);
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.mOwner == this)
-            {
-                EngineLoop.StopCoroutine(routine);
-            }
-        }
 
         public void StopAllCoroutines()
         {
@@ -439,27 +397,12 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float mSeconds;
-
-        public WaitForSeconds(float seconds)
-        {
-            mSeconds = seconds;
-        }
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal MonoBehaviour mOwner;
         internal IEnumerator mRoutine;
         internal bool mDone;
         internal object mWait;
-        internal double mWaitUntil;
         internal int mLastFrame;
         internal readonly List<Coroutine> mWaiters = new List<Coroutine>();
     }

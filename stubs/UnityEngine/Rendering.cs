@@ -89,21 +89,9 @@ namespace UnityEngine
             mFloats[propertyName] = value;
         }
 
-        public float GetFloat(string propertyName)
-        {
-            float value;
-            return mFloats.TryGetValue(propertyName, out value) ? value : 0f;
-        }
-
         public void SetVector(string propertyName, Vector4 vector)
         {
             mVectors[propertyName] = vector;
-        }
-
-        public Vector4 GetVector(string propertyName)
-        {
-            Vector4 value;
-            return mVectors.TryGetValue(propertyName, out value) ? value : new Vector4(0, 0, 0, 0);
         }
     }
 
@@ -235,7 +223,7 @@ namespace UnityEngine
         }
     }
 
-    // Emit(n) adds n to emittedCount (Emit() adds one); nothing is simulated.
+    // Nothing is emitted or simulated.
     public class ParticleEmitter : Component
     {
         public bool emit = true;
@@ -243,17 +231,12 @@ namespace UnityEngine
         public float maxSize = 0.1f;
         public Vector3 localVelocity;
 
-        [System.NonSerialized]
-        public int emittedCount;
-
         public void Emit()
         {
-            emittedCount++;
         }
 
         public void Emit(int count)
         {
-            emittedCount += count;
         }
 
         public void ClearParticles()

@@ -47,12 +47,6 @@ namespace UnityEngine
             set { mLocalRotation = mParent == null ? value : Quaternion.Inverse(mParent.rotation) * value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         internal Vector3 lossyScale
         {
             get
@@ -69,16 +63,6 @@ namespace UnityEngine
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }
-        }
-
-        public Vector3 right
-        {
-            get { return rotation * Vector3.right; }
-        }
-
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
         }
 
         // Setting the parent keeps the world position, rotation and scale, as Unity's does.
@@ -118,11 +102,6 @@ namespace UnityEngine
             {
                 newParent.mChildren.Add(this);
             }
-        }
-
-        public int childCount
-        {
-            get { return mChildren.Count; }
         }
 
         public Transform GetChild(int index)
@@ -179,11 +158,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d)
         {
             return rotation * d;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 d)
-        {
-            return Quaternion.Inverse(rotation) * d;
         }
 
         public void Rotate(Vector3 eulerAngles)
