@@ -13,9 +13,9 @@ namespace Example
     /// level's entry in the level database, jackIntroSoundId and underwater its LevelSettings
     /// (Headers); every other line is one bar: "&lt;prefab&gt; key=value ...". Keys naming a Bar field
     /// (u, v, uRange, vRange, radius, uCount, vCount, minLoop, maxLoop, comboId, lowSpecOptions,
-    /// hidingChance) sets it unless the prefab has a [PerBar] field of that name (TubeEvent's radius); any other key is
-    /// a per-bar field of the prefab, its value converted to the field's type (a prefab name for
-    /// references, x,y,z for a Vector3, a level name for a TrackerData).
+    /// hidingChance) set it unless the prefab has a [PerBar] field of that name (TubeEvent's radius);
+    /// any other key is a per-bar field of the prefab, its value converted to the field's type (a
+    /// prefab name for references, x,y,z for a Vector3, a level name for a TrackerData).
     /// </summary>
     public static class LevelFile
     {
