@@ -13,8 +13,8 @@ public class BossRobotankTests
         var script = new StringBuilder();
         for (float t = 0.5f; t < 110f; t += 0.25f)
             script.Append(FormattableString.Invariant($"{t:0.00} press Space\n{t + 0.1f:0.00} release Space\n"));
-        for (int i = 0; 3f + i * 0.5f < 110f; i++)
-            script.Append(FormattableString.Invariant($"{3.12f + i * 0.5f:0.00} press {(i % 2 == 0 ? "E" : "Q")}\n{3.2f + i * 0.5f:0.00} release {(i % 2 == 0 ? "E" : "Q")}\n"));
+        for (int i = 0; 3f + i * 0.35f < 110f; i++)
+            script.Append(FormattableString.Invariant($"{3.2f + i * 0.35f:0.00} press {(i % 2 == 0 ? "E" : "Q")}\n{3.28f + i * 0.35f:0.00} release {(i % 2 == 0 ? "E" : "Q")}\n"));
         var play = new Play("BossRobotank").Seconds(113f, script.ToString());
         string log = play.log.ToString();
         int at = 0;

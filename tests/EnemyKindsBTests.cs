@@ -87,8 +87,8 @@ public class EnemyKindsBTests
         Assert.StartsWith("dragon", Assert.Single(paths.Where(p => p != null)));
         Assert.True(shotsAt.Count > 4 && shotsAt.Min() > 0.5f);
         Assert.DoesNotContain(snakes, s => s.IsAlive);
-        // None was shot down; the emptied ring counts as killed (no name: it has no paths) and drops.
-        Assert.Equal(new string[] { null }, killed);
+        // None was shot down; the emptied ring counts as killed, under its own name, and drops.
+        Assert.Equal(new[] { "ChameleonSnakeGroup" }, killed);
         Assert.Single(drops);
         play.NoExceptions();
     }

@@ -60,7 +60,7 @@ public class EnemyTests
         var play = new Play("Enemies").Seconds(1f);
         var galaxianoids = Watch<Galaxianoid>();
         var killed = new List<string>();
-        play.Seconds(9.5f);
+        play.Seconds(12.5f);
         GameEventMgr.Inst.ListenForEvent(GameEventType.KilledEnemy, (s, t, name) => killed.Add(name));
         var regular = galaxianoids.ToDictionary(g => g, g => g.GetComponentInChildren<MeshRenderer>().sharedMaterial);
         // The laser picked up last fires at once; the enemies have not opened yet.
@@ -80,7 +80,7 @@ public class EnemyTests
         play.Seconds(3f, "0 press Alpha4\n0.1 release Alpha4");
         Assert.DoesNotContain(galaxianoids, g => g.IsAlive);
         Assert.Equal(4, killed.Count(name => name == "Galaxianoid"));
-        Assert.Single(killed, (string)null);
+        Assert.Single(killed, "GalaxianoidGroup");
         Assert.Equal(50 * (laserHits + 4), HudUI.Inst.extraScore);
         Assert.Equal(4, Spawns(play, "ZCollectible"));
         Assert.Equal(1, Spawns(play, "RocketsDrop"));

@@ -158,19 +158,20 @@ public class MenuTests
     }
 
     [Fact]
-    public void ALevelIsReachedByCompletingTheOneBeforeAndABoxByMoreStarsThanItNeeds()
+    public void ALevelIsReachedByCompletingTheOneBeforeAndABoxByTheStarsItNeeds()
     {
         new Play("Space1").Seconds(1f);
         LevelStats stats = LevelStats.Inst;
         stats.RecordLevelEnd("Space1", Difficulty.Easy, false, 3, 5f, 30);
         Assert.False(stats.FindStatsForLevel("Space2").reached);
+        Assert.False(stats.FindStatsForLevel("West1").reached);
         stats.RecordLevelEnd("Space1", Difficulty.Hard, true, 2, 20f, 10);
+        // West1's box needs two stars.
         Assert.Equal(2, stats.GetCurrentTotalStars());
         Assert.True(stats.FindStatsForLevel("Space2").reached);
-        Assert.False(stats.FindStatsForLevel("West1").reached);
+        Assert.True(stats.FindStatsForLevel("West1").reached);
         stats.RecordLevelEnd("Space1", Difficulty.Easy, true, 3, 40f, 0);
         Assert.Equal(3, stats.GetCurrentTotalStars());
         Assert.Equal(30, stats.FindStatsForLevel("Space1").GetBestStats().highestScore);
-        Assert.True(stats.FindStatsForLevel("West1").reached);
     }
 }

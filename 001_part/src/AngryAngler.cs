@@ -126,9 +126,9 @@ public class AngryAngler : Enemy
         }
 
         jawopen.localRotation = mOriginalRotationLowerJaw;
-        // Snaps to the fully open 20-degree pose so the closing half starts from the same angle
-        // whatever frame time the opening half got.
-        jawopen.Rotate(Vector3.right, 20.0f); 
+        // Snaps to the fully open 20-degree pose, on the side it opened to, so the closing half
+        // starts from the same angle whatever frame time the opening half got.
+        jawopen.Rotate(Vector3.right, rotationPerSecond * spinTime); 
 
         time = 0.0f;
         while(time < spinTime && !cancelJaw)

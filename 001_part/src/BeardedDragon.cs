@@ -225,10 +225,6 @@ public class BeardedDragon : Enemy
             StartAttackPattern(pattern, false, true);
             float wait = 0.0f;
 
-            // The pattern is started a second time with the first flag set to true; both calls are
-            // made before moving along it.
-            StartAttackPattern(pattern, true, true);
-
             while(true)
             {
                 float pct = MoveAttackPattern(pattern, 1.0f);

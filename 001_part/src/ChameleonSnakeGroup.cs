@@ -93,6 +93,7 @@ public class ChameleonSnakeGroup : EnemyGroup
                 }
             }
             EndAttack();
+            EndCustomIntro();
         }
         else
         {

@@ -94,13 +94,10 @@ public class Galaxianoid : Enemy
 		
 		// wait up to 6 seconds to intro.
 		float time = 0;
-		// Time is added both before and after the yield, so this wait counts roughly double and
-		// ends after about 3 seconds of frame time.
 		while(time < 6f)
 		{
 			time += UpdateMgr.Inst.deltaTime;
 			yield return null;
-			time += UpdateMgr.Inst.deltaTime;
 		}
 		
 		if(headjoint != null)

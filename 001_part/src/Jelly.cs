@@ -224,13 +224,14 @@ public class Jelly : Enemy
 		if(diff > 5.0f)
 		{
 			AttackPattern pattern = GetAttackPattern("exit");		
-			// With no "exit" pattern the jelly is unspawned, but the loop below still calls
-			// MoveAttackPattern with a null pattern.
+			// With no "exit" pattern the jelly is unspawned at once.
 			if(pattern == null) 
 			{
 				SpawnMgr.Inst.Unspawn(this);
+				yield break;
 			}
 
+			StartAttackPattern(pattern, false, true);
 			while(true)
 			{			
 				float cur = MoveAttackPattern(pattern, 1f);

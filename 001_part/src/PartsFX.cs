@@ -24,6 +24,8 @@ public class PartsFX : MonoBehaviour
 
         private Transform mRoot;
         private Transform mSavedParent;
+        private Vector3 mSavedLocalPosition;
+        private Quaternion mSavedLocalRotation;
         private Vector3 mCurrentPosition;
         private Vector3 mCurrentRotation;
         private Vector3 mRotSpeed;
@@ -48,6 +50,8 @@ public class PartsFX : MonoBehaviour
             heading.Normalize();
             mRotSpeed = new Vector3(RandRot(), RandRot(), RandRot());
             mSavedParent = mRoot.parent;
+            mSavedLocalPosition = mRoot.localPosition;
+            mSavedLocalRotation = mRoot.localRotation;
         }
 
         public void Break()
@@ -71,6 +75,8 @@ public class PartsFX : MonoBehaviour
             renderer.enabled = true;
 
             mRoot.parent = mSavedParent;
+            mRoot.localPosition = mSavedLocalPosition;
+            mRoot.localRotation = mSavedLocalRotation;
         }
 
         public bool Update(Vector3 rootForward, float speed)

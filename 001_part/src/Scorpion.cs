@@ -470,8 +470,8 @@ public class Scorpion : Enemy
 		rightClawCollision.layer = CollisionLayer.EnemyBullet;
 
 		// The forward gap is sampled once, so the charge keeps the same offset from the player
-		// while matching V. The claws hurt the player only during this 0.9 s window.
-		float u = GetVDistFromJack();
+		// while keeping its own V. The claws hurt the player only during this 0.9 s window.
+		float u = GetUDistFromJack();
 
 		float t = 0f;
 		while (t < 0.9f)

@@ -367,9 +367,9 @@ public class SquidGiant : Enemy {
 
 		{
 			IEnumerator pause = StayInFrontOfJack(minDistFromJack, 1.0f);
+			Jukebox.Inst.PlaySFX("SquidBossIntro");
 			while(pause.MoveNext())
 			{
-				Jukebox.Inst.PlaySFX("SquidBossIntro");
 				yield return null;
 			}
 		}

@@ -74,12 +74,9 @@ public class TandemTwinAI : Enemy {
 	IEnumerator OpenUpLogic() {
 		{
 			float time = 0.0f;
-			// Time is added both before and after the yield, so the 6 s wait lasts about 3 s of
-			// real time.
 			while(time < 6.0f) {
 				time += UpdateMgr.Inst.deltaTime;
 				yield return null;
-				time += UpdateMgr.Inst.deltaTime;
 			}
 		}
 		headjoint.localRotation = mOriginalRotation;

@@ -163,15 +163,15 @@ public class Vulture : Enemy
 			time += UpdateMgr.Inst.deltaTime;
 		}
 		
-		// Before closing, both jaws are forced to exactly 45 degrees open so the closing pass
-		// starts from a fixed pose even if the opening pass was cut short.
+		// Before closing, both jaws are forced to exactly 45 degrees open, on the side they opened
+		// to, so the closing pass starts from a fixed pose even if the opening pass was cut short.
 		beakup.localRotation = mOriginalRotationUp;
 		
-		beakup.Rotate(Vector3.right, -45f);
+		beakup.Rotate(Vector3.right, -rotationPerSecond * spinTime);
 		
-		beakdown.localRotation = mOriginalRotationUp;
+		beakdown.localRotation = mOriginalRotationDown;
 		
-		beakdown.Rotate(Vector3.right, 45f);
+		beakdown.Rotate(Vector3.right, rotationPerSecond * spinTime);
 		
 		for (float time = 0; time < spinTime && !cancelBeak; ) 
 		{
@@ -183,7 +183,7 @@ public class Vulture : Enemy
 		
 		beakup.localRotation = mOriginalRotationUp;
 		
-		beakdown.localRotation = mOriginalRotationUp;
+		beakdown.localRotation = mOriginalRotationDown;
 		
 		beakActive = false;
 	}
@@ -262,8 +262,10 @@ public class Vulture : Enemy
 			if (exit == null)
 			{
 				SpawnMgr.Inst.Unspawn(this);
+				yield break;
 			}
 
+			StartAttackPattern(exit, false, true);
 			while(true)
 			{
 				float curExit = MoveAttackPattern(exit, 1);

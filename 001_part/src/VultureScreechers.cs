@@ -232,9 +232,9 @@ public class VultureScreechers : Enemy
         // any clip pose.
         mBeakAngle = Ease.Towards(mBeakAngle, mBeakTargetAngle, 0.99f);
 
-        beakup.localRotation = Quaternion.Euler(-mBeakAngle, 0, 0);
+        beakup.localRotation = mOriginalRotationUp * Quaternion.Euler(-mBeakAngle, 0, 0);
         
-        beakdown.localRotation = Quaternion.Euler(mBeakAngle, 0, 0);
+        beakdown.localRotation = mOriginalRotationDown * Quaternion.Euler(mBeakAngle, 0, 0);
 	}
 	
     protected IEnumerator AttackLogic(string attackPattern)

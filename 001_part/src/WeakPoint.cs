@@ -41,6 +41,8 @@ public class WeakPoint
     [NonSerialized]
     public Transform mPiece;
     private Transform mSavedParent;
+    private Vector3 mSavedLocalPosition;
+    private Quaternion mSavedLocalRotation;
     private State mState;
     private Vector3 mCurrentPosition;
     private Vector3 mCurrentRotation;
@@ -78,6 +80,8 @@ public class WeakPoint
 
             mPiece = renderer.transform;
             mSavedParent = mPiece.parent;
+            mSavedLocalPosition = mPiece.localPosition;
+            mSavedLocalRotation = mPiece.localRotation;
             mDoDamageFlash = enableDamageFlash;
 
             Material mat = renderer.sharedMaterial;
@@ -135,8 +139,11 @@ public class WeakPoint
         mState = State.Idle;
         renderer.enabled = true;
         collision.layer = CollisionLayer.Enemy;
-        // Reparenting undoes the detach done by Break so the piece follows the boss again.
+        // Reparenting undoes the detach done by Break so the piece follows the boss again, in its
+        // own place.
         mPiece.parent = mSavedParent;
+        mPiece.localPosition = mSavedLocalPosition;
+        mPiece.localRotation = mSavedLocalRotation;
     }
 
     private float RandRot()
@@ -232,8 +239,8 @@ public class WeakPoint
                     {
                         if (this.mOnBreak(this))
                         {
-                            // Keeps the body on the Enemy layer after it breaks.
-                            this.collision.layer = CollisionLayer.Enemy;
+                            // A broken piece leaves the hit layers, as EnableWeakPoints keeps it.
+                            this.collision.layer = CollisionLayer.Disabled;
                             if( mDoDamageFlash)
                             {
                                 UpdateMgr.Inst.StartSequence(this.mBoss, DamageFlash());
@@ -245,7 +252,7 @@ public class WeakPoint
                     }
                     else
                     {
-                        this.collision.layer = CollisionLayer.Enemy;
+                        this.collision.layer = CollisionLayer.Disabled;
                         if( mDoDamageFlash)
                         {
                             UpdateMgr.Inst.StartSequence(mBoss, DamageFlash());

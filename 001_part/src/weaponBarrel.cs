@@ -184,6 +184,7 @@ public class weaponBarrel : Enemy
                 yield break;
             }
 
+            StartAttackPattern(pattern, false, true);
             while (true)
             {
                 float cur = MoveAttackPattern(pattern);
@@ -196,6 +197,7 @@ public class weaponBarrel : Enemy
                 pattern.DBG_Draw(this);
                 yield return null;
             }
+            EndAttackPattern(pattern);
 
             SpawnMgr.Inst.Unspawn(this);
 

@@ -166,10 +166,10 @@ public class Enemy : ParametricTransform {
                 // from the pattern's own name, or from its spline object's name when that is
                 // empty.
                 mNameToAttackPattern.Add(name, attackPatterns[i]);
-
-                // get the name of this enemy, for event purpose
-                mName = GetType().Name;
             }
+
+            // get the name of this enemy, for event purpose
+            mName = GetType().Name;
             
             for(int i = 0; i < bullets.Length; ++i) {
                 if (bullets[i].name != null && bullets[i].name != string.Empty) {

@@ -104,10 +104,11 @@ public class EnemyGroup : Enemy {
 			ChildEnemy child = children[i];
 
 			if (child.instance != null) {
-				SpawnMgr.Inst.Unspawn(child.instance);
+				Enemy instance = child.instance;
+				// Cleared before Unspawn, so the child's onSleep handler (OnChildRemoved) finds no
+				// instance and neither counts it again nor reports a kill.
 				child.instance = null;
-				// Unspawn may raise the child's onSleep, whose OnChildRemoved also decrements; the
-				// instance is set to null only after the call, so that handler can still see it.
+				SpawnMgr.Inst.Unspawn(instance);
 				childCount--;
 			}
 		}

@@ -75,7 +75,7 @@ public class Laser : Bullet {
                     num /= 2;
                 }
                 
-                // With num equal to 1 this is 0, and the rescale below divides a zero range.
+                // With num equal to 1 this is 0, and the rescale below gives the middle of -1..1.
                 float floatNum = (float)num - 1;
                         
                 float max = 6f;

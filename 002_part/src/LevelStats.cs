@@ -114,7 +114,7 @@ public class LevelStats : MonoBehaviour
 	}
 
 	// A level is reached once the level before it is completed, but the first level of a box that
-	// needs stars (starsRequired >= 0) once the total stars pass that number.
+	// needs stars (starsRequired >= 0) once the total stars reach that number.
 	private void UpdateReached()
 	{
 		LevelData[] data = LevelDatabase.Inst.data;
@@ -133,7 +133,7 @@ public class LevelStats : MonoBehaviour
 				}
 			}
 			SingleLevelStats stats = FindStatsForLevel(data[i].levelName);
-			if (starsRequired >= 0 ? starsRequired < totalStars : FindStatsForLevel(data[i - 1].levelName).GetBestStats().completed)
+			if (starsRequired >= 0 ? starsRequired <= totalStars : FindStatsForLevel(data[i - 1].levelName).GetBestStats().completed)
 			{
 				stats.reached = true;
 			}

@@ -227,12 +227,11 @@ public class ParametricTransform : MonoBehaviour
     }
 
     /// <summary>
-    /// Reads the cached radius without refreshing it, so it uses the radius from the last cache
-    /// update.
+    /// Puts the object on the tube's wall at its current u.
     /// </summary>
     public void SnapToGround()
     {
-        r = mCurrentSplineRadius;
+        r = GetCurrentTubeRadius();
     }
 
     /// <summary>

@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Prop that drifts backwards at one metre per unscaled second, both in play and while paused.
+/// Prop that drifts backwards at metersPerSecond (one by default) per unscaled second, both in play
+/// and while paused.
 /// </summary>
 public class PauseDecoration : ParametricTransform {
     public float metersPerSecond = 1f;
@@ -27,7 +28,7 @@ public class PauseDecoration : ParametricTransform {
     }
 
     private void DoUpdate() {
-        float newU = u - 1f * UpdateMgr.Inst.unscaledDeltaTime;
+        float newU = u - metersPerSecond * UpdateMgr.Inst.unscaledDeltaTime;
         // Removed once 5 m behind the runner.
         if (newU < Jack.Inst.u - 5f) {
             SpawnMgr.Inst.Unspawn(this);

@@ -105,8 +105,7 @@ public class SceneMgr : MonoBehaviour {
         float absoluteStart = mStreams[Jack.Inst.spline].uPlacementOffset + logicalStreamU + startDistance;
         PlacementStream substream = CreateAndActivateNonLoopingSubstream(trackerData, absoluteStart, 1, spline);
         
-        autoLoopCount--;
-        if(autoLoopCount > 0) {
+        if(autoLoopCount > 1) {
             // Each repeat is spaced by the section length plus autoLoopOffset.
             UpdateMgr.Inst.StartSequence(null, DoMaintainSubstreamLoops(trackerData, absoluteStart, autoLoopOffset + trackerData.uScale, autoLoopCount, simultaneousLoopCount, substream), SequenceType.Normal, false);
         }
@@ -192,9 +191,10 @@ public class SceneMgr : MonoBehaviour {
 
         var tracks = trackerData.Tracks;
         float uScale = trackerData.uScale;
-        // 5000 is the fallback length when uScale is unset.
+        // 5000 is the fallback length when uScale is unset; it is kept in the data, so the end of
+        // the run, the progress and the loop spacing use it too.
         if(uScale == 0f) {
-            uScale = 5000f;
+            uScale = trackerData.uScale = 5000f;
         }
         var prefabConfigs = new Dictionary<ParametricTransform, Dictionary<FieldInfo, object>>();
         int tracksCount = tracks.Count;
@@ -220,8 +220,8 @@ public class SceneMgr : MonoBehaviour {
                     bool firstPass = fields == null;
                     Dictionary<FieldInfo, object> prevFields = null;
                     // Bars without custom fields inherit the field names last set for this prefab,
-                    // taking each value from this bar. Field-less first uses store null, so
-                    // nothing is inherited from them.
+                    // taking each value from this bar, and leave the cache as it was. Field-less
+                    // first uses store null, so nothing is inherited from them.
                     bool hasPrevFields = prefabConfigs.TryGetValue(args.prefab, out prevFields);
                     if(hasPrevFields && prevFields != null) {
                         if(fields == null) {
@@ -235,7 +235,7 @@ public class SceneMgr : MonoBehaviour {
                             }
                         }
                     }
-                    prefabConfigs[args.prefab] = firstPass ? null : fields; // cache for future inheritance
+                    prefabConfigs[args.prefab] = firstPass ? prevFields : fields; // cache for future inheritance
                 }
                 args.customFields = fields;
                 args.offsetFromFloor = bar.radius;

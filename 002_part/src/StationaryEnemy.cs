@@ -30,6 +30,7 @@ public class StationaryEnemy : ParametricTransform
 
     private CoroutineHandle mMainSequence;
     private int mHP;
+    private int mFreezeCount;
 
     private EnemyIntroFX mEnemyIntro;
 
@@ -55,9 +56,13 @@ public class StationaryEnemy : ParametricTransform
             turret3.localRotation = mOriginalRotationTurret3;
         }
 
-        mEnemyIntro.Initialize(firstTime);
+        if (mEnemyIntro != null)
+        {
+            mEnemyIntro.Initialize(firstTime);
+        }
 
         mVulnerable = true;
+        mFreezeCount = 0;
         mMainSequence = UpdateMgr.Inst.StartSequence(this, HeadbobLogic());
         mHP = HP;
     }
@@ -66,12 +71,17 @@ public class StationaryEnemy : ParametricTransform
     {
         base.OnSleep();
 
-        mEnemyIntro.Uninitialize();
+        if (mEnemyIntro != null)
+        {
+            mEnemyIntro.Uninitialize();
+        }
     }
 
     protected IEnumerator DoFreeze(float duration = 8f)
     {
-        // The head-bob and firing sequence is paused so a frozen enemy stops moving and shooting.
+        // The head-bob and firing sequence is paused so a frozen enemy stops moving and shooting,
+        // until the last of overlapping freezes ends.
+        mFreezeCount++;
         mMainSequence.Pause(true);
         Vector3 prevExtra = Vector3.zero;
 
@@ -96,7 +106,10 @@ public class StationaryEnemy : ParametricTransform
 
         // Remove jitter membrane
         mRoot.localPosition -= prevExtra;
-        mMainSequence.Pause(false);
+        if (--mFreezeCount == 0)
+        {
+            mMainSequence.Pause(false);
+        }
     }
 
     private IEnumerator HeadbobLogic()

@@ -800,6 +800,10 @@ public class Title : MonoBehaviour
                         fullyCompleted = false;
                     }
                 }
+                else
+                {
+                    fullyCompleted = false;
+                }
             }
         }
 

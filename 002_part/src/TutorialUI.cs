@@ -75,8 +75,6 @@ public class TutorialUI : MonoBehaviour
 	{
 		mBatch = this.GetComponentInChildren<SpriteBatch>();
 		mAnim = mBatch.GetAnim();
-		// Speed stays 0 until gameplay starts; DoSequence sets it to 1 then.
-		mAnim.speed = 0;
 
 		mTextForTutorials = Text.Inst.GetChildText("TextForTutorials");
 
@@ -89,6 +87,8 @@ public class TutorialUI : MonoBehaviour
 		UpdateMgr.Inst.StartSequence(null, DoSequence(), SequenceType.RealTime);
 
 		Show(true);
+		// Speed stays 0 until gameplay starts; DoSequence sets it to 1 then.
+		mAnim.speed = 0;
 
 		UpdateMgr.Inst.postCollisionUpdate += OnUpdate;
 	}

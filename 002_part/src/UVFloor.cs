@@ -17,6 +17,7 @@ public class UVFloor : ParametricTransform {
 	private float cur_stretchRepeatV;
 	private float cur_maskMetersPerTile;
 	private bool cur_maskCeilOffTile;
+	private TextureType cur_textureType;
 	private Mesh mMesh;
 	private Vector2[] mUvs;
 	private Vector3[] mVerts;
@@ -34,9 +35,9 @@ public class UVFloor : ParametricTransform {
 			mMesh = new Mesh();
 			mf.sharedMesh = mMesh;
 		}
-		// Any change to a resolution or tiling setting since the last wake forces a full rebuild,
-		// not just a vertex refresh.
-		if(cur_ures != ures || cur_vres != vres ||
+		// Any change to the texture type, a resolution or tiling setting since the last wake forces
+		// a full rebuild, not just a vertex refresh.
+		if(cur_textureType != textureType || cur_ures != ures || cur_vres != vres ||
 			cur_stretchRepeatU != stretchRepeatU || cur_stretchRepeatV != stretchRepeatV ||
 			cur_maskMetersPerTile != maskMetersPerTile || cur_maskCeilOffTile != maskCeilOffTile) {
 			firstTime = true;
@@ -86,9 +87,10 @@ public class UVFloor : ParametricTransform {
 			mMesh.uv = mUvs;
 			mMesh.triangles = tris;
 		} else {
-			// just update the positions
+			// just update the positions, and the mask's tiling that follows them
 			ComputeVerts();
 			mMesh.vertices = mVerts;
+			mMesh.uv = mUvs;
 		}
 		// Huge bounds keep the mesh from being culled, since its vertices follow the spline and
 		// are not tracked for culling.
@@ -101,6 +103,7 @@ public class UVFloor : ParametricTransform {
 		cur_stretchRepeatV = stretchRepeatV;
 		cur_maskMetersPerTile = maskMetersPerTile;
 		cur_maskCeilOffTile = maskCeilOffTile;
+		cur_textureType = textureType;
 
 		// A floor covering a wide v range turns flares off while awake; OnSleep turns them back on
 		// under the same test.

@@ -248,11 +248,11 @@ public class WeaponMgr : MonoBehaviour
             return false;
         }
 
-        WeaponEntry newEntry;
+        WeaponEntry newEntry = null;
         // A null or empty name leaves newEntry null and clears the slot; an unknown non-empty name
         // changes nothing.
-        if ((mNameToWeapon.TryGetValue(name, out newEntry)) ||
-            (name == null) || (name == string.Empty))
+        if ((name == null) || (name == string.Empty) ||
+            (mNameToWeapon.TryGetValue(name, out newEntry)))
         {
             if (mCurrent[(int)slot] != newEntry)
             {
@@ -806,7 +806,7 @@ public class WeaponMgr : MonoBehaviour
                     mCurrent[(int)Slot.Weapon3] = null;
                 }
 
-                mCurrent[(int)Slot.Primary] = mCurrent[(int)GetLastFullWeaponSlot()];
+                ChangeWeapon(Slot.Primary, mCurrent[(int)GetLastFullWeaponSlot()]);
             }
         }
 

@@ -315,9 +315,9 @@ public class WorldSelectUI : MonoBehaviour
 				}
 			}
 
-			// A star threshold unlocks a box only when the total is strictly greater than it. A
-			// negative threshold means the box unlocks once its first level has been reached.
-			boxes[i].unlockable = boxes[i].locked && (boxData[i].starsRequired >= 0 ? boxData[i].starsRequired < currentTotalStars : progressionHasReachedBox);
+			// A star threshold unlocks a box once the total reaches it. A negative threshold means
+			// the box unlocks once its first level has been reached.
+			boxes[i].unlockable = boxes[i].locked && (boxData[i].starsRequired >= 0 ? boxData[i].starsRequired <= currentTotalStars : progressionHasReachedBox);
 		}
 		// Boxes are sorted by box number, and the array index becomes the scroll position.
 		// CalculateBoxNum, however, indexes boxData in its own order, so both orders must agree.

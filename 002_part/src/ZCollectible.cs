@@ -110,6 +110,7 @@ public class ZCollectible : ParametricTransform
         {
             mCollected = true;
             SpawnMgr.Inst.Unspawn(this);
+            return;
         }
 
         if (autoMagnetize)
