@@ -49,6 +49,7 @@ public class BossSquidsTests
     public void TheSmallSquidInksThroughTwoRoundsUntilBothHandsBreakThenHandsOverToTheGiant()
     {
         var play = new Play("BossSquids").Seconds(4.5f);
+        var minis = EnemyTests.Watch<SquidMini>();
         int hits = Fight(play, 50f);
         InOrder(play, "SquidMini anim Intro", "SquidMini anim Taunt", "SquidMini anim Idle, handL exposed, handR exposed",
             "SquidMini anim HitReaction", "broken", "SquidMini anim Chorus", "SquidMini anim Taunt", "SquidMini anim Idle, hand",
@@ -58,6 +59,10 @@ public class BossSquidsTests
         Assert.DoesNotContain("exposed", play.log.ToString().Split("SquidMini anim Idle")[0]);
         InOrder(play, "spawn InkSplat", "ink splashes 1");
         Assert.True(hits > 0);
+        // The hands that flew off are back in their places once reset.
+        var prefab = play.host.scenes.prefabs["SquidMini"].GetComponent<SquidMini>();
+        for (int i = 0; i < prefab.weakPoints.Length; i++)
+            Assert.Equal(prefab.weakPoints[i].renderer.transform.localPosition, minis[0].weakPoints[i].mPiece.localPosition);
         play.NoExceptions();
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -172,6 +173,14 @@ public class CollectibleTests
         Assert.NotEqual(v, spinner.v, 3);
         Assert.InRange(shipmate.u - shipmateU, 9f, 15f);
         Assert.Equal(-1f, decoration.u - decorationU, 2);
+        // The floor taken again from the pool by a bar that only turns its texture to a mask is
+        // retiled.
+        Vector2[] stretched = floor.GetComponent<MeshFilter>().sharedMesh.uv;
+        SpawnMgr.Inst.Unspawn(floor);
+        var mask = new Dictionary<FieldInfo, object> { { typeof(UVFloor).GetField("textureType"), UVFloor.TextureType.Mask } };
+        var prefab = play.host.scenes.prefabs["UVFloor"].GetComponent<UVFloor>();
+        Assert.Same(floor, SpawnMgr.Inst.Spawn(prefab, Jack.Inst.spline, floor.coords, 10f, 0.2f, customFields: mask));
+        Assert.NotEqual(stretched, floor.GetComponent<MeshFilter>().sharedMesh.uv);
         play.NoExceptions();
     }
 

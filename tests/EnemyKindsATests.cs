@@ -113,12 +113,15 @@ public class EnemyKindsATests
         var play = new Play("EnemiesA");
         var seen = EnemyTests.Watch<Enemy>();
         var killed = Events(GameEventType.KilledEnemy);
-        var jelly = Reach<Jelly>(play, seen);
+        // Left alone, the first jelly's first attack comes after five seconds.
+        Until(play, () => seen.OfType<Jelly>().Any(), 30f);
+        var jelly = seen.OfType<Jelly>().First();
         var shots = Shots(play, jelly);
         float born = play.host.Time;
-        Until(play, () => !jelly.IsAlive, 25f);
-        // Its exit path starts at an attack after five seconds and takes over three.
-        Assert.True(play.host.Time - born > 8f);
+        bool onExit = false;
+        Until(play, () => { onExit |= jelly.currentAttackPattern != null && jelly.currentAttackPattern.name == "exit"; return !jelly.IsAlive; }, 25f);
+        // Its exit path starts, from where it is, at an attack after five seconds and takes over three.
+        Assert.True(onExit && play.host.Time - born > 8f);
         Assert.Empty(shots);
         Assert.DoesNotContain("Jelly", killed);
         var vulture = Reach<Vulture>(play, seen);
@@ -146,6 +149,9 @@ public class EnemyKindsATests
         Assert.All(volleys, v => Assert.Equal(3, v.Select(s => s.shot.v).Distinct().Count()));
         Assert.InRange(volleys[1].Key - volleys[0].Key, 0.8f, 1f);
         Assert.All(volleys, v => FromItsGun(v.OrderBy(s => s.shot.v).ElementAt(1).shot, v.First().at));
+        // Its attack path stays on the side where it began.
+        Until(play, () => dragon.currentAttackPattern != null, 10f);
+        Assert.False(dragon.currentAttackPattern.lockVToJack);
         int from = play.log.ToString().Length;
         Until(play, () => { Hit(play, dragon); return !dragon.IsAlive; }, 5f);
         Assert.True(UpdateMgr.Inst.deltaTime < 0.5f * UpdateMgr.Inst.unscaledCappedDeltaTime);

@@ -51,6 +51,14 @@ public class EnemyTests
         // The swoop comes 7 nearer than the row.
         Assert.InRange(closest, 2f, 6f);
         Assert.True(HudUI.Inst.QueryEnergy() < 1f);
+        // A group put away with its members still out takes them along; none counts as killed.
+        var killed = new List<string>();
+        GameEventMgr.Inst.ListenForEvent(GameEventType.KilledEnemy, (s, t, name) => killed.Add(name));
+        var members = groups.Single().children.Select(c => c.instance).Where(m => m != null).ToList();
+        Assert.True(members.Count > 1);
+        SpawnMgr.Inst.Unspawn(groups.Single());
+        Assert.Empty(killed);
+        Assert.DoesNotContain(members, m => m.IsAlive);
         play.NoExceptions();
     }
 

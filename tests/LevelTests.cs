@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.IO;
+using Example;
 using static Play;
 using UnityEngine;
 using Xunit;
@@ -22,6 +25,13 @@ public class LevelTests
         Assert.True(At(log, "GameFlow: StartingDelay") < At(log, "GameFlow: GamePlay"));
         Assert.True(At(log, "GameFlow: GamePlay") < At(log, "GameFlow: EndGame completed"));
         Assert.True(At(log, "spawn ZCollectible") < At(log, "despawn ZCollectible"));
+        play.NoExceptions();
+        // A track whose length is not set plays on, to the fallback length.
+        play = new Play("Level1");
+        SceneMgr.Inst.trackerData.uScale = 0f;
+        play.Seconds(10f);
+        Assert.Equal("Level1", Application.loadedLevelName);
+        Assert.Equal(GameFlowMgr.Status.GamePlay, GameFlowMgr.Inst.GetStatus());
         play.NoExceptions();
     }
 
@@ -63,5 +73,30 @@ public class LevelTests
         Assert.Equal(0, rolls);
         play.Seconds(2f, "0 press LeftArrow\n0.07 release LeftArrow\n0.13 press LeftArrow\n0.2 release LeftArrow");
         Assert.Equal(1, rolls);
+    }
+
+    [Fact]
+    public void BarsWithoutFieldsGiveTheFieldsSetBeforeForTheirPrefabThePrefabsValues()
+    {
+        var play = new Play("Level1");
+        string path = Path.GetTempFileName();
+        File.WriteAllText(path, "uScale 1000\nRing u=0.1 innerRadius=4\nRing u=0.105\nRing u=0.175\n");
+        SceneMgr.Inst.trackerData = LevelFile.Read(path, name => play.host.scenes.prefabs[name]);
+        File.Delete(path);
+        var rings = new List<Ring>();
+        var inner = new List<float>();
+        SpawnMgr.Inst.onWillSpawn += item => { if (item is Ring) rings.Add((Ring)item); };
+        // Each one's value as it wakes, a frame after it is placed.
+        for (int i = 0; i < 300; i++)
+        {
+            play.Seconds(1f / 30f);
+            if (inner.Count < rings.Count)
+                inner.Add(rings[inner.Count].innerRadius);
+        }
+        // The third is the first taken again from the pool.
+        Assert.Equal(3, rings.Count);
+        Assert.Same(rings[0], rings[2]);
+        Assert.Equal(new[] { 4f, 5f, 5f }, inner);
+        play.NoExceptions();
     }
 }

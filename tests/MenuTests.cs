@@ -138,11 +138,13 @@ public class MenuTests
         GamePrefs.folder = folder;
         try
         {
-            new Play("Space1").Seconds(14f);
+            // Steering round the tube the whole way misses the Z star: two stars, what the next box
+            // needs.
+            new Play("Space1").Seconds(14f, "0 press LeftArrow");
             var play = new Play("Bootstrap").Seconds(13f, Script(ToWorldSelect + "RightArrow@6 Return@9 Return@10.5"));
             string log = play.log.ToString();
             At(log, "FirstPlay=False");
-            At(log, "num_stars: 3");
+            At(log, "num_stars: 2");
             Assert.True(At(log, "lock: locked") < At(log, "lock hidden") && At(log, "lock hidden") < At(log, "BoxSelected=Wild West Dream"));
             Assert.Equal("West1", Application.loadedLevelName);
             play.NoExceptions();
