@@ -11,24 +11,26 @@ using Xunit;
 /// </summary>
 public class BossScorpionTests
 {
-    // Rolls (Q, E) through each ram's charge and the claw shots, a step aside (an arrow) off the
-    // line of each laser, and steering back onto the weak points while they are exposed: "key@press-release".
+    // Rolls (Q, E) through the claw shots (the ram's charge keeps its forward gap, so it stops short
+    // of Jack), a step aside (an arrow) off the line of each laser, and steering back onto the weak
+    // points while they are exposed. The first round takes two rams, so the boss is gone and the toy
+    // unlocked, but not yet popped, at 160 s: "key@press-release".
     const string Moves =
-        "Q@21.06-21.16 E@25.06-25.16 LeftArrow@26.60-26.90 RightArrow@27.20-27.43 " +
-        "LeftArrow@27.96-28.16 LeftArrow@36.43-36.80 E@40.16-40.26 E@43.50-43.60 Q@46.76-46.86 " +
-        "RightArrow@48.30-48.56 LeftArrow@48.90-49.13 RightArrow@49.53-49.66 E@49.66-49.76 " +
-        "LeftArrow@50.86-51.16 Q@51.16-51.26 RightArrow@53.66-54.03 E@57.43-57.53 E@60.73-60.83 " +
-        "Q@63.96-64.06 RightArrow@65.50-65.76 LeftArrow@66.10-66.33 E@66.86-66.96 Q@75.80-75.90 " +
-        "E@78.70-78.80 Q@85.00-85.10 RightArrow@86.53-87.73 LeftArrow@87.86-87.90 Q@87.90-88.00 " +
-        "RightArrow@89.10-89.40 E@89.40-89.50 RightArrow@90.90-91.26 E@94.70-94.80 E@97.96-98.06 " +
-        "Q@101.20-101.30 RightArrow@102.73-103.00 LeftArrow@103.33-103.56 RightArrow@104.03-104.10 " +
-        "E@104.10-104.20 LeftArrow@105.30-105.60 Q@105.60-105.70 LeftArrow@107.10-107.46 " +
-        "RightArrow@109.36-109.83 LeftArrow@109.90-110.60 RightArrow@110.63-110.86 E@110.86-110.96 " +
-        "RightArrow@112.06-112.20 E@112.20-112.30 LeftArrow@113.40-115.63 Q@115.63-115.73 " +
-        "E@117.90-118.00 Q@121.13-121.23 E@127.43-127.53 LeftArrow@128.96-130.06 " +
-        "RightArrow@130.23-130.33 E@130.33-130.46 LeftArrow@131.53-131.83 Q@131.83-131.96 " +
-        "LeftArrow@133.33-133.70 Q@137.13-137.26 Q@140.40-140.53 E@143.63-143.76 " +
-        "LeftArrow@145.16-145.23 ";
+        "Q@21.06-21.16 E@25.06-25.16 Q@32.00-32.10 E@33.50-33.60 LeftArrow@46.93-47.30 " +
+        "E@50.66-50.76 E@54.00-54.10 RightArrow@58.80-59.06 RightArrow@60.03-60.16 " +
+        "LeftArrow@61.36-61.66 Q@61.56-61.66 RightArrow@64.60-64.97 E@67.93-68.03 E@71.23-71.33 " +
+        "Q@74.46-74.56 E@77.36-77.46 Q@78.73-78.83 LeftArrow@80.03-80.53 E@81.27-81.37 " +
+        "LeftArrow@85.33-85.66 Q@86.30-86.40 LeftArrow@88.70-89.20 E@89.20-89.30 " +
+        "LeftArrow@94.43-94.76 Q@95.50-95.60 RightArrow@95.63-96.13 Q@96.67-96.77 Q@98.40-98.50 " +
+        "RightArrow@99.60-99.90 E@99.90-100.00 RightArrow@101.40-101.76 E@103.97-104.07 " +
+        "E@105.20-105.30 E@108.46-108.56 Q@111.70-111.80 RightArrow@113.23-113.50 " +
+        "LeftArrow@113.83-114.06 E@114.60-114.70 LeftArrow@115.90-116.25 Q@117.20-117.30 " +
+        "E@118.40-118.50 RightArrow@119.86-120.33 LeftArrow@120.40-121.10 RightArrow@121.13-121.36 " +
+        "E@121.36-121.46 RightArrow@122.56-122.70 E@122.70-122.80 LeftArrow@123.90-126.13 " +
+        "Q@126.13-126.23 E@128.40-128.50 Q@131.63-131.73 RightArrow@134.47-134.80 E@134.70-134.80 " +
+        "Q@136.57-136.67 E@137.93-138.03 LeftArrow@139.46-140.56 RightArrow@140.73-140.83 " +
+        "E@140.83-140.96 LeftArrow@142.03-142.33 Q@142.33-142.46 LeftArrow@143.43-143.80 " +
+        "RightArrow@144.20-144.70 Q@145.10-145.20 ";
 
     [Fact]
     public void TheScorpionFightsItsThreeRoundsThenFallsApartDroppingItsPrizeAndTheAchievement()
@@ -62,6 +64,12 @@ public class BossScorpionTests
                     state.onEnter += s => entered.Add(s.stateName);
             }
         };
+        var chargeGaps = new List<float>();
+        UpdateMgr.Inst.postCollisionUpdate += () =>
+        {
+            if (scorpions.Count == 2 && scorpions[1].leftClawCollision.layer == CollisionLayer.EnemyBullet)
+                chargeGaps.Add(scorpions[1].GetUDistFromJack());
+        };
         int hits = 0;
         GameEventMgr.Inst.ListenForEvent(GameEventType.GotDamaged, (s, t, name) => hits++);
         play.Seconds(160f, script.ToString());
@@ -76,7 +84,10 @@ public class BossScorpionTests
         Assert.Equal(stages.Length, next);
         // The weak points take hits only once a retreat has shown them.
         Assert.True(entered.IndexOf("retreat") < entered.FindIndex(n => n.StartsWith("hitReaction")));
-        // Every ram, laser and claw shot was dodged.
+        // Each ram's charge keeps the forward gap it began with, well ahead of Jack.
+        Assert.NotEmpty(chargeGaps);
+        Assert.All(chargeGaps, gap => Assert.True(gap > 10f, gap.ToString()));
+        // Every laser and claw shot was dodged.
         Assert.Equal(0, hits);
         Assert.Contains("Scorpion anim finalDeath, in pieces", play.log.ToString());
         Assert.Equal(1, drops);
