@@ -65,8 +65,8 @@ public class WeakPoint
         return mState != State.Idle;
     }
     /// <summary>
-    /// Callbacks, the saved parent and materials are captured only when firstTime is true; later
-    /// calls just reset HP to round 0 and reattach the piece.
+    /// Callbacks, the saved parent and place and materials are captured only when firstTime is
+    /// true; later calls just reset HP to round 0 and reattach the piece.
     /// </summary>
     public void Initialize(bool firstTime, Enemy boss, Reaction onHit, Reaction onBreak, bool enableDamageFlash)
     {
