@@ -120,7 +120,7 @@ public class EnemyKindsATests
         float born = play.host.Time;
         bool onExit = false;
         Until(play, () => { onExit |= jelly.currentAttackPattern != null && jelly.currentAttackPattern.name == "exit"; return !jelly.IsAlive; }, 25f);
-        // Its exit path starts, from where it is, at an attack after five seconds and takes over three.
+        // Its attack after five seconds follows its exit path, which takes over three.
         Assert.True(onExit && play.host.Time - born > 8f);
         Assert.Empty(shots);
         Assert.DoesNotContain("Jelly", killed);
