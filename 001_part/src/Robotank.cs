@@ -488,19 +488,15 @@ public class Robotank : Enemy {
 	/// collision controls the layer. (false, true) keeps the leg collidable so shots visibly clank.
 	/// </summary>
 	private void EnableCollisionLeftLegWeakPoints(bool enable, bool collision) {
-		bool enable_ = enable;
-		bool collision_ = collision;
-		this.mLeftHidden = !enable_;
-		this.mFX.ShowLeftBall(enable_);
-		this.leftWeekPoint.layer = collision_ ? CollisionLayer.Enemy : CollisionLayer.Disabled;
+		this.mLeftHidden = !enable;
+		this.mFX.ShowLeftBall(enable);
+		this.leftWeekPoint.layer = collision ? CollisionLayer.Enemy : CollisionLayer.Disabled;
 	}
 
 	private void EnableCollisionRightLegWeakPoints(bool enable, bool collision) {
-		bool enable_ = enable;
-		bool collision_ = collision;
-		this.mRightHidden = !enable_;
-		this.mFX.ShowRightBall(enable_);
-		this.rightWeekPoint.layer = collision_ ? CollisionLayer.Enemy : CollisionLayer.Disabled;
+		this.mRightHidden = !enable;
+		this.mFX.ShowRightBall(enable);
+		this.rightWeekPoint.layer = collision ? CollisionLayer.Enemy : CollisionLayer.Disabled;
 	}
 
 	private IEnumerator PlayAnimationInFrontOfJack(IEnumerator animPlayFunc, float waitTime, float introWait = 0.0f) {
@@ -1030,8 +1026,8 @@ public class Robotank : Enemy {
 		while (goBackProcess.MoveNext()) yield return null;
 
 		// Waits one more second of UpdateMgr time before removing the boss.
-		float time = UpdateMgr.Inst.time + 1.0f;
-		while (UpdateMgr.Inst.time < time) {
+		float endTime = UpdateMgr.Inst.time + 1.0f;
+		while (UpdateMgr.Inst.time < endTime) {
 			yield return null;
 		}
 
