@@ -391,27 +391,27 @@ public class Scorpion : Enemy
 
 	IEnumerator StayInFrontOfJack()
 	{
-		float vx = 0f;
-		float vy = 0f;
+		float lineUpTime = 0f;
+		float shootTimer = 0f;
 		// The angular gap to the player in V is turned into arc length along the tube, using the
 		// circumference 2πr. With a gap of 0.1 and a radius of 5, this gives 0.1 * 5 * 2π ≈ 3.14,
 		// which lands in the middle speed band below.
-		float vz = GetVDistFromJack() * GetCurrentTubeRadius() * 2f * Mathf.PI;
-		// vx builds up only while the arc gap stays within ±6, and resets to 0 outside it. So the
-		// loop ends only after 1 s spent continuously roughly lined up with the player. vy makes
-		// the boss fire a claw about once per second while it waits.
-		while (vx < 1f)
+		float arcGap = GetVDistFromJack() * GetCurrentTubeRadius() * 2f * Mathf.PI;
+		// lineUpTime builds up only while the arc gap stays within ±6, and resets to 0 outside it. So
+		// the loop ends only after 1 s spent continuously roughly lined up with the player. shootTimer
+		// makes the boss fire a claw about once per second while it waits.
+		while (lineUpTime < 1f)
 		{
-			if (-6f < vz && vz < 6f)
-				vx += UpdateMgr.Inst.deltaTime;
+			if (-6f < arcGap && arcGap < 6f)
+				lineUpTime += UpdateMgr.Inst.deltaTime;
 			else
-				vx = 0f;
+				lineUpTime = 0f;
 
-			vy += UpdateMgr.Inst.deltaTime;
-			if (vy > 1f)
+			shootTimer += UpdateMgr.Inst.deltaTime;
+			if (shootTimer > 1f)
 			{
-				vy = 0f;
-				ShootClaw(vz > 0f);
+				shootTimer = 0f;
+				ShootClaw(arcGap > 0f);
 			}
 
 			ParametricCoords jackCoords = mJack.ParametricTransform.coords;
@@ -420,16 +420,16 @@ public class Scorpion : Enemy
 
 			// The speed toward the player steps from 1 to 4 to 20 as the arc gap grows, so a large
 			// gap closes quickly and a small one settles without overshoot.
-			if (-1f < vz && vz < 1f)
+			if (-1f < arcGap && arcGap < 1f)
 				MoveToPositionWithConstV(ref jackCoords, 0.7f, 1f);
-			else if (-4f < vz && vz < 4f)
+			else if (-4f < arcGap && arcGap < 4f)
 				MoveToPositionWithConstV(ref jackCoords, 0.7f, 4f);
 			else
 				MoveToPositionWithConstV(ref jackCoords, 0.7f, 20f);
 
 			yield return null;
 
-			vz = GetVDistFromJack() * GetCurrentTubeRadius() * 2f * Mathf.PI;
+			arcGap = GetVDistFromJack() * GetCurrentTubeRadius() * 2f * Mathf.PI;
 		}
 	}
 
