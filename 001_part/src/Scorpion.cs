@@ -471,14 +471,14 @@ public class Scorpion : Enemy
 
 		// The forward gap is sampled once, so the charge keeps the same offset from the player
 		// while keeping its own V. The claws hurt the player only during this 0.9 s window.
-		float u = GetUDistFromJack();
+		float uGap = GetUDistFromJack();
 
 		float t = 0f;
 		while (t < 0.9f)
 		{
 			ParametricCoords jackCoords = mJack.ParametricTransform.coords;
 			jackCoords.v = coords.v;
-			jackCoords.u += u;
+			jackCoords.u += uGap;
 			jackCoords.r = coords.r;
 
 			MoveToPosition(ref jackCoords, 1f);
@@ -556,23 +556,23 @@ public class Scorpion : Enemy
 					yield return null;
 				}
 			}
-			AttackPattern pattern2 = GetAttackPattern("RetreatUnder");
+			AttackPattern retreatUnder = GetAttackPattern("RetreatUnder");
 			Quaternion rot = new Quaternion();
-			StartAttackPattern(pattern2, startFromCurrentPos: true);
+			StartAttackPattern(retreatUnder, startFromCurrentPos: true);
 			while (true)
 			{
 				PlayScorpionWalkSFX();
-				float cur = MoveAttackPattern(pattern2, 1f);
-				rot = Ease.Towards(rot, Quaternion.LookRotation(-pattern2.deriv, -Vector3.up), 0.99f);
+				float cur = MoveAttackPattern(retreatUnder, 1f);
+				rot = Ease.Towards(rot, Quaternion.LookRotation(-retreatUnder.deriv, -Vector3.up), 0.99f);
 				mFX.rotor.localRotation = rot;
 
 				if (cur < 0f)
 					break;
 
-				pattern2.DBG_Draw(this);
+				retreatUnder.DBG_Draw(this);
 				yield return null;
 			}
-			EndAttackPattern(pattern2);
+			EndAttackPattern(retreatUnder);
 
 			mFX.Play(ScorpionFX.Name.BreakInto);
 			yield return null;
