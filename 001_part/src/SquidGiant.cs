@@ -635,7 +635,7 @@ public class SquidGiant : Enemy {
 				time += UpdateMgr.Inst.deltaTime;
 			}
 			// Orbs are preloaded to their interval so the first orb fires on the first spin frame.
-			// Ink at 644 is preloaded the same way.
+			// Ink is preloaded the same way below.
 			attackTimer = orbInterval;
 			
 			UpdateMgr.Inst.StartSequence(this, mFX.DoSpin(3600), SequenceType.Normal);
@@ -760,8 +760,8 @@ public class SquidGiant : Enemy {
 
 
 		{
-			IEnumerator round1 = DoRound(1, 4, 2f, 5, 7, 1f, 2, 1);
-			while(round1.MoveNext()) yield return null;
+			IEnumerator round2 = DoRound(1, 4, 2f, 5, 7, 1f, 2, 1);
+			while(round2.MoveNext()) yield return null;
 		}
 
 		mFX.Play(SquidGiantFX.Name.Recover2);
@@ -783,8 +783,8 @@ public class SquidGiant : Enemy {
 		EnableWeakPoints(false);
 
 		{
-			IEnumerator round1 = DoRound(2, 6, 1f, 5, 8, 0.6f, 3, 1);
-			while(round1.MoveNext()) yield return null;
+			IEnumerator round3 = DoRound(2, 6, 1f, 5, 8, 0.6f, 3, 1);
+			while(round3.MoveNext()) yield return null;
 		}
 		HudUI.Inst.UnwatchEnemyEnergy(this);
 
