@@ -387,18 +387,18 @@ public class SquidGiant : Enemy {
 		float uDist = GetUDistFromJack();
 		// This picks a random lateral offset of ±16 world units, turned into a v fraction by
 		// dividing by the tube circumference.
-		float v = Random.Range(-16.0f, 16.0f) / (GetCurrentTubeRadius() * Mathf.PI * 2) + mJack.v;
+		float targetV = Random.Range(-16.0f, 16.0f) / (GetCurrentTubeRadius() * Mathf.PI * 2) + mJack.v;
 		while(timer < pauseTime || pauseTime < 0)
 		{
 			pos = mJack.ParametricTransform.coords;
 			pos.r = GetCurrentTubeRadius();
-			pos.v = v;
+			pos.v = targetV;
 			pos.u += minDistFromJack;
 			MoveToPosition(ref pos, speed);
 
 			if(shiver > 5)
 			{
-				v = Random.Range(-16.0f, 16.0f) / (GetCurrentTubeRadius() * Mathf.PI * 2) + mJack.v;
+				targetV = Random.Range(-16.0f, 16.0f) / (GetCurrentTubeRadius() * Mathf.PI * 2) + mJack.v;
 				shiver = 0;
 				Jukebox.Inst.PlaySFXLoop("SquidBossSuperTwister");
 			}
@@ -418,14 +418,14 @@ public class SquidGiant : Enemy {
 				{
 					// The v difference is turned into arc length. A punch fires only when the
 					// player is 8 to 15 units off to one side.
-					float angle = GetVDistFromJack() * GetCurrentTubeRadius() * Mathf.PI * 2;
+					float arcGap = GetVDistFromJack() * GetCurrentTubeRadius() * Mathf.PI * 2;
 
-					if(-15 < angle && angle < -8)
+					if(-15 < arcGap && arcGap < -8)
 					{
 						if(Box(false))
 							boxTimer = 0;
 					}
-					else if(8 < angle && angle < 15)
+					else if(8 < arcGap && arcGap < 15)
 					{
 						if(Box(true))
 							boxTimer = 0;
