@@ -182,8 +182,8 @@ public class SquidMini : Enemy {
 	/// </summary>
 	private void PostCollisionUpdate() {
 		for(int i = 0; i < weakPoints.Length; ++i) {
-			ParametricCoords ol = GetParametricOffsetFromTransform(weakPoints[i].target, true);
-			weakPoints[i].collision.offset = new Vector3(ol.v, ol.r, ol.u);
+			ParametricCoords relativePos = GetParametricOffsetFromTransform(weakPoints[i].target, true);
+			weakPoints[i].collision.offset = new Vector3(relativePos.v, relativePos.r, relativePos.u);
 		}
 		mShootOffset = GetParametricOffsetFromTransform(shootOffset, true);
 	}
