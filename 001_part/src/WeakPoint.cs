@@ -205,13 +205,13 @@ public class WeakPoint
 
         float speed = 3f;
         Vector3 forward = mBoss.target.forward;
-        Vector3 rs = mBoss.target.TransformDirection(mHeading);
+        Vector3 dir = mBoss.target.TransformDirection(mHeading);
         // Removing the component along the boss forward axis keeps the piece moving sideways only,
         // not along the tube.
-        rs -= Vector3.Dot(rs, forward) * forward;
+        dir -= Vector3.Dot(dir, forward) * forward;
         // make sure that the heading is perpendicular to pipe
 
-        mCurrentPosition += rs * (speed * UpdateMgr.Inst.deltaTime);
+        mCurrentPosition += dir * (speed * UpdateMgr.Inst.deltaTime);
         mCurrentRotation += mRotSpeed * UpdateMgr.Inst.deltaTime;
 
         mPiece.position = mCurrentPosition;
@@ -232,8 +232,8 @@ public class WeakPoint
             {
                 // Damage is subtracted before the callbacks run, but mHP is only updated if the
                 // relevant callback allows it.
-                int nmHP = this.mHP - Bullet.GetDamage(other);
-                if (nmHP <= 0)
+                int newHP = this.mHP - Bullet.GetDamage(other);
+                if (newHP <= 0)
                 {
                     if (this.mOnBreak != null)
                     {
@@ -245,7 +245,7 @@ public class WeakPoint
                             {
                                 UpdateMgr.Inst.StartSequence(this.mBoss, DamageFlash());
                             }
-                            this.mHP = nmHP;
+                            this.mHP = newHP;
                             this.Break();
                         }
 
@@ -257,7 +257,7 @@ public class WeakPoint
                         {
                             UpdateMgr.Inst.StartSequence(mBoss, DamageFlash());
                         }
-                        this.mHP = nmHP;
+                        this.mHP = newHP;
                         this.Break();
 
                     }
@@ -272,7 +272,7 @@ public class WeakPoint
                             {
                                 UpdateMgr.Inst.StartSequence(mBoss, DamageFlash());
                             }
-                            this.mHP = nmHP;
+                            this.mHP = newHP;
                         }
                     }
                     else
@@ -281,7 +281,7 @@ public class WeakPoint
                         {
                             UpdateMgr.Inst.StartSequence(mBoss, DamageFlash());
                         }
-                        this.mHP = nmHP;
+                        this.mHP = newHP;
                     }
                 }
             }
@@ -338,14 +338,14 @@ public class WeakPoint
                 yield return null;
             }
 
-            int majorHP = 2;
+            int fullHP = 2;
             if (mCurRound >= 0)
             {
-                majorHP = HPs[mCurRound];
+                fullHP = HPs[mCurRound];
             }
             // After each flash the tint settles at the share of HP lost, for example 30 of 40 left
             // gives 0.25.
-            transitionRatio = 1.0f - (float)mHP / (float)majorHP;
+            transitionRatio = 1.0f - (float)mHP / (float)fullHP;
             SetMaterialColor(transitionRatio);
         }
 
