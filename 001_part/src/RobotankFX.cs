@@ -27,9 +27,9 @@ public class RobotankFX : MonoBehaviour
     private ParametricState mBase;
     private ClipState mIntro;
     private ClipState mLeftGun;
-    private ClipState mLeftGun2;
+    private ClipState mTransformLeftGun;
     private ClipState mRightGun;
-    private ClipState mRightGun2;
+    private ClipState mTransformRightGun;
     private ClipState mLeftLegHit;
     private ClipState mRightLegHit;
 
@@ -63,10 +63,10 @@ public class RobotankFX : MonoBehaviour
             mBase = player[BASE].Find<ParametricState>("Base");
             mIntro = player[BASE].Find<ClipState>("Intro");
             mLeftGun = player[LEFT_ARM].Find<ClipState>("LeftGun");
-            mLeftGun2 = player[LEFT_ARM].Find<ClipState>("TransformLeftGun");
+            mTransformLeftGun = player[LEFT_ARM].Find<ClipState>("TransformLeftGun");
 
             mRightGun = player[RIGHT_ARM].Find<ClipState>("RightGun");
-            mRightGun2 = player[RIGHT_ARM].Find<ClipState>("TransformRightGun");
+            mTransformRightGun = player[RIGHT_ARM].Find<ClipState>("TransformRightGun");
 
             mLeftLegHit = player[BASE].Find<ClipState>("LeftLegHit");
             mRightLegHit = player[BASE].Find<ClipState>("RightLegHit");
@@ -151,7 +151,7 @@ public class RobotankFX : MonoBehaviour
         // Round 3 switches both arms to the transformed gun clips.
         if (stage == Robotank.Stage.Round3)
         {
-            player[LEFT_ARM].SetTo(mLeftGun2, true);
+            player[LEFT_ARM].SetTo(mTransformLeftGun, true);
         }
         else
         {
@@ -163,7 +163,7 @@ public class RobotankFX : MonoBehaviour
     {
         if (stage == Robotank.Stage.Round3)
         {
-            player[RIGHT_ARM].SetTo(mRightGun2, true);
+            player[RIGHT_ARM].SetTo(mTransformRightGun, true);
         }
         else
         {
