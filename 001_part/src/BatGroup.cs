@@ -40,7 +40,7 @@ public class BatGroup : EnemyGroup
         yield break;
     }
 
-    protected IEnumerator AttackLogic(string patternPattern) 
+    protected IEnumerator AttackLogic(string attackPattern) 
     {
         while(true)
         {

@@ -37,7 +37,7 @@ public class CasoGroup : EnemyGroup
         }
     }
 
-    protected IEnumerator AttackLogic(string patternPattern)
+    protected IEnumerator AttackLogic(string attackPattern)
     {
         ChildEnemy[] chosenChildren = GetRandomChildren(2);
         // A null result ends the attack at once, so the group never waits on an empty selection.

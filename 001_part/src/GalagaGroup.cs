@@ -25,7 +25,7 @@ public class GalagaGroup : EnemyGroup
         UpdateChildPositions();
     }
 
-    protected IEnumerator AttackLogic(string patternPattern)
+    protected IEnumerator AttackLogic(string attackPattern)
     {
         float time = 0;
         

@@ -49,7 +49,7 @@ public class GalaxianoidGroup : EnemyGroup
 		}
 	}
 	
-	protected IEnumerator AttackLogic(string patternPattern)
+	protected IEnumerator AttackLogic(string attackPattern)
 	{
 		// Sends three random children; a null result ends the attack without any child moving.
 		ChildEnemy [] chosenChildren = GetRandomChildren(3);

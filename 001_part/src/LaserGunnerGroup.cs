@@ -38,7 +38,7 @@ public class LaserGunnerGroup : EnemyGroup
 		}
 	}
 
-	protected IEnumerator AttackLogic(string patternPattern)
+	protected IEnumerator AttackLogic(string attackPattern)
 	{
 		// Only one child attacks at a time; null means none could be picked and the attack ends at
 		// once.

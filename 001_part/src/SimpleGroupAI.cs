@@ -55,7 +55,7 @@ public class SimpleGroupAI : EnemyGroup
     /// <summary>
     /// The string argument is ignored; a random pattern is always used.
     /// </summary>
-    protected IEnumerator AttackLogic( string patternPattern)
+    protected IEnumerator AttackLogic( string attackPattern)
     {
         AttackPattern pattern = GetRandomAttackPattern();
         if (pattern == null)
