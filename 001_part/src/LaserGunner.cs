@@ -197,29 +197,27 @@ public class LaserGunner : Enemy
 		}
 		StartAttackPattern(pattern, false, true);
 
-		float alpha = 0f;
-		float below = float.MaxValue;
-		bool isBelow;
+		float shootWaitTime = 0f;
+		float cur = float.MaxValue;
 		while(true)
 		{
 			if(!mIsFreezed)
 			{
-				below = MoveAttackPattern(pattern, 1f);
+				cur = MoveAttackPattern(pattern, 1f);
 
 				mAttackTimer += UpdateMgr.Inst.deltaTime;
-				// alpha starts at 0 so the first shot fires on the first unfrozen frame; after
+				// The wait starts at 0 so the first shot fires on the first unfrozen frame; after
 				// that, one shot every 0.5 s.
-				if(mAttackTimer > alpha)
+				if(mAttackTimer > shootWaitTime)
 				{
 					Shoot(0, ref mGunOffset, false);
 					Jukebox.Inst.PlaySFX("Laser");
 					mAttackTimer = 0f;
-					alpha = 0.5f;
+					shootWaitTime = 0.5f;
 				}
 
 				// A negative result from MoveAttackPattern ends the path and the attack.
-				isBelow = below < 0f;
-				if(isBelow)
+				if(cur < 0f)
 				{
 					EndAttackPattern(pattern);
 					EndAttack();
