@@ -93,7 +93,7 @@ public class BeardedDragonMini : Enemy
     IEnumerator HeadbobLogic()
     {
         // Starts true so the first peak after waking can fire without a trough having been seen.
-        bool playedAttack = true;
+        bool allow = true;
         Jukebox.Inst.PlaySFX("BeardedDragonPropeller", 1);
         while (true)
         {
@@ -103,11 +103,11 @@ public class BeardedDragonMini : Enemy
             // Fires once per cycle: the flag rearms only after the sine dips below zero, so frames
             // spent above 0.975 shoot just once.
             if (value < 0)
-                playedAttack = true;
-            else if (value > 0.975 && playedAttack)
+                allow = true;
+            else if (value > 0.975 && allow)
             {
                 Shoot(0, ref mGunOffset);
-                playedAttack = false;
+                allow = false;
             }
             yield return null;
         }
@@ -204,7 +204,7 @@ public class BeardedDragonMini : Enemy
         float shootWaitTime = 0;
         while (true)
         {
-            float time = MoveAttackPattern(pattern);
+            float cur = MoveAttackPattern(pattern);
             mAttackTimer += UpdateMgr.Inst.deltaTime;
             // A wait of zero makes the first frame of the attack shoot at once; later shots come
             // one to two seconds apart.
@@ -215,9 +215,9 @@ public class BeardedDragonMini : Enemy
                 mAttackTimer = 0;
                 shootWaitTime = Random.Range(1, 2f);
             }
-            // A negative time from MoveAttackPattern marks the end of the path; the shot check
+            // A negative progress from MoveAttackPattern marks the end of the path; the shot check
             // runs first, so the final frame can still fire.
-            if (time < 0)
+            if (cur < 0)
                 break;
             pattern.DBG_Draw(this);
             yield return null;
