@@ -159,17 +159,17 @@ public class ChameleonSnake : Enemy
         float shootWaitTime = 0;
         while (true)
         {
-            float time = MoveAttackPattern(pattern);
+            float cur = MoveAttackPattern(pattern);
             mAttackTimer += UpdateMgr.Inst.deltaTime;
-            // No shots in the first half second of the path; after that one every 0.2 to 0.25
+            // No shots in the first half of the path; after that one every 0.2 to 0.25
             // seconds.
-            if (time > 0.5f && mAttackTimer > shootWaitTime)
+            if (cur > 0.5f && mAttackTimer > shootWaitTime)
             {
                 Shoot(0, ref mGunOffset);
                 mAttackTimer = 0;
                 shootWaitTime = Random.Range(0.2f, 0.25f);
             }
-            if (time < 0)
+            if (cur < 0)
                 break;
             pattern.DBG_Draw(this);
             yield return null;
