@@ -114,7 +114,7 @@ public class Vulture : Enemy
 		float wingSpeed = Random.Range(9f, 11f);
 		while(true)
 		{
-			float osc = Mathf.Sin((float)UpdateMgr.Inst.time * wingSpeed + randomPhase);
+			float osc = Mathf.Sin(UpdateMgr.Inst.time * wingSpeed + randomPhase);
 			wingleft.localRotation = mOriginalRotationLeft;
 			// Wings swing between -10 and 50 degrees from rest as osc runs from 1 to -1, mirrored
 			// on the right.
@@ -192,9 +192,9 @@ public class Vulture : Enemy
 	{
 		while(true)
 		{
-			body.localPosition = new Vector3(0, Mathf.Sin((float)UpdateMgr.Inst.time * 7) * 0.15f, 0);
+			body.localPosition = new Vector3(0, Mathf.Sin(UpdateMgr.Inst.time * 7) * 0.15f, 0);
 			// Body squash is skipped on the LOW graphics setting; the bob in height always runs.
-			if (Options.Inst.graphicSetting != GraphicSetting.Low) body.localScale = new Vector3(1f, Mathf.Sin((float)UpdateMgr.Inst.time * 8f) * 0.125f + 1, 1f);
+			if (Options.Inst.graphicSetting != GraphicSetting.Low) body.localScale = new Vector3(1f, Mathf.Sin(UpdateMgr.Inst.time * 8f) * 0.125f + 1, 1f);
 			yield return null;
 		}
 	}
