@@ -204,18 +204,18 @@ public class VultureScreechers : Enemy
 	{
 		// Gun position is taken once, so the whole volley leaves from where the vulture stood when
 		// it began.
-		ParametricCoords temp = coords + mGunOffset;
+		ParametricCoords gunCoords = coords + mGunOffset;
 		for(int i = 0; i < numBulletsToSpawn; i++)
 		{
 			// Spreads bullets evenly from -0.5 to 0.5 sideways; with 5 bullets that is -0.5,
 			// -0.25, 0, 0.25, 0.5. The outer ones also gain forward speed in proportion to their
 			// offset.
 			float amount = MathUtil.Rescale(i, 0, numBulletsToSpawn - 1, -1, 1) * 0.5f;
-			BulletParam bp = ShootInWorld(bulletId, ref temp);
-			MovingBullet b = bp.GetBullet() as MovingBullet;
-			if (b != null)
+			BulletParam param = ShootInWorld(bulletId, ref gunCoords);
+			MovingBullet bullet = param.GetBullet() as MovingBullet;
+			if (bullet != null)
 			{
-				b.mCurVelocity = new Vector3(amount * speed, b.mCurVelocity.y, b.mCurVelocity.z + MathUtil.Abs(amount) * speed * 2);
+				bullet.mCurVelocity = new Vector3(amount * speed, bullet.mCurVelocity.y, bullet.mCurVelocity.z + MathUtil.Abs(amount) * speed * 2);
 			}
 			// Three frames pass between bullets, so a five bullet volley spans about fifteen
 			// frames.
