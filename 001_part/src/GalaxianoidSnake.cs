@@ -178,14 +178,14 @@ public class GalaxianoidSnake : Enemy
         {
             // Maps i evenly onto -1..1, so 3 bullets get sideways factors -1, 0 and 1. With one
             // bullet the range is 0..0, so that call is made with a zero-width range.
-            float intermediate = MathUtil.Rescale(i, 0.0f, numBulletsToSpawn - 1, -1.0f, 1.0f);
+            float spread = MathUtil.Rescale(i, 0.0f, numBulletsToSpawn - 1, -1.0f, 1.0f);
 
             BulletParam param = Shoot(bulletId, ref mGunOffset, true);
-            MovingBullet mv = param.GetBullet() as MovingBullet;
+            MovingBullet bullet = param.GetBullet() as MovingBullet;
 
-            if (mv != null)
+            if (bullet != null)
             {
-                mv.mCurVelocity = new Vector3(intermediate * speed, mv.mCurVelocity.y, mv.mCurVelocity.z);
+                bullet.mCurVelocity = new Vector3(spread * speed, bullet.mCurVelocity.y, bullet.mCurVelocity.z);
             }
         }
 	}
