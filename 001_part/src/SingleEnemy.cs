@@ -36,7 +36,7 @@ public class SingleEnemy : Enemy
             CollisionBody.SetupCallbacks(this, OnCollisionShared, null);
         }
         mAngleSpeed = Random.Range(-0.4f, 0.4f);
-        // Starting v is offset by half the negated drift rate from the parent's v.
+        // Starting v is offset by half the negated drift rate from the player's v.
         v = -mAngleSpeed * 0.5f + mJack.ParametricTransform.v ;
         SnapToGround();
         ApplyToTransform();
@@ -53,9 +53,9 @@ public class SingleEnemy : Enemy
 
         // Send them on their way.
         StartAttackPattern(attack, true, true);
-        // Time starts at zero so the first shot fires on the first timer check, then every half
+        // The wait starts at zero so the first shot fires on the first timer check, then every half
         // second.
-        float time = 0; ;
+        float shootWaitTime = 0;
 
         while (true)
         {
@@ -69,12 +69,12 @@ public class SingleEnemy : Enemy
 
             mAttackTimer += UpdateMgr.Inst.deltaTime;
             // The timer keeps counting from earlier sequences, since it is not reset here.
-            if (mAttackTimer > time)
+            if (mAttackTimer > shootWaitTime)
             {
                 Shoot(0, ref mGunOffset, false);
                 Jukebox.Inst.PlaySFX("Laser");
                 mAttackTimer = 0;
-                time = .5f;
+                shootWaitTime = .5f;
             }
         }
 
@@ -144,7 +144,7 @@ public class SingleEnemy : Enemy
 
         // Send them on their way.
         StartAttackPattern(attack, false, true);
-        float time = 0; ;
+        float shootWaitTime = 0;
 
         while (true)
         {
@@ -158,12 +158,12 @@ public class SingleEnemy : Enemy
 
             float cur = MoveAttackPattern(attack, 1f);
             mAttackTimer += UpdateMgr.Inst.deltaTime;
-            if (mAttackTimer > time)
+            if (mAttackTimer > shootWaitTime)
             {
                 Shoot(0, ref mGunOffset, false);
                 Jukebox.Inst.PlaySFX("Laser");
                 mAttackTimer = 0;
-                time = .5f;
+                shootWaitTime = .5f;
             }
 
 
