@@ -204,36 +204,36 @@ public class weaponBarrel : Enemy
             yield break;
         }
 
-        AttackPattern pattern2 = GetAttackPattern(attackPattern);
+        AttackPattern attack = GetAttackPattern(attackPattern);
 
         // An unknown pattern name falls back to a random pattern; if there is none the attack ends
         // at once.
-        if (pattern2 == null)
+        if (attack == null)
         {
-            pattern2 = GetRandomAttackPattern();
+            attack = GetRandomAttackPattern();
         }
-        if (pattern2 == null)
+        if (attack == null)
         {
             EndAttack();
             yield break;
         }
 
-        StartAttackPattern(pattern2);
+        StartAttackPattern(attack);
 
         while (true)
         {
-            float cur = MoveAttackPattern(pattern2);
+            float cur = MoveAttackPattern(attack);
 
             if (cur < 0)
             {
                 break;
             }
 
-            pattern2.DBG_Draw(this);
+            attack.DBG_Draw(this);
             yield return null;
         }
 
-        EndAttackPattern(pattern2);
+        EndAttackPattern(attack);
 
         EndAttack();
     }
