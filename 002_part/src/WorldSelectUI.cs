@@ -84,9 +84,7 @@ public class WorldSelectUI : MonoBehaviour
 
 	public CoroutineHandle Show (int boxNumOverride = -1, int boxNumDestOverride = -1)
 	{
-		ParametricTransform animDummy = null;
-
-		return UpdateMgr.Inst.StartSequence(animDummy, DoMenu(boxNumOverride, boxNumDestOverride), SequenceType.RealTime, true);
+		return UpdateMgr.Inst.StartSequence(null, DoMenu(boxNumOverride, boxNumDestOverride), SequenceType.RealTime, true);
 	}
 	
 	public void Hide(bool skipOutro = false)
@@ -1012,8 +1010,7 @@ public class WorldSelectUI : MonoBehaviour
 		// An index outside boxData returns 9999. This is above kDummyStart, so callers treat it as
 		// a non-playable box.
 		int boxIndex = (int)MathUtil.Round(scrollX);
-		int currBoxNum = (boxIndex >= 0 && boxIndex < LevelDatabase.Inst.boxData.Length) ? LevelDatabase.Inst.boxData[boxIndex].number : 9999;
-		return currBoxNum;
+		return (boxIndex >= 0 && boxIndex < LevelDatabase.Inst.boxData.Length) ? LevelDatabase.Inst.boxData[boxIndex].number : 9999;
 	}
 	
 	void UpdateScroll (ref float scrollX, ref float scrollXTarget, UIBoxInfo[] boxes, UIButtonInfo[] boxButtons, Anim anim, List<TouchRef> touches)
