@@ -38,7 +38,7 @@ public class WorldSelectUI : MonoBehaviour
 	bool mIsActive;
 	bool disableInertia;
 	bool disableScrolling;
-	bool disableScrolling2;
+	bool disableScrollingForUnlock;
 	float accumDisabledScrolling;
 	
 	UIBoxInfo[] boxesTemp;
@@ -222,7 +222,7 @@ public class WorldSelectUI : MonoBehaviour
 		mExternalRight = false;
 		disableInertia = false;
 		disableScrolling = false;
-		disableScrolling2 = false;
+		disableScrollingForUnlock = false;
 		accumDisabledScrolling = 0;
 		
 		if (!mExternalEnter)
@@ -450,19 +450,19 @@ public class WorldSelectUI : MonoBehaviour
 					float roll = prevTouched ? 1 : 0;
 					// The hit area is widened by 0.4/0.5 while the finger is still on the button,
 					// so small wobbles do not cancel the press.
-					bool t = pressedButton.layer.KeySprite.Clicked(touchPos2, 0.4f * roll, 0.5f * roll);
-					if (t && !prevTouched)
+					bool touched = pressedButton.layer.KeySprite.Clicked(touchPos2, 0.4f * roll, 0.5f * roll);
+					if (touched && !prevTouched)
 					{
 						pressOverlay = pressedButton.layer.OverlayPlay(kTrackPress, true);
 					}
-					if (!t && prevTouched)
+					if (!touched && prevTouched)
 					{
 						pressedButton.layer.RemoveOverlay(pressOverlay);
 						pressOverlay = null;
 						pressedButton.layer.OverlayRewindReverse(kTrackRelease);
 						Jukebox.Inst.PlaySFX("ButtonPress2");
 					}
-					prevTouched = t;
+					prevTouched = touched;
 				};
 				touchRef.onRelease += (TouchRef touchRef2) =>
 				{
@@ -483,7 +483,7 @@ public class WorldSelectUI : MonoBehaviour
 				
 				foreach (UIButtonInfo button in boxButtons)
 				{
-					if (button.layer == null || disableScrolling2)
+					if (button.layer == null || disableScrollingForUnlock)
 					{
 						continue;
 					}
@@ -918,7 +918,7 @@ public class WorldSelectUI : MonoBehaviour
 						}
 						
 						disableScrolling = false;
-						disableScrolling2 = false;
+						disableScrollingForUnlock = false;
 						
 						if (!mExternalEnter)
 						{
@@ -1017,7 +1017,7 @@ public class WorldSelectUI : MonoBehaviour
 	{
 		int numBoxes = boxes.Length;
 		
-		if (disableScrolling2)
+		if (disableScrollingForUnlock)
 		{
 			scrollXTarget = MathUtil.Round(scrollX);
 		}
@@ -1034,7 +1034,7 @@ public class WorldSelectUI : MonoBehaviour
 			// at the same speed as one.
 			scrollDelta /= touches.Count;
 			
-			if (!disableScrolling && !disableScrolling2)
+			if (!disableScrolling && !disableScrollingForUnlock)
 			{
 				scrollXTarget += scrollDelta + accumDisabledScrolling;
 				accumDisabledScrolling = 0;
@@ -1321,11 +1321,11 @@ public class WorldSelectUI : MonoBehaviour
 									LevelStats.Inst.Save();
 								}
 								
-								disableScrolling2 = true;
+								disableScrollingForUnlock = true;
 							}
 							else if (b.unlockingOverlay.done)
 							{
-								disableScrolling2 = false;
+								disableScrollingForUnlock = false;
 								b.unlockingOverlay = null;
 								b.locked = false;
 								b.unlockable = false;
