@@ -44,7 +44,7 @@ public class UIButtonInfo
 
 		bool processing = false;
 
-		ChainOfCommand.Callback toReturn = delegate(TouchRef touchRef)
+		return delegate(TouchRef touchRef)
 		{
 			// A touch that lands while another press is still held is ignored until that press is
 			// released.
@@ -103,11 +103,11 @@ public class UIButtonInfo
 					// After the finger has left the button, the extra margins drop to 0, so it
 					// must return inside the bare sprite to count as pressed again.
 					float preFactor = prevTouched ? 1 : 0;
-					bool flag = false;
+					bool touched = false;
 
 					if (pressedButton.collisionSprite != null)
 					{
-						flag = pressedButton.collisionSprite.Clicked(point2,
+						touched = pressedButton.collisionSprite.Clicked(point2,
 																	(pressedButton.extraX + pressedButton.pressedExtraExtraX) * preFactor,
 						                                             (pressedButton.extraY + pressedButton.pressedExtraExtraY) * preFactor);
 					}
@@ -115,17 +115,17 @@ public class UIButtonInfo
 						foreach (Sprite s in pressedButton.layer.Sprites)
 						{
 							
-							flag |= s.Clicked(point2, (pressedButton.extraX + pressedButton.pressedExtraExtraX) * preFactor,
+							touched |= s.Clicked(point2, (pressedButton.extraX + pressedButton.pressedExtraExtraX) * preFactor,
 						                                (pressedButton.extraY + pressedButton.pressedExtraExtraY) * preFactor);
 						}
 					}
 					
-					if (flag && !prevTouched)
+					if (touched && !prevTouched)
 					{
 						pressOverlay = pressedButton.layer.OverlayPlay(pressedButton.pressTrack);
 					}
 					// Sliding off plays the release track and sound, but no click is recorded.
-					if (!flag && prevTouched)
+					if (!touched && prevTouched)
 					{
 						pressedButton.layer.RemoveOverlay(pressOverlay);
 						pressOverlay = null;
@@ -133,7 +133,7 @@ public class UIButtonInfo
 						Jukebox.Inst.PlaySFX("ButtonPress2");
 					}
 					
-					prevTouched = flag;
+					prevTouched = touched;
 				};
 				
 				processing = true;
@@ -155,8 +155,6 @@ public class UIButtonInfo
 				
 			return false;
 		};
-
-		return toReturn;
 	}
 
 	public static SelectableButtonInfo CreateSelectableInfo(UIButtonInfo btn)
