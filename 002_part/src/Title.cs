@@ -794,8 +794,8 @@ public class Title : MonoBehaviour
                 {
                     // Stars are judged on the best stats for the level. Completion, Z and speed
                     // stars must all be present.
-                    LevelDifficultyStats next = lvlStats.GetBestStats();
-                    if (!next.HasCompletionStar() || !next.HasZStar(lvls[i]) || !next.HasSpeedStar(lvls[i]))
+                    LevelDifficultyStats bestStats = lvlStats.GetBestStats();
+                    if (!bestStats.HasCompletionStar() || !bestStats.HasZStar(lvls[i]) || !bestStats.HasSpeedStar(lvls[i]))
                     {
                         fullyCompleted = false;
                     }
