@@ -239,7 +239,7 @@ public class LevelSelectUI : MonoBehaviour
 					// This box represents the next suggested level
 					layer.OverlayLoop(kTrackLoop); // Add the hover animation
 					// Only takes the suggested slot if the played level has not already claimed
-					// it. If the played level comes later in the array, it overwrites this at 223.
+					// it. If the played level comes later in the array, it overwrites this.
 					if(playLevelIndex == -1) {playLevelIndex = i;} // Default to selecting this level, but default to current level
 				}
 				
@@ -453,12 +453,12 @@ public class LevelSelectUI : MonoBehaviour
 					{
 						if(data == currentLevelData  &&  LevelLoader.Inst.currentLevel != "Title") // You can pause during the title screen and it won't ask to resume
 						{
-							// 5 is the same track as kTrackVanish. It hides Back and Continue
-							// while the resume dialog is up.
-							btn_back.layer.trackOverride = 5;
-							anim["txt_back"].trackOverride = 5;
-							btn_continue.layer.trackOverride = 5;
-							anim["txt_continue"].trackOverride = 5;
+							// The vanish track hides Back and Continue while the resume dialog
+							// is up.
+							btn_back.layer.trackOverride = kTrackVanish;
+							anim["txt_back"].trackOverride = kTrackVanish;
+							btn_continue.layer.trackOverride = kTrackVanish;
+							anim["txt_continue"].trackOverride = kTrackVanish;
 							
 							btn_back.layer.OverridePlay();
 							anim["txt_back"].OverridePlay();
@@ -508,7 +508,7 @@ public class LevelSelectUI : MonoBehaviour
 									
 									skipOutro = true;
 									// This break leaves only the level loop, not the menu loop.
-									// btn_back.clicked set at 457 makes the next pass exit through
+									// btn_back.clicked set above makes the next pass exit through
 									// the Back branch. skipOutro keeps the panel from animating
 									// out.
 									break;
@@ -529,7 +529,7 @@ public class LevelSelectUI : MonoBehaviour
 									anim["txt_continue"].OverlayRewind(kTrackVanish);
 									
 									// The dialog must finish closing before selection is
-									// reactivated at 522. Canceled stays true, so the level is not
+									// reactivated below. Canceled stays true, so the level is not
 									// loaded.
 									yield return alert;
 								}
@@ -565,7 +565,7 @@ public class LevelSelectUI : MonoBehaviour
 						GameFlowMgr.Inst.GoToLevel(data.levelName, true, true);
 						FlurryLogEventLevelSelected(
                            data.levelName);
-						// As at 473, this leaves only the level loop. btn_back.clicked makes the
+						// As in the Back path, this leaves only the level loop. btn_back.clicked makes the
 						// next pass end the menu.
 						break;
                     }
