@@ -278,8 +278,7 @@ public class FBAchievement : LocalizableText
 			// The component is looked up on the Facebook object the first time it is needed.
 			if (sInst == null)
 			{
-				GameObject obj = Facebook.Inst.gameObject;
-				sInst = obj.GetComponent<FBAchievement>();
+				sInst = Facebook.Inst.gameObject.GetComponent<FBAchievement>();
 			}
 			return sInst;
 		}
@@ -289,16 +288,7 @@ public class FBAchievement : LocalizableText
 	{
 		get
 		{
-			bool messageShowing;
-			if (mPopHandle != null)
-			{
-				messageShowing = true;
-			}
-			else
-			{
-				messageShowing = false;
-			}
-			return messageShowing;
+			return mPopHandle != null;
 		}
 	}
 
@@ -306,9 +296,7 @@ public class FBAchievement : LocalizableText
 	{
 		get
 		{
-			int jackDamageCount;
-			jackDamageCount = mJackDamageCount;
-			return jackDamageCount;
+			return mJackDamageCount;
 		}
 	}
 
