@@ -315,8 +315,8 @@ public class FBAchievement : LocalizableText
 		// difference truncated to whole days. For example, 0.9 days gives 0, so nothing is
 		// reported until a full day has passed. A zero mLastAsked (never asked, or reset after
 		// sharing) gives a large difference.
-		double num = DateTime.Now.ToOADate() - mLastAsked;
-		if ((int)num < 1)
+		double daysSinceLastAsked = DateTime.Now.ToOADate() - mLastAsked;
+		if ((int)daysSinceLastAsked < DAY_INTERVAL)
 		{
 			return false;
 		}
@@ -721,7 +721,7 @@ public class FBAchievement : LocalizableText
 			if (LevelLoader.Inst.currentLevel != "Title" && count > 0)
 			{
 				double daysSinceLastAskedTime = DateTime.Now.ToOADate() - mLastAsked;
-				if ((int)daysSinceLastAskedTime >= 1)
+				if ((int)daysSinceLastAskedTime >= DAY_INTERVAL)
 				{
 					askShare = true;
 				}
