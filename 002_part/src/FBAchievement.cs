@@ -516,7 +516,7 @@ public class FBAchievement : LocalizableText
 			UpdateMgr.Inst.StopSequence(mProbe);
 			mProbe = null;
 		}
-		if (!(lvlData == null))
+		if (lvlData != null)
 		{
 			if (mJellyKillCount == 0 && lvlData.globalLevelNumber == 21)
 			{
@@ -534,8 +534,7 @@ public class FBAchievement : LocalizableText
 			Difficulty easiestCurrentLevelDifficulty = Jack.Inst.EasiestCurrentLevelDifficulty;
 			// The difficulty-gated level achievements require the easiest difficulty played on the
 			// current level to be above Medium.
-			bool flag = easiestCurrentLevelDifficulty != Difficulty.Easy && easiestCurrentLevelDifficulty != Difficulty.Medium;
-			if (flag)
+			if (easiestCurrentLevelDifficulty != Difficulty.Easy && easiestCurrentLevelDifficulty != Difficulty.Medium)
 			{
 				if (lvlData.globalLevelNumber == 10)
 				{
