@@ -581,74 +581,73 @@ public class FBAchievement : LocalizableText
 			{
 				Unlock("SliderUser");
 			}
-			bool flag2 = true;
-			bool flag3 = true;
-			bool flag4 = true;
-			bool flag5 = true;
-			bool flag6 = true;
-			bool flag7 = true;
-			bool flag8 = true;
-			LevelData[] data = LevelDatabase.Inst.data;
-			foreach (LevelData levelData in data)
+			bool allCompleted = true;
+			bool allPerfect = true;
+			bool allZStars = true;
+			bool box1ZStars = true;
+			bool box2ZStars = true;
+			bool box3ZStars = true;
+			bool box4ZStars = true;
+			foreach (LevelData levelData in LevelDatabase.Inst.data)
 			{
 				// Scans all levels with a nonzero box; levels that have no stats yet are skipped,
 				// so they do not block these achievements.
 				if (levelData.box != 0)
 				{
-					SingleLevelStats singleLevelStats2 = LevelStats.Inst.FindStatsForLevel(levelData.levelName);
-					if (singleLevelStats2 != null)
+					SingleLevelStats levelStats = LevelStats.Inst.FindStatsForLevel(levelData.levelName);
+					if (levelStats != null)
 					{
-						LevelDifficultyStats bestStats2 = singleLevelStats2.GetBestStats();
-						if (!bestStats2.HasCompletionStar() && levelData.box >= 1 && levelData.box <= 3)
+						LevelDifficultyStats levelBest = levelStats.GetBestStats();
+						if (!levelBest.HasCompletionStar() && levelData.box >= 1 && levelData.box <= 3)
 						{
-							flag2 = false;
+							allCompleted = false;
 						}
 						if (levelData.box >= 1 && levelData.box <= 3)
 						{
-							if (!bestStats2.HasCompletionStar() || !bestStats2.HasZStar(levelData) || !bestStats2.HasSpeedStar(levelData))
+							if (!levelBest.HasCompletionStar() || !levelBest.HasZStar(levelData) || !levelBest.HasSpeedStar(levelData))
 							{
-								flag3 = false;
+								allPerfect = false;
 							}
 						}
-						if (!bestStats2.HasZStar(levelData))
+						if (!levelBest.HasZStar(levelData))
 						{
 							if (levelData.box >= 1 && levelData.box <= 3)
 							{
-								flag4 = false;
+								allZStars = false;
 							}
 							if (levelData.box == 1)
 							{
-								flag5 = false;
+								box1ZStars = false;
 							}
 							else if (levelData.box == 2)
 							{
-								flag6 = false;
+								box2ZStars = false;
 							}
 							else if (levelData.box == 3)
 							{
-								flag7 = false;
+								box3ZStars = false;
 							}
 							else if (levelData.box == 4)
 							{
-								flag8 = false;
+								box4ZStars = false;
 							}
 						}
 					}
 				}
 			}
-			if (flag5 || flag6 || flag7 || flag8)
+			if (box1ZStars || box2ZStars || box3ZStars || box4ZStars)
 			{
 				Unlock("ZCollectorMaster");
 			}
-			if (flag4)
+			if (allZStars)
 			{
 				Unlock("ZCollectorKing");
 			}
-			if (flag2)
+			if (allCompleted)
 			{
 				Unlock("GoodNightSleep");
 			}
-			if (flag3)
+			if (allPerfect)
 			{
 				Unlock("PerfectNightSleep");
 			}
