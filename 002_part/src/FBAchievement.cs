@@ -333,15 +333,15 @@ public class FBAchievement : LocalizableText
 
 	public void Unlock(string id)
 	{
-		Achievement value;
-		if (mDict.TryGetValue(id, out value))
+		Achievement achievement;
+		if (mDict.TryGetValue(id, out achievement))
 		{
 			// Only Locked achievements unlock, so repeated events never queue the same achievement
 			// twice. Unknown IDs are ignored.
-			if (value.state == State.Locked)
+			if (achievement.state == State.Locked)
 			{
-				value.state = State.Unlocked;
-				mPops.Add(value);
+				achievement.state = State.Unlocked;
+				mPops.Add(achievement);
 			}
 		}
 	}
@@ -1049,12 +1049,12 @@ public class FBAchievement : LocalizableText
 		{
 			for (int i = 0; i < data.Length; i++)
 			{
-				Achievement value;
+				Achievement achievement;
 				// Saved entries whose ID is no longer in DB are ignored; DB entries missing from
 				// the save keep their default state.
-				if (mDict.TryGetValue(data[i].ID, out value))
+				if (mDict.TryGetValue(data[i].ID, out achievement))
 				{
-					value.SetFromSavedData(data[i]);
+					achievement.SetFromSavedData(data[i]);
 				}
 			}
 		}
