@@ -207,48 +207,46 @@ public class TutorialUI : MonoBehaviour
 
 		// Holds the key that was found; it stays empty while no variant exists, and each lookup
 		// below runs only when it is still empty.
-		string len = string.Empty;
+		string key = string.Empty;
 
 		if (DeviceInfo.IsPlaystationPhone && DeviceInfo.IsSlideOpen)
 		{
 			//Try to find a string with the device appended
-			mTextForTutorials.SetIfContains(textID + "Xperia", ref len);
+			mTextForTutorials.SetIfContains(textID + "Xperia", ref key);
 
-			if (len == string.Empty)
+			if (key == string.Empty)
 			{
 				//Otherwise, try the old fashioned way
-				mTextForTutorials.SetIfContains(textID, ref len);
+				mTextForTutorials.SetIfContains(textID, ref key);
 			}
 		}
 		else if (icon == IconType.DPad || icon == IconType.XButton)
 			icon = IconType.Nothing;
 
-		if (len == string.Empty)
+		if (key == string.Empty)
 		{
 			if (Options.Inst.controlScheme == ControlScheme.TouchSlide)
 			{
-				mTextForTutorials.SetIfContains(textID + "Slider", ref len);
+				mTextForTutorials.SetIfContains(textID + "Slider", ref key);
 			}
 
-			if (len == string.Empty)
+			if (key == string.Empty)
 			{
 				if (Options.Inst.controlScheme == ControlScheme.Accelerometer)
 				{
-					mTextForTutorials.SetIfContains(textID + "Accel", ref len);
+					mTextForTutorials.SetIfContains(textID + "Accel", ref key);
 				}
-				if (len == string.Empty)
+				if (key == string.Empty)
 				{
-					mTextForTutorials.SetIfContains(textID, ref len);
+					mTextForTutorials.SetIfContains(textID, ref key);
 				}
 			}
 		}
 
 		// False means no key exists for this id in any variant; nothing is shown.
-		if (len == string.Empty) return false;
+		if (key == string.Empty) return false;
 
-		string text = mTextForTutorials[len];
-
-		return ShowMessage(text,icon);
+		return ShowMessage(mTextForTutorials[key],icon);
 	}
 
 	public bool ShowMessage(string message, IconType icon = IconType.Nothing)
