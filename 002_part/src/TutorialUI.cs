@@ -59,14 +59,14 @@ public class TutorialUI : MonoBehaviour
 	/// <summary>
 	/// Show/hide the tutorial ui
 	/// </summary>
-	/// <param name="flag">true for Show and false for Hide</param>
-	public void Show(bool flag)
+	/// <param name="show">true for Show and false for Hide</param>
+	public void Show(bool show)
 	{
 		mAnim.currentTrackIndex = kTrackAppear;
 		// Hiding plays the appear track backwards from its end, so a hide while half shown still
 		// starts from the fully shown frame.
-		mAnim.time = flag ? 0 : mAnim.length;
-		mAnim.speed = flag ? 1.0f : -1.0f;
+		mAnim.time = show ? 0 : mAnim.length;
+		mAnim.speed = show ? 1.0f : -1.0f;
 	}
 
 	//---------------------------------------------------------------------------------------------
