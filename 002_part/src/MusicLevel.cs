@@ -97,7 +97,7 @@ public class MusicLevel : MonoBehaviour {
         if (timeAccum >= damageInterval) {
             timeAccum -= damageInterval;
             if (Jack.Inst.speed < minSpeedForNormalMusic) Jack.Inst.TakeDamage(damageRate*damageInterval);
-            else timeAccum -= 1;
+            else timeAccum -= damageGracePeriod;
         }    
     }
 }
