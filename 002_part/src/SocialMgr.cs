@@ -7,8 +7,8 @@ public class SocialMgr : MonoBehaviour {
       Inst = this;
       // Keeps this object alive across scene loads.
       DontDestroyOnLoad(gameObject);
-      EnsureInitializedInitialize();
+      EnsureInitialized();
   }
-  void EnsureInitializedInitialize() {
+  void EnsureInitialized() {
   }
 }
