@@ -322,15 +322,15 @@ public class Bomb : MovingBullet
 		T[1] = 1;
 		T[2] = 2;
 
-		MeshFilter filter = (MeshFilter)root.GetComponent<MeshFilter>();
+		MeshFilter filter = root.GetComponent<MeshFilter>();
 		if (filter == null)
 		{
-			filter = (MeshFilter)root.gameObject.AddComponent<MeshFilter>();
+			filter = root.gameObject.AddComponent<MeshFilter>();
 		}
-		MeshRenderer meshRenderer = (MeshRenderer)root.GetComponent<MeshRenderer>();
+		MeshRenderer meshRenderer = root.GetComponent<MeshRenderer>();
 		if (meshRenderer == null)
 		{
-			meshRenderer = (MeshRenderer)root.gameObject.AddComponent<MeshRenderer>();
+			meshRenderer = root.gameObject.AddComponent<MeshRenderer>();
 		}
 
 		Mesh mesh = new Mesh();
@@ -507,15 +507,15 @@ public class Bomb : MovingBullet
 
 		}
 
-		MeshFilter filter = (MeshFilter)root.GetComponent<MeshFilter>();
+		MeshFilter filter = root.GetComponent<MeshFilter>();
 		if (filter == null)
 		{
-			filter = (MeshFilter)root.gameObject.AddComponent<MeshFilter>();
+			filter = root.gameObject.AddComponent<MeshFilter>();
 		}
-		MeshRenderer meshRenderer = (MeshRenderer)root.GetComponent<MeshRenderer>();
+		MeshRenderer meshRenderer = root.GetComponent<MeshRenderer>();
 		if (meshRenderer == null)
 		{
-			meshRenderer = (MeshRenderer)root.gameObject.AddComponent<MeshRenderer>();
+			meshRenderer = root.gameObject.AddComponent<MeshRenderer>();
 		}
 
 		Mesh mesh = new Mesh();
