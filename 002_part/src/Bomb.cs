@@ -80,9 +80,7 @@ public class Bomb : MovingBullet
 
 		if (firstTime)
 		{
-			Transform parentRoot = this.transform;
-
-			mRingRoot = FindOrCreate(parentRoot, "Ring");
+			mRingRoot = CreateChild(transform, "Ring");
 			GenerateRing(mRingRoot, radius, innerRingWidth, outerRingWidth, resolution, tailLength);
 
 			// Create material instance from material template
@@ -129,17 +127,16 @@ public class Bomb : MovingBullet
 
 		bool isEven = GetCurrentTubeRadius() >= 12;
 
-		MovingBullet bulletPrefab = childBulletPrefab;
-		for (int b = 0; b < numBullets; ++b)
+		for (int i = 0; i < numBullets; ++i)
 		{
-			MovingBullet bullet = Bullet.Shoot(bulletPrefab, 0, mShooter, shootPointOffset, mIsOffsetVNormalized, null) as MovingBullet;
+			MovingBullet bullet = Bullet.Shoot(childBulletPrefab, 0, mShooter, shootPointOffset, mIsOffsetVNormalized, null) as MovingBullet;
 
 			if (bullet != null)
 			{
 				bullet.bulletRelative = this;
 
 				// Spreads bullets evenly over -1..1; with 3 bullets t is -1, 0, 1.
-				float t = MathUtil.Rescale(b, 0, numBullets - 1, -1, 1);
+				float t = MathUtil.Rescale(i, 0, numBullets - 1, -1, 1);
 
 				// Narrow tubes give every bullet the same sideways push and spread them by v; wide
 				// tubes spread them by velocity instead and zero the v offset.
@@ -242,13 +239,13 @@ public class Bomb : MovingBullet
 
 		float time = 0.0f;
 		// Core grows linearly from 0 to the tube radius over pauseTime.
-		float r = GetCurrentTubeRadius();
+		float tubeRadius = GetCurrentTubeRadius();
 		while (time < pauseTime)
 		{
 			UpdateTube();
 			yield return null;
 
-			float scale = r * (time / pauseTime);
+			float scale = tubeRadius * (time / pauseTime);
 			if (mBombCore != null)
 				mBombCore.localScale = new Vector3(scale, scale, scale);
 			time += UpdateMgr.Inst.deltaTime;
@@ -285,10 +282,10 @@ public class Bomb : MovingBullet
 	/// <summary>
 	/// Always makes a new child; it never looks for an existing one.
 	/// </summary>
-	private Transform FindOrCreate(Transform root, string childName)
+	private Transform CreateChild(Transform root, string childName)
 	{
-		GameObject prefab = new GameObject(childName);
-		Transform trans = prefab.transform;
+		GameObject child = new GameObject(childName);
+		Transform trans = child.transform;
 		trans.parent = root;
 
 		trans.localPosition = Vector3.zero;
