@@ -68,19 +68,19 @@ public class Laser : Bullet {
             if (numSubLaser != 0) {
                 numBulletsShot = numSubLaser;
                 numBulletsShot += numBulletsShot >> 1;
-                int num = numBulletsShot;
+                int spawnCount = numBulletsShot;
                 // Low graphics halves the count only above 2, so a small fan keeps both side
                 // lasers.
-                if (Options.Inst.graphicSetting == GraphicSetting.Low && num > 2) {
-                    num /= 2;
+                if (Options.Inst.graphicSetting == GraphicSetting.Low && spawnCount > 2) {
+                    spawnCount /= 2;
                 }
                 
-                // With num equal to 1 this is 0, and the rescale below gives the middle of -1..1.
-                float floatNum = (float)num - 1;
+                // With spawnCount equal to 1 this is 0, and the rescale below gives the middle of -1..1.
+                float lastIndex = (float)spawnCount - 1;
                         
                 float max = 6f;
-                for (int i = 0; i < num; i++) {
-                    float dirFactor = MathUtil.Rescale((float)i, 0f, floatNum, -1f, 1f);
+                for (int i = 0; i < spawnCount; i++) {
+                    float dirFactor = MathUtil.Rescale((float)i, 0f, lastIndex, -1f, 1f);
                     // Narrows the fan for partial charge: 3 sub-lasers spread over -0.5..0.5
                     // instead of -1..1.
                     dirFactor *= (float)numSubLaser / max;
