@@ -176,10 +176,10 @@ public class WeaponCollectible : ParametricTransform
         
         for (float t = 0f; t < duration; t += UpdateMgr.Inst.deltaTime)
         {
-            float u = t / duration;
+            float progress = t / duration;
 
-            mInnerRing.localScale = (1f - u) * mInitialInnerScale;
-            mOuterRing.localScale = (1f - u * u) * mInitialOuterScale;
+            mInnerRing.localScale = (1f - progress) * mInitialInnerScale;
+            mOuterRing.localScale = (1f - progress * progress) * mInitialOuterScale;
 
             transform.position = Ease.Towards(root.position + Jack.Inst.WorldDiff, playerJoint.position, 0.999985f);
 
