@@ -48,9 +48,7 @@ public class JackFX : MonoBehaviour
         mSpinRight = 0;
         mShootCount = 0;
         mClearShoot = false;
-        // Sized by hand to hold every JackAnim index used below; a new enum value past 17 needs
-        // this raised or the lookup throws.
-        mClips = new ClipState[18];
+        mClips = new ClipState[(int)JackAnim.Max];
 
         // Register state changed callbacks
         mClips[(int)JackAnim.SpinL] = playerNav.Find<ClipState>("spinL");
