@@ -252,8 +252,7 @@ public class Jack : MonoBehaviour
 
         mBeatBox = SceneHelper.Duplicate(beatBoxPrefab);
         LayerHelper.SetLayerRecursively(mBeatBox, jt.gameObject.layer);
-        Transform bBxform = mBeatBox.transform;
-        bBxform.parent = jt.parent;
+        mBeatBox.transform.parent = jt.parent;
         return mBeatBox;
     }
 
@@ -1101,7 +1100,7 @@ public class Jack : MonoBehaviour
 
     bool mLastHitValid = false;
     float mLastHitDamage = 0;
-    string mLastHidSoundId = null;
+    string mLastHitSoundId = null;
 
     void ComputePosition()
     {
@@ -1201,7 +1200,7 @@ public class Jack : MonoBehaviour
         // Only bullet hits are undoable, since queued bullets may be cancelled by a late
         // double-tap roll. Another hit overwrites the record.
         mLastHitValid = undoable;
-        mLastHidSoundId = ouchId;
+        mLastHitSoundId = ouchId;
     }
 
     void UndoLastHit()
@@ -1209,7 +1208,7 @@ public class Jack : MonoBehaviour
         if (mLastHitValid)
         {
             HudUI.Inst.GainEnergy(mLastHitDamage, false);
-            Jukebox.Inst.FadeOutSFX(mLastHidSoundId, 0f);
+            Jukebox.Inst.FadeOutSFX(mLastHitSoundId, 0f);
             Jukebox.Inst.FadeOutSFX("EnemyExplode1", 0f);
             // Undoing a hit also ends the invulnerability that hit granted.
             mHittableTime = UpdateMgr.Inst.unscaledCappedTime;
