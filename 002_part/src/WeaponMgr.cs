@@ -165,14 +165,14 @@ public class WeaponMgr : MonoBehaviour
     /// Matches by reference, not name, over Weapon1 through Bomb3; used to learn which inventory
     /// slot the selected entry came from.
     /// </summary>
-    public Slot FindEquippableWeaponOrBomb(WeaponEntry entry0)
+    public Slot FindEquippableWeaponOrBomb(WeaponEntry selected)
     {
-        if (entry0 != null)
+        if (selected != null)
         {
             for (int i = (int)Slot.Weapon1; i <= (int)Slot.Bomb3; ++i)
             {
                 WeaponEntry entry = mCurrent[i];
-                if (entry == entry0)
+                if (entry == selected)
                 {
                     return (Slot)i;
                 }
@@ -540,7 +540,7 @@ public class WeaponMgr : MonoBehaviour
                         }
 
                         Vector3 offset = Random.onUnitSphere * (0.05f * scaleAmt);
-                        offset.x += scaleAmt * shootingAnimCooldownTime + 0.025f * scaleAmt;
+                        offset.x += scaleAmt * 0.25f + 0.025f * scaleAmt;
                         chargeBall.localPosition = offset;
                     }
                 }
@@ -558,8 +558,7 @@ public class WeaponMgr : MonoBehaviour
                     }
                     else
                     {
-                        float chargeLevel = GetCurrentChargeAmount();
-                        FireBullet(chargeLevel, true);
+                        FireBullet(GetCurrentChargeAmount(), true);
                     }
 
                     shot = true;
