@@ -74,8 +74,8 @@ public class MovingBullet : Bullet {
             float diffV = MathUtil.DiffWrappedPlusMinusHalf(mJack.ParametricTransform.v, v);
             float radius = GetCurrentTubeRadius();
             float circumference = radius * 2f * Mathf.PI;
-            Vector3 lookFrom = new Vector3(diffV * circumference, 0f, diffU);
-            rotateTarget.localRotation = Quaternion.LookRotation(lookFrom);
+            Vector3 toJack = new Vector3(diffV * circumference, 0f, diffU);
+            rotateTarget.localRotation = Quaternion.LookRotation(toJack);
         }
 
         ApplyToTransform();
