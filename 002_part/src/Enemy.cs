@@ -234,7 +234,7 @@ public class Enemy : ParametricTransform {
         IEnumerator sequence = mCustom();
         // While the state is CustomIntro, StartSequence and StopSequence return at once, so the
         // state must still be Idle here for the custom intro to be started at all.
-        StartSequence(sequence);  // <- 내 밑에 mState = State.CustomIntro;가 있어서 풀렸던 걸 이전으로 돌림(mState == State.CustomIntro로 하는 순간 return됨)
+        StartSequence(sequence);
         // From here on nothing else can start or stop a sequence until the custom intro calls
         // EndCustomIntro, which sets Idle again and installs the default sequence.
         mState = State.CustomIntro;
@@ -758,8 +758,8 @@ public class Enemy : ParametricTransform {
 
         BulletParam bullet;
         if (mNameToBullet.TryGetValue(bulletName, out bullet)) {
-            ParametricCoords offsetr = new ParametricCoords(-1, 0, 0);
-            bullet.Shoot(this, ref offsetr, true);
+            ParametricCoords offset = new ParametricCoords(-1, 0, 0);
+            bullet.Shoot(this, ref offset, true);
             OnShoot();
             return bullet;
         }
@@ -786,8 +786,8 @@ public class Enemy : ParametricTransform {
         }
 
         if (bulletIndex >= 0 && bulletIndex < bullets.Length) {
-            ParametricCoords offsetr = new ParametricCoords(-1, 0, 0);
-            bullets[bulletIndex].Shoot(this, ref offsetr, true);
+            ParametricCoords offset = new ParametricCoords(-1, 0, 0);
+            bullets[bulletIndex].Shoot(this, ref offset, true);
             OnShoot();
             return bullets[bulletIndex];
         }
@@ -1006,7 +1006,7 @@ public class Enemy : ParametricTransform {
                         SpawnMgr.Inst.Unspawn(this);
                     } else {
                         if (onHit != null) {
-                            onHit((int)damage);
+                            onHit(damage);
                         }
                     }
                     // A damaging hit returns here, so the clank effect and bullet removal below
