@@ -126,8 +126,8 @@ public class PlacementStream {
         public override void Trigger(PlacementStream stream) {
             base.Trigger(stream);
             if(args.prefab == null ||
-                (Options.Inst.graphicSetting == GraphicSetting.Low && args.lowSpecOptions == 1) ||
-                ((Options.Inst.graphicSetting == GraphicSetting.Low && args.lowSpecOptions == 4) && (UnityEngine.Random.Range(1f,100f) <= args.hidingChance))
+                (Options.Inst.graphicSetting == GraphicSetting.Low && args.lowSpecOptions == (int)LowSpecOptions.HideEverything) ||
+                ((Options.Inst.graphicSetting == GraphicSetting.Low && args.lowSpecOptions == (int)LowSpecOptions.HideRandom) && (UnityEngine.Random.Range(1f,100f) <= args.hidingChance))
             ) {
                 return;
             }
