@@ -104,7 +104,7 @@ public class StationaryEnemy : ParametricTransform
             time += UpdateMgr.Inst.deltaTime;
         }
 
-        // Remove jitter membrane
+        // Remove the last jitter offset
         mRoot.localPosition -= prevExtra;
         if (--mFreezeCount == 0)
         {
