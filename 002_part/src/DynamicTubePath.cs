@@ -41,14 +41,14 @@ public class DynamicTubePath : MonoBehaviour
     {
         // Rewrites u from path distance into the 0..1 parameter within its segment and returns the
         // buffer slot, generating segments first if needed.
-        int globalIndex = GlobalToLocal(ref u);
-        return mSegments[globalIndex].positions.ValueAt(u);
+        int index = GlobalToLocal(ref u);
+        return mSegments[index].positions.ValueAt(u);
     }
 
     public Vector3 GetDerivAt(float u)
     {
-        int globalIndex = GlobalToLocal(ref u);
-        return mSegments[globalIndex].positions.DerivAt(u);
+        int index = GlobalToLocal(ref u);
+        return mSegments[index].positions.DerivAt(u);
     }
 
     public Vector3 GetDirectionAt(float u)
@@ -58,14 +58,14 @@ public class DynamicTubePath : MonoBehaviour
 
     public void GetPositionAndDerivAt(float u, out Vector3 pos, out Vector3 deriv)
     {
-        int globalIndex = GlobalToLocal(ref u);
-        mSegments[globalIndex].positions.ValueAndDerivAt(u, out pos, out deriv);
+        int index = GlobalToLocal(ref u);
+        mSegments[index].positions.ValueAndDerivAt(u, out pos, out deriv);
     }
 
     public Vector3 GetOffsetAt(float u)
     {
-        int globalIndex = GlobalToLocal(ref u);
-        return mSegments[globalIndex].offsets.ValueAt(u);
+        int index = GlobalToLocal(ref u);
+        return mSegments[index].offsets.ValueAt(u);
     }
 
     /// <summary>
@@ -74,46 +74,46 @@ public class DynamicTubePath : MonoBehaviour
     /// </summary>
     public Vector3 GetOffsetAt(float u, float v)
     {
-        int globalIndex = GlobalToLocal(ref u);
-        Vector3 deriv = mSegments[globalIndex].positions.DerivAt(u);
+        int index = GlobalToLocal(ref u);
+        Vector3 deriv = mSegments[index].positions.DerivAt(u);
         Quaternion rot = Quaternion.AngleAxis(v * 360, deriv);
-        return rot * mSegments[globalIndex].offsets.ValueAt(u);
+        return rot * mSegments[index].offsets.ValueAt(u);
     }
 
     public Vector3 GetOuterPositionAt(float u)
     {
-        int globalIndex = GlobalToLocal(ref u);
-        Vector3 pos = mSegments[globalIndex].positions.ValueAt(u);
-        return pos + mSegments[globalIndex].offsets.ValueAt(u);
+        int index = GlobalToLocal(ref u);
+        Vector3 pos = mSegments[index].positions.ValueAt(u);
+        return pos + mSegments[index].offsets.ValueAt(u);
     }
 
     public Vector3 GetOuterPositionAt(float u, float v)
     {
-        int globalIndex = GlobalToLocal(ref u);
+        int index = GlobalToLocal(ref u);
         Vector3 pos, deriv;
-        mSegments[globalIndex].positions.ValueAndDerivAt(u, out pos, out deriv);
+        mSegments[index].positions.ValueAndDerivAt(u, out pos, out deriv);
         Quaternion rot = Quaternion.AngleAxis(v * 360, deriv);
-        return pos + rot * mSegments[globalIndex].offsets.ValueAt(u);
+        return pos + rot * mSegments[index].offsets.ValueAt(u);
     }
 
     public void GetPositionAndDerivAndOffsetAt(float u, float v, out Vector3 pos, out Vector3 deriv, out Vector3 offset)
     {
-        int globalIndex = GlobalToLocal(ref u);
-        mSegments[globalIndex].positions.ValueAndDerivAt(u, out pos, out deriv);
+        int index = GlobalToLocal(ref u);
+        mSegments[index].positions.ValueAndDerivAt(u, out pos, out deriv);
         Quaternion rot = Quaternion.AngleAxis(v * 360, deriv);
-        offset = rot * mSegments[globalIndex].offsets.ValueAt(u);
+        offset = rot * mSegments[index].offsets.ValueAt(u);
     }
 
     public float GetRadiusAt(float u)
     {
-        int globalIndex = GlobalToLocal(ref u);
-        return mSegments[globalIndex].offsets.ValueAt(u).magnitude;
+        int index = GlobalToLocal(ref u);
+        return mSegments[index].offsets.ValueAt(u).magnitude;
     }
 
     public float GetRadiusSqAt(float u)
     {
-        int globalIndex = GlobalToLocal(ref u);
-        return mSegments[globalIndex].offsets.ValueAt(u).sqrMagnitude;
+        int index = GlobalToLocal(ref u);
+        return mSegments[index].offsets.ValueAt(u).sqrMagnitude;
     }
 
     public bool IsBeforeGeneratedRange(float u)
