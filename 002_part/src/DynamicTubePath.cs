@@ -218,30 +218,30 @@ public class DynamicTubePath : MonoBehaviour
         Vector3 bez1 = newDir * kSegmentSpacing * (1.0f / 3);
         Vector3 bez2 = bez1 + nextDeriv * kSegmentSpacing * (1.0f / 3);
         Vector3 bez3 = bez2 + nextNormal * kSegmentSpacing * (1.0f / 3);
-        CubicBezier b = new CubicBezier();
-        b.p0 = Vector3.zero;
-        b.p1 = bez1;
-        b.p2 = bez2;
-        b.p3 = bez3;
+        CubicBezier trial = new CubicBezier();
+        trial.p0 = Vector3.zero;
+        trial.p1 = bez1;
+        trial.p2 = bez2;
+        trial.p3 = bez3;
 
         // The trial curve is rescaled so its length comes out near kSegmentSpacing; e.g. an
         // approximate length of 9 gives a scale of about 1.11.
-        float b1 = b.CalculateApproximateArcLength(32, .03125f);
-        float b2 = kSegmentSpacing / b1;
+        float approxLength = trial.CalculateApproximateArcLength(32, .03125f);
+        float scale = kSegmentSpacing / approxLength;
 
-        CubicBezier k = new CubicBezier();
-        k.p0 = prevEnd;
+        CubicBezier curve = new CubicBezier();
+        curve.p0 = prevEnd;
         // p1 is left unscaled so the tangent at the start stays parallel to the previous segment's
         // end tangent.
-        k.p1 = prevEnd + bez1;
-        k.p2 = prevEnd + bez2 * b2;
-        k.p3 = prevEnd + bez3 * Mathf.Pow(b2, 1.0019531f);
-        mSegments[index].positions = k;
+        curve.p1 = prevEnd + bez1;
+        curve.p2 = prevEnd + bez2 * scale;
+        curve.p3 = prevEnd + bez3 * Mathf.Pow(scale, 1.0019531f);
+        mSegments[index].positions = curve;
 
-        Vector3 p = k.DerivAt(0).normalized;
-        newDir = k.DerivAt(1.0f / 3).normalized;
-        nextDeriv = k.DerivAt(2.0f / 3).normalized;
-        nextNormal = k.DerivAt(1).normalized;
+        Vector3 p = curve.DerivAt(0).normalized;
+        newDir = curve.DerivAt(1.0f / 3).normalized;
+        nextDeriv = curve.DerivAt(2.0f / 3).normalized;
+        nextNormal = curve.DerivAt(1).normalized;
 
         // Offsets begin at the previous end offset, so radius and orientation carry across
         // segments without a jump.
