@@ -668,15 +668,15 @@ public class ParametricTransform : MonoBehaviour
     public static void ExcludeJointsFromAutoEnable(GameObject go)
     {   
         // Search up
-        ParametricTransform transform = SceneHelper.SearchUpwardsFor<ParametricTransform>(go.transform);
-        if (transform != null)
+        ParametricTransform owner = SceneHelper.SearchUpwardsFor<ParametricTransform>(go.transform);
+        if (owner != null)
         {
-            GameObject[] joints = transform.mJoints;
-            for (int i = 0, len = transform.mJoints.Length; i < len; ++i)
+            GameObject[] joints = owner.mJoints;
+            for (int i = 0, len = owner.mJoints.Length; i < len; ++i)
             {
                 if (joints[i] == go)
                 {
-                    joints[i] = transform.gameObject;
+                    joints[i] = owner.gameObject;
                 }
             }
 
