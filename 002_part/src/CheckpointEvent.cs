@@ -30,8 +30,7 @@ public class CheckpointEvent : ParametricTransform {
 		if(other.tag == CollisionTag.Player) {
 			// Stores comboIndex+1, then a snapshot of weapon, time, score and combo state for
 			// restarting here.
-			int req = comboIndex+1;
-			GameFlowMgr.Checkpoint = req;
+			GameFlowMgr.Checkpoint = comboIndex+1;
 			GameFlowMgr.Checkpoint_hadWeapon = WeaponMgr.Inst.GetLastFullWeaponSlot() != WeaponMgr.Slot.Max;
 			GameFlowMgr.Checkpoint_gameTime = HudUI.Inst.gameTime;
 			GameFlowMgr.Checkpoint_zCount = HudUI.Inst.collectedZCount;
