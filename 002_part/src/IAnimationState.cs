@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public interface IAnimationState
 {	
-	void Enable(bool flag);
+	void Enable(bool enable);
 	void Clear();
 	IAnimationState PeekNextState();
 	string GetName();
@@ -18,5 +18,5 @@ public interface IAnimationState
 	
 	void ClearWeight();
         
-	void AddWeight(float u);
+	void AddWeight(float weight);
 }

@@ -18,9 +18,9 @@ public class RegisteredState : MonoBehaviour, IAnimationState
     protected float mWeight;
     protected float mTime;
 
-    public void Enable(bool flag)
+    public void Enable(bool enable)
     {
-        if (flag)
+        if (enable)
         {
             if (onEnter != null)
             {
@@ -86,8 +86,8 @@ public class RegisteredState : MonoBehaviour, IAnimationState
         mWeight = 0.0f;
     }
 
-    public void AddWeight(float u)
+    public void AddWeight(float weight)
     {
-        mWeight += u;
+        mWeight += weight;
     }
 }
