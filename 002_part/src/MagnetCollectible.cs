@@ -107,19 +107,19 @@ public class MagnetCollectible : ParametricTransform
 
         for (float t = 0f; t < duration; t += dt)
         {
-            float u = t / duration;
+            float progress = t / duration;
 
-            mInnerRing.localScale = (1f - u) * mInitialInnerScale;
-            // Outer ring shrinks as 1 - u squared, slower at first than the inner ring; at u = 0.5
+            mInnerRing.localScale = (1f - progress) * mInitialInnerScale;
+            // Outer ring shrinks as 1 - progress squared, slower at first than the inner ring; at 0.5
             // it is at 75% versus 50%.
-            mOuterRing.localScale = (1f - u * u) * mInitialOuterScale;
+            mOuterRing.localScale = (1f - progress * progress) * mInitialOuterScale;
 
             // WorldDiff is added before easing so the ring follows the player's frame rather than
             // lagging behind it.
             root.position = Ease.Towards(root.position + Jack.Inst.WorldDiff, playerJoint.position, 0.985f);
 
             // Fades the glow from black to white over the pull.
-            mInnerMatGlowing.color = new Color(u, u, u);
+            mInnerMatGlowing.color = new Color(progress, progress, progress);
 
             yield return null;
 

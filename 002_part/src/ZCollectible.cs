@@ -222,15 +222,15 @@ public class ZCollectible : ParametricTransform
 
         for (float t = 0f; t < duration; t += dt)
         {
-            float u = t / duration;
+            float progress = t / duration;
 
-            mInnerRing.localScale = (1f - u) * mInitialInnerScale;
-            mOuterRing.localScale = (1f - u * u) * mInitialOuterScale;
+            mInnerRing.localScale = (1f - progress) * mInitialInnerScale;
+            mOuterRing.localScale = (1f - progress * progress) * mInitialOuterScale;
 
             if (lost == false)
             {
                 root.position = Ease.Towards(root.position + Jack.Inst.WorldDiff, playerJoint.position, 0.999985f);
-                mInnerMatGlowing.color = new Color(u, u, u);
+                mInnerMatGlowing.color = new Color(progress, progress, progress);
             }
 
             else
