@@ -234,7 +234,7 @@ public class Enemy : ParametricTransform {
         IEnumerator sequence = mCustom();
         // While the state is CustomIntro, StartSequence and StopSequence return at once, so the
         // state must still be Idle here for the custom intro to be started at all.
-        StartSequence(sequence);
+        StartSequence(sequence);  // <- 내 밑에 mState = State.CustomIntro;가 있어서 풀렸던 걸 이전으로 돌림(mState == State.CustomIntro로 하는 순간 return됨)
         // From here on nothing else can start or stop a sequence until the custom intro calls
         // EndCustomIntro, which sets Idle again and installs the default sequence.
         mState = State.CustomIntro;
