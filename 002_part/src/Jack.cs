@@ -316,12 +316,12 @@ public class Jack : MonoBehaviour
         mExtraParametricVelocity.r = -power;
     }
 
-    public void EnableSleepStream(bool flag)
+    public void EnableSleepStream(bool enable)
     {
-        if (mBoosting != flag)
+        if (mBoosting != enable)
         {
-            EnemyMgr.Inst.FollowJack(!flag);
-            mBoosting = flag;
+            EnemyMgr.Inst.FollowJack(!enable);
+            mBoosting = enable;
             if (mBoosting)
             {
                 Jukebox.Inst.PlaySFX("Boost", 1.0f);
@@ -343,9 +343,9 @@ public class Jack : MonoBehaviour
         }
     }
 
-    public void SuppressShooting(bool flag)
+    public void SuppressShooting(bool suppress)
     {
-        mWeaponMgr.SuppressShooting(flag);
+        mWeaponMgr.SuppressShooting(suppress);
     }
 
     IEnumerator WaitAndPlaySleepStream()
@@ -365,9 +365,9 @@ public class Jack : MonoBehaviour
 
     }
 
-    public void SuppressInput(bool flag)
+    public void SuppressInput(bool suppress)
     {
-        if (flag)
+        if (suppress)
         {
             mSuppressInputCount++;
         }
@@ -412,18 +412,18 @@ public class Jack : MonoBehaviour
         }
     }
 
-    void ShowMeshes(bool flag)
+    void ShowMeshes(bool show)
     {
         foreach (MeshRenderer mr in GetComponentsInChildren<MeshRenderer>())
         {
-            mr.enabled = flag;
+            mr.enabled = show;
         }
         foreach (SkinnedMeshRenderer smr in GetComponentsInChildren<SkinnedMeshRenderer>())
         {
-            smr.enabled = flag;
+            smr.enabled = show;
         }
         
-        mWeaponMgr.gunSpawnTransform.renderer.enabled = flag && mWeaponMgr.CanShoot();
+        mWeaponMgr.gunSpawnTransform.renderer.enabled = show && mWeaponMgr.CanShoot();
     }
 
     IEnumerator DoIntroFlourish()

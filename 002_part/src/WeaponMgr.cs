@@ -669,9 +669,9 @@ public class WeaponMgr : MonoBehaviour
 
     //##########################################################################
 
-    public void SuppressShooting(bool flag)
+    public void SuppressShooting(bool suppress)
     {
-        if (flag)
+        if (suppress)
         {
             ++mSuppressShootingCount;
 
