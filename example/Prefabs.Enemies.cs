@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Example
 {
     /// <summary>
-    /// The enemies a level spawns (three kinds of 001_part, each with its group, and the stationary
+    /// The enemies a level spawns (three of the enemy kinds, each with its group, and the stationary
     /// turret), the spawner that brings them in and the effects EnemyMgr shows.
     /// </summary>
     public partial class Prefabs

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Example
 {
     /// <summary>
-    /// Enemy kinds of 001_part: the angler, the propeller dragons, the jelly, the vultures, the
+    /// Enemy kinds: the angler, the propeller dragons, the jelly, the vultures, the
     /// screeching vultures with their flock (their rotor turned by DirectionFX) and the weapon
     /// barrel; each with a log of its state, pose and shots.
     /// </summary>
