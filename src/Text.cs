@@ -16,7 +16,7 @@ public class Text : MonoBehaviour
 	/// <summary>
 	/// Relative to the working directory, else to a folder above the game's assembly.
 	/// </summary>
-	public string dataPath = "002_part/data/text_en.txt";
+	public string dataPath = "data/text_en.txt";
 
 	private Dictionary<string, string> mStrings = new Dictionary<string, string>();
 
