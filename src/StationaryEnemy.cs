@@ -87,7 +87,7 @@ public class StationaryEnemy : ParametricTransform
 
         yield return null;
 
-        Transform mRoot = target;
+        Transform root = target;
 
         // The duration is measured in update time, so it is taken in game time rather than frames.
         for (float time = 0; time < duration;)
@@ -96,7 +96,7 @@ public class StationaryEnemy : ParametricTransform
             Vector3 extra = UnityEngine.Random.onUnitSphere * 0.05f;
             // Only the change in jitter is applied, so the position never drifts; the last offset
             // is removed after the loop.
-            mRoot.localPosition += extra - prevExtra;
+            root.localPosition += extra - prevExtra;
 
             yield return null;
             prevExtra = extra;
@@ -105,7 +105,7 @@ public class StationaryEnemy : ParametricTransform
         }
 
         // Remove the last jitter offset
-        mRoot.localPosition -= prevExtra;
+        root.localPosition -= prevExtra;
         if (--mFreezeCount == 0)
         {
             mMainSequence.Pause(false);
@@ -123,11 +123,11 @@ public class StationaryEnemy : ParametricTransform
         float wingSpeed3 = UnityEngine.Random.Range(9f, 11f);
 
         // Attack timer
-        float mAttackTimer = 0;
+        float attackTimer = 0;
         // Staggered start values offset the three turrets' shots by 0.2 s and 0.5 s within each
         // one-second cycle.
-        float mAttackTimer2 = 0.2f;
-        float mAttackTimer3 = 0.5f;
+        float attackTimer2 = 0.2f;
+        float attackTimer3 = 0.5f;
         while (true)
         {
             //Turret 1
@@ -192,9 +192,9 @@ public class StationaryEnemy : ParametricTransform
             turret1.Rotate(Vector3.right, -40f - osc * 40f);
 
             //increase time 
-            mAttackTimer += UpdateMgr.Inst.deltaTime;
+            attackTimer += UpdateMgr.Inst.deltaTime;
 
-            if (mAttackTimer > 1)
+            if (attackTimer > 1)
             {
                 //Bullets
                 ParametricCoords offset = ParametricCoords.FromVRU(1f, 2f, 0f);
@@ -204,7 +204,7 @@ public class StationaryEnemy : ParametricTransform
 
                 // Subtracting instead of resetting keeps the leftover time, so the firing rate
                 // stays once per second despite frame length.
-                mAttackTimer--;
+                attackTimer--;
             }
 
             float osc2 = Mathf.Sin(UpdateMgr.Inst.time * wingSpeed2 + randomPhase2);
@@ -212,16 +212,16 @@ public class StationaryEnemy : ParametricTransform
             turret2.Rotate(Vector3.right, -40f - osc2 * 40f);
 
             //increase time 
-            mAttackTimer2 += UpdateMgr.Inst.deltaTime;
+            attackTimer2 += UpdateMgr.Inst.deltaTime;
 
-            if (mAttackTimer2 > 1)
+            if (attackTimer2 > 1)
             {
                 //Bullets
                 ParametricCoords offset = ParametricCoords.FromVRU(0f, 2f, 0f);
                 Bullet.Shoot(bullet, 0f, this, offset, false, null);
                 Jukebox.Inst.PlaySFX("Laser");
 
-                mAttackTimer2--;
+                attackTimer2--;
             }
 
             float osc3 = Mathf.Sin(UpdateMgr.Inst.time * wingSpeed3 + randomPhase3);
@@ -229,16 +229,16 @@ public class StationaryEnemy : ParametricTransform
             turret3.Rotate(Vector3.right, -40f - osc3 * 40f);
 
             //increase time 
-            mAttackTimer3 += UpdateMgr.Inst.deltaTime;
+            attackTimer3 += UpdateMgr.Inst.deltaTime;
 
-            if (mAttackTimer3 > 1)
+            if (attackTimer3 > 1)
             {
                 //Bullets
                 ParametricCoords offset = ParametricCoords.FromVRU(-1f, 2f, 0f);
                 Bullet.Shoot(bullet, 0f, this, offset, false, null);
                 Jukebox.Inst.PlaySFX("Laser");
 
-                mAttackTimer3--;
+                attackTimer3--;
             }
 
 
