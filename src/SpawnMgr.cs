@@ -165,9 +165,9 @@ public class SpawnMgr : MonoBehaviour {
 
     void Awake() {
         Inst = this;
-        var mRootGo = new GameObject();
-        mRootGo.name = "SpawnObjects";
-        mRoot = mRootGo.transform;
+        var rootGo = new GameObject();
+        rootGo.name = "SpawnObjects";
+        mRoot = rootGo.transform;
     }
 
     public void Initialize() {
