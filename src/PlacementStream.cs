@@ -131,7 +131,7 @@ public class PlacementStream {
             ) {
                 return;
             }
-            var jackPT = Jack.Inst;
+            var jack = Jack.Inst;
 
             // Combos
             if(args.comboCounter != null && args.comboIndex == 0) {
@@ -160,17 +160,17 @@ public class PlacementStream {
                 meV += dAngle / 360f;
             }
             if(args.jackRelative) {
-                meV += jackPT.ParametricTransform.v;
+                meV += jack.ParametricTransform.v;
             }
 
             // Culling
             if(args.offset && args.maxVDistFromJack != 0f) {
-                if(jackPT != null && jackPT.ParametricTransform.spline != null) {
+                if(jack != null && jack.ParametricTransform.spline != null) {
                     if(args.comboCounter == null || args.comboIndex < 0) {
                         // no combo, or combo found only 0 for some reason
-                        var jackV = jackPT.ParametricTransform.v;
+                        var jackV = jack.ParametricTransform.v;
                         float dV = MathUtil.DiffWrappedPlusMinusHalf(meV, jackV);
-                        dV = MathUtil.Abs(dV * jackPT.ParametricTransform.GetCurrentTubeRadius() * MathUtil.TAU);
+                        dV = MathUtil.Abs(dV * jack.ParametricTransform.GetCurrentTubeRadius() * MathUtil.TAU);
                         if(dV > args.maxVDistFromJack) {
                             return;
                         }
