@@ -51,16 +51,16 @@ public class UVFloor : ParametricTransform {
 
 			// generate uvs.
 			if(textureType == TextureType.Stretch) {
-				float u = 0, du = stretchRepeatU/(ures-1.0f), dv = stretchRepeatV/(vres-1.0f);
+				float tu = 0, tdu = stretchRepeatU/(ures-1.0f), tdv = stretchRepeatV/(vres-1.0f);
 				for(int i = 0; i < ures; i++) {
-					float v = 0;
+					float tv = 0;
 					for(int j = 0; j < vres; j++) {
 						// Vertex index is i + ures*j: u runs along a row, v selects the row.
-						mUvs[i + ures*j].x = u;
-						mUvs[i + ures*j].y = v;
-						v += dv;
+						mUvs[i + ures*j].x = tu;
+						mUvs[i + ures*j].y = tv;
+						tv += tdv;
 					}
-					u += du;
+					tu += tdu;
 				}
 			}
 
