@@ -87,7 +87,7 @@ public class WeaponCollectible : ParametricTransform
         UpdateMgr.Inst.StartSequence(this, DoMagnetize(Jack.Inst.ParametricTransform));
     }
 
-    private IEnumerator DoMagnetize(ParametricTransform target)
+    private IEnumerator DoMagnetize(ParametricTransform dest)
     {
         float uDistFromJack = u - Jack.Inst.ParametricTransform.u;
 
