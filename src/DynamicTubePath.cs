@@ -214,10 +214,10 @@ public class DynamicTubePath : MonoBehaviour
         // across the joint.
         Vector3 newDir = (prevEnd - mSegments[prevIndex].positions.p2).normalized;
         Vector3 nextDeriv = rot * newDir;
-        Vector3 nextNormal = rot * nextDeriv;
+        Vector3 endDir = rot * nextDeriv;
         Vector3 bez1 = newDir * kSegmentSpacing * (1.0f / 3);
         Vector3 bez2 = bez1 + nextDeriv * kSegmentSpacing * (1.0f / 3);
-        Vector3 bez3 = bez2 + nextNormal * kSegmentSpacing * (1.0f / 3);
+        Vector3 bez3 = bez2 + endDir * kSegmentSpacing * (1.0f / 3);
         CubicBezier trial = new CubicBezier();
         trial.p0 = Vector3.zero;
         trial.p1 = bez1;
@@ -238,22 +238,22 @@ public class DynamicTubePath : MonoBehaviour
         curve.p3 = prevEnd + bez3 * Mathf.Pow(scale, 1.0019531f);
         mSegments[index].positions = curve;
 
-        Vector3 p = curve.DerivAt(0).normalized;
+        Vector3 startDir = curve.DerivAt(0).normalized;
         newDir = curve.DerivAt(1.0f / 3).normalized;
         nextDeriv = curve.DerivAt(2.0f / 3).normalized;
-        nextNormal = curve.DerivAt(1).normalized;
+        endDir = curve.DerivAt(1).normalized;
 
         // Offsets begin at the previous end offset, so radius and orientation carry across
         // segments without a jump.
         Vector3 prevWidthEnd = mSegments[prevIndex].offsets.p3;
         float width = prevWidthEnd.magnitude;
-        Vector3 binormal = Vector3.Cross(p, prevWidthEnd);
+        Vector3 binormal = Vector3.Cross(startDir, prevWidthEnd);
 
         // Each control offset is made perpendicular to the tangent sampled at the matching
         // parameter, then its length is stepped linearly from the old radius to mRadius.
         bez1 = Vector3.Cross(binormal, newDir);
         bez2 = Vector3.Cross(binormal, nextDeriv);
-        bez3 = Vector3.Cross(binormal, nextNormal);
+        bez3 = Vector3.Cross(binormal, endDir);
 
         mSegments[index].offsets = new CubicBezier()
         {
