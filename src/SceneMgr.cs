@@ -217,7 +217,7 @@ public class SceneMgr : MonoBehaviour {
                 );
                 var fields = DictionarySewingMachine.Sew(bar.customFieldNames, bar.customFieldValues, typeConv, new CustomTypeConverter<object, SerializablePrimitive>(CustomFieldValueConverter));
                 if(args.prefab != null) {
-                    bool firstPass = fields == null;
+                    bool noCustomFields = fields == null;
                     Dictionary<FieldInfo, object> prevFields = null;
                     // Bars without custom fields inherit the field names last set for this prefab,
                     // taking each value from this bar, and leave the cache as it was. Field-less
@@ -235,7 +235,7 @@ public class SceneMgr : MonoBehaviour {
                             }
                         }
                     }
-                    prefabConfigs[args.prefab] = firstPass ? prevFields : fields; // cache for future inheritance
+                    prefabConfigs[args.prefab] = noCustomFields ? prevFields : fields; // cache for future inheritance
                 }
                 args.customFields = fields;
                 args.offsetFromFloor = bar.radius;
