@@ -261,9 +261,9 @@ public class SceneMgr : MonoBehaviour {
                     // A full ring of vCount samples spaces them 1/vCount apart, so the ends don't
                     // double up. A partial arc divides by vCount-1 so the ends are included. For
                     // example, vCount 3 over vRange 0.2 gives -0.2, 0, and +0.2.
-                    float dV = bar.vCount;
+                    float vSteps = bar.vCount;
                     if(bar.vRange < 0.5f) {
-                        dV--; // when not spanning entire ring, sample exactly at endpoints
+                        vSteps--; // when not spanning entire ring, sample exactly at endpoints
                     }
                     for(int iu = 0; iu < bar.uCount; iu++) {
                         // Spreads uCount samples evenly from u-uRange to u+uRange. A single sample
@@ -281,7 +281,7 @@ public class SceneMgr : MonoBehaviour {
                             }
 
                             args.u = meU * uScale;
-                            args.v = MathUtil.Wrap01(bar.vCount <= 1 ? (bar.v - 0.5f) : (bar.v - 0.5f - bar.vRange + 2f * bar.vRange * iv / dV));
+                            args.v = MathUtil.Wrap01(bar.vCount <= 1 ? (bar.v - 0.5f) : (bar.v - 0.5f - bar.vRange + 2f * bar.vRange * iv / vSteps));
                             // Grid samples are points, so only a single row or column keeps its
                             // range.
                             args.uRange = bar.uCount <= 1 ? (bar.uRange) * uScale : 0f;
