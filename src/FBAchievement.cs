@@ -479,7 +479,7 @@ public class FBAchievement : LocalizableText
 	{
 		// Samples the control scheme every 7 seconds during the level; the scheme with the
 		// strictly greatest sample count wins at level end, and a tie unlocks none of them.
-		mClassicCount = (mAccelerometerCount = (mSliderCount = 0));
+		mClassicCount = mAccelerometerCount = mSliderCount = 0;
 		while (true)
 		{
 			yield return WaitTimer.Wait(7);
