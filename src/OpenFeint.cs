@@ -67,8 +67,7 @@ public class OpenFeint : MonoBehaviour
 		if (!initialized)
 			return;
 		
-		string scoreString = score.ToString();
-		OpenFeintAndroid.SubmitHighScore(score, scoreString, leaderboardId.ToString(), false);
+		OpenFeintAndroid.SubmitHighScore(score, score.ToString(), leaderboardId.ToString(), false);
 	}
 	
 	public void SubmitTime( int leaderboardId, float seconds) 
