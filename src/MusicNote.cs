@@ -99,12 +99,12 @@ public class MusicNote : ParametricTransform
 
         for (float t = 0f; t < duration; t += dt)
         {
-            float u = t / duration;
+            float progress = t / duration;
 
-            mInnerRing.localScale = (1f - u * u) * mInitialInnerScale;
-            mInnerRing.localPosition = mInitialInnerPos + direction * u;
+            mInnerRing.localScale = (1f - progress * progress) * mInitialInnerScale;
+            mInnerRing.localPosition = mInitialInnerPos + direction * progress;
 
-            mOuterRing.localScale = (1f - u * u) * mInitialOuterScale;
+            mOuterRing.localScale = (1f - progress * progress) * mInitialOuterScale;
             
             root.position = Ease.Towards(root.position + Jack.Inst.WorldDiff, playerJoint.position, 0.985f);
 
