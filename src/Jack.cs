@@ -1179,16 +1179,16 @@ public class Jack : MonoBehaviour
         if (extraGravity.funnelForceOn)
         {
             // VERY BRITTLE! make sure every uses of funnels have a lowish tube radius. funnels have no effect to radius coords. and funnels with limited radii won't feel so natural
-            float v = MathUtil.DiffWrappedPlusMinusHalf(extraGravity.parametricFunnelCenterV, mParametricTransform.v);
+            float dv = MathUtil.DiffWrappedPlusMinusHalf(extraGravity.parametricFunnelCenterV, mParametricTransform.v);
             float halfDead = extraGravity.parametricFunnelDeadZone * 0.5f;
-            if (Mathf.Abs(v) > halfDead)
+            if (Mathf.Abs(dv) > halfDead)
             {
-                if (v > 0) v -= halfDead;
-                else v += halfDead;
-                v /= (1 - halfDead);
-                v *= extraGravity.parametricFunnelStrength;
-                v *= mParametricTransform.GetCurrentTubeRadius();
-                mExtraParametricVelocity.v += v * UpdateMgr.Inst.deltaTime;
+                if (dv > 0) dv -= halfDead;
+                else dv += halfDead;
+                dv /= (1 - halfDead);
+                dv *= extraGravity.parametricFunnelStrength;
+                dv *= mParametricTransform.GetCurrentTubeRadius();
+                mExtraParametricVelocity.v += dv * UpdateMgr.Inst.deltaTime;
             }
         }
     }
