@@ -367,10 +367,10 @@ public class Bomb : MovingBullet
 		Vector2[] UV = new Vector2[vertCount];
 		int[] T = new int[tricount];
 
-		int v = 0;
+		int vert = 0;
 		// create circle:
 		float theta = 0;
-		for (int r = 0; r < resolution; ++r)
+		for (int i = 0; i < resolution; ++i)
 		{
 			Vector3 mid = new Vector3(Mathf.Cos(theta), Mathf.Sin(theta), 0);
 
@@ -379,61 +379,61 @@ public class Bomb : MovingBullet
 			Vector3 outer = offset + mid * outerWidth;
 			Vector3 inner = offset - mid * innerWidth;
 
-			V[v] = outer;
-			C[v] = new Color(1, 0, 0, 0);
+			V[vert] = outer;
+			C[vert] = new Color(1, 0, 0, 0);
 			// U alternates 0 and 1 between neighbouring segments so the texture repeats once per
 			// segment.
-			if ((r & 0x1) == 1)
-				UV[v] = new Vector2(1, 0);
+			if ((i & 0x1) == 1)
+				UV[vert] = new Vector2(1, 0);
 			else
-				UV[v] = new Vector2(0, 0);
-			v++;
+				UV[vert] = new Vector2(0, 0);
+			vert++;
 
-			V[v] = offset;
-			C[v] = new Color(0, 0, 0, 0);
-			if ((r & 0x1) == 1)
-				UV[v] = new Vector2(1, 0);
+			V[vert] = offset;
+			C[vert] = new Color(0, 0, 0, 0);
+			if ((i & 0x1) == 1)
+				UV[vert] = new Vector2(1, 0);
 			else
-				UV[v] = new Vector2(0, 0);
-			v++;
+				UV[vert] = new Vector2(0, 0);
+			vert++;
 
-			V[v] = inner;
-			C[v] = new Color(1, 0, 0, 0);
-			if ((r & 0x1) == 1)
-				UV[v] = new Vector2(1, 1);
+			V[vert] = inner;
+			C[vert] = new Color(1, 0, 0, 0);
+			if ((i & 0x1) == 1)
+				UV[vert] = new Vector2(1, 1);
 			else
-				UV[v] = new Vector2(0, 1);
-			v++;
+				UV[vert] = new Vector2(0, 1);
+			vert++;
 
-			V[v] = outer + tailOffset;
+			V[vert] = outer + tailOffset;
 			// Random alpha per segment makes the tail middle fade unevenly.
 			float offAlpha = UnityEngine.Random.Range(minFadeTail, maxFadeTail);
-			C[v] = new Color(offAlpha, 0, 0, 0);
-			if ((r & 0x1) == 1)
-				UV[v] = new Vector2(1, 1);
+			C[vert] = new Color(offAlpha, 0, 0, 0);
+			if ((i & 0x1) == 1)
+				UV[vert] = new Vector2(1, 1);
 			else
-				UV[v] = new Vector2(0, 1);
-			v++;
+				UV[vert] = new Vector2(0, 1);
+			vert++;
 
-			V[v] = outer + tailCapOffset;
-			C[v] = new Color(0, 0, 0, 0);
-			if ((r & 0x1) == 1)
-				UV[v] = new Vector2(0, 0);
+			V[vert] = outer + tailCapOffset;
+			C[vert] = new Color(0, 0, 0, 0);
+			if ((i & 0x1) == 1)
+				UV[vert] = new Vector2(0, 0);
 			else
-				UV[v] = new Vector2(-1, 0);
-			v++;
+				UV[vert] = new Vector2(-1, 0);
+			vert++;
 
 			theta += arcRads;
 		}
 
 		// create the mesh
-		for (int r = 0; r < resolution; ++r)
+		for (int i = 0; i < resolution; ++i)
 		{
-			int t = r * 3 * 2 * 2 * 2;
-			int q = r * (5);
+			int t = i * 3 * 2 * 2 * 2;
+			int q = i * (5);
 
 			// The last segment wraps to indices 0..4 of the first so the ring closes.
-			if (r == resolution - 1)
+			if (i == resolution - 1)
 			{
 				T[t + 0] = (q + 0);
 				T[t + 1] = (q + 1);
