@@ -464,7 +464,7 @@ public class Scorpion : Enemy
 		mFX.Play(ScorpionFX.Name.RamAttack);
 		UpdateMgr.Inst.Slomo(0.25f, 0.6f, 0.9999995f, false);
 
-		// The claws count as enemy bullets only during the charge and are switched back to None
+		// The claws count as enemy bullets only during the charge and are switched back to Disabled
 		// right after it.
 		leftClawCollision.layer = CollisionLayer.EnemyBullet;
 		rightClawCollision.layer = CollisionLayer.EnemyBullet;
