@@ -119,8 +119,7 @@ public class SquidSeeker : Bullet
 
         // LookRotation needs a non-zero velocity; in the first frame after wake the velocity is
         // still zero.
-        Quaternion lookDirection = Quaternion.LookRotation(mCurrentVelocity, up);
-        rotor.localRotation = lookDirection;
+        rotor.localRotation = Quaternion.LookRotation(mCurrentVelocity, up);
     }
 
     private IEnumerator SeekerSequence()
@@ -185,8 +184,7 @@ public class SquidSeeker : Bullet
 
                 // Lateral speed needed to cover the arc offset, including the random miss of up to
                 // 3 units, in the remaining time.
-                float vSpeed = vDiff / sec;
-                mTargetVelocity.x = vSpeed;	// Calculate target X velocity to match Jack's position
+                mTargetVelocity.x = vDiff / sec;	// Calculate target X velocity to match Jack's position
             }
 
             UpdatePosition(Vector3.right);
