@@ -39,8 +39,7 @@ public class SquidGiant : Enemy {
 	{
 		// A point reacts at most once per second of game time. Hits inside that window return
 		// false and play no effect.
-		float diff = UpdateMgr.Inst.time - point.mLastTimeHit;
-		if (diff > 1)
+		if (UpdateMgr.Inst.time - point.mLastTimeHit > 1)
 		{
 			mFX.PlayHitReaction();
 
@@ -63,8 +62,7 @@ public class SquidGiant : Enemy {
 	{
 		// This uses the same one-second cooldown as OnWeakPointHit and shares mLastTimeHit with
 		// it, so a hit and a break cannot both react within one second.
-		float diff = UpdateMgr.Inst.time - point.mLastTimeHit;
-		if (diff > 1)
+		if (UpdateMgr.Inst.time - point.mLastTimeHit > 1)
 		{
 			mFX.PlayHitReaction();
 
