@@ -39,8 +39,7 @@ public class SpawnField : ParametricTransform {
 		// distance covered before the pause is never counted.
 		if(SceneMgr.Inst.StreamsPaused) {
 			// handles funky cases like time warping and screen space emitters.
-			float d = current - mPrevPos;
-			mCount += d / spacing;
+			mCount += (current - mPrevPos) / spacing;
 
 			while(mCount > 1.0) {
 				// spawn
