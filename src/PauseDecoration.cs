@@ -9,9 +9,9 @@ public class PauseDecoration : ParametricTransform {
 
     public static PauseDecoration CreateAt(PauseDecoration prefab, float au, float av) {
         // Placed au ahead of the runner on the wall radius at that point.
-        float uu = Jack.Inst.u + au;
+        float spawnU = Jack.Inst.u + au;
         return SpawnMgr.Inst.Spawn<PauseDecoration>(prefab, Jack.Inst.spline,
-            new ParametricCoords(uu, av, Jack.Inst.spline.GetRadiusAt(uu)));
+            new ParametricCoords(spawnU, av, Jack.Inst.spline.GetRadiusAt(spawnU)));
     }
 
     /// <summary>
