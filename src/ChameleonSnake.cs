@@ -132,11 +132,11 @@ public class ChameleonSnake : Enemy
         {
             // Maps bullet i evenly from -1 to 1, e.g. three bullets get -1, 0 and 1. A single
             // bullet divides by a zero range.
-            float fire_dv = MathUtil.Rescale(i, 0, numBulletsToSpawn - 1, -1, 1);
+            float spread = MathUtil.Rescale(i, 0, numBulletsToSpawn - 1, -1, 1);
             var param = Shoot(bulletId, ref mGunOffset, true);
             MovingBullet bullet = param.GetBullet() as MovingBullet;
             if (bullet != null)
-                bullet.mCurVelocity = new Vector3(fire_dv * speed, bullet.mCurVelocity.y, bullet.mCurVelocity.z);
+                bullet.mCurVelocity = new Vector3(spread * speed, bullet.mCurVelocity.y, bullet.mCurVelocity.z);
         }
     }
 
