@@ -150,11 +150,11 @@ public class Enemy : ParametricTransform {
             mEnemyIntroFX = GetComponent<EnemyIntroFX>();
 
             for(int i = 0; i < attackPatterns.Length; ++i) {
-                string name;
+                string patternName;
                 if (attackPatterns[i].name != null && attackPatterns[i].name != string.Empty) {
-                    name = attackPatterns[i].name;
+                    patternName = attackPatterns[i].name;
                 } else {
-                    name = attackPatterns[i].spline.gameObject.name;
+                    patternName = attackPatterns[i].spline.gameObject.name;
                 }
 
                 // sometimes speed can be 0, this is a safety measure
@@ -165,7 +165,7 @@ public class Enemy : ParametricTransform {
                 // Dictionary.Add throws if two patterns resolve to the same name; the name comes
                 // from the pattern's own name, or from its spline object's name when that is
                 // empty.
-                mNameToAttackPattern.Add(name, attackPatterns[i]);
+                mNameToAttackPattern.Add(patternName, attackPatterns[i]);
             }
 
             // get the name of this enemy, for event purpose
@@ -611,9 +611,9 @@ public class Enemy : ParametricTransform {
         }
     }
 
-    protected AttackPattern GetAttackPattern(string name) {
-        if (mNameToAttackPattern.ContainsKey(name)) {
-            return mNameToAttackPattern[name];
+    protected AttackPattern GetAttackPattern(string patternName) {
+        if (mNameToAttackPattern.ContainsKey(patternName)) {
+            return mNameToAttackPattern[patternName];
         }
 
         return null;
