@@ -312,12 +312,12 @@ public class Enemy : ParametricTransform {
         float dT = UpdateMgr.Inst.deltaTime;
 
         if (!mSnapToCenter) {
-            float cTube = GetCurrentTubeRadius();
-            float diffR = cTube - mTargetDistR;
+            float tubeRadius = GetCurrentTubeRadius();
+            float targetR = tubeRadius - mTargetDistR;
             // The radial target speed pulls r toward (tube radius - mTargetDistR) with a gain of
             // 10. For example, with tube radius 5, a target distance of 1 and r of 3.5, the target
             // speed is (4 - 3.5) * 10 = 5.
-            mTargetSpeed.z = (diffR - r) * 10f;
+            mTargetSpeed.z = (targetR - r) * 10f;
         } else {
             mTargetSpeed.z = 0;
         }
