@@ -385,8 +385,7 @@ public class Enemy : ParametricTransform {
     }
 
     public void Attack(int index) {
-        string attackPattern = attackPatterns[index].name;
-        Attack(attackPattern);
+        Attack(attackPatterns[index].name);
     }
 
     public void FollowGroupPositioning() {
