@@ -156,16 +156,16 @@ public class WorldSelectUI : MonoBehaviour
 
 	private Transform GroupLayers(AnimLayer[] layers, Transform parent)
 	{
-		string name = string.Empty;
+		string groupName = string.Empty;
 		
 		foreach (AnimLayer l in layers)
 		{
-			name += l.name + "_";
+			groupName += l.name + "_";
 		}
 
-		name += "group";
+		groupName += "group";
 
-		Transform group = new GameObject(name).transform;
+		Transform group = new GameObject(groupName).transform;
 		group.parent = parent;
 		group.localPosition = Vector3.zero;
 		group.localRotation = Quaternion.identity;
