@@ -349,9 +349,9 @@ public class SquidMini : Enemy {
 					break;
 				// The v gap is scaled by the tube circumference to get arc length. For example, a
 				// v gap of 0.1 at radius 20 gives about 12.6 units.
-				float diffV = GetVDistFromJack() * GetCurrentTubeRadius() * Mathf.PI * 2.0f;
+				float arcGap = GetVDistFromJack() * GetCurrentTubeRadius() * Mathf.PI * 2.0f;
 				if(attackTimer > 0.5f) {
-					if(diffV < -10.0f || diffV > 10.0f) {
+					if(arcGap < -10.0f || arcGap > 10.0f) {
 						attackTimer = 0.0f;
 						ShootInk();
 					}
