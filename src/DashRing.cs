@@ -303,7 +303,7 @@ public class DashRing : ParametricTransform
         {
             mMatGlowing.color = new Color(
                 Mathf.Sin(t * 4.0f) * 0.5f + 0.75f,
-                Mathf.Sin(t * 4.0f + Mathf.PI * 2.0f / 3.0f) * 0.5f + 0.75f,
+                Mathf.Sin(t * 4.0f + CurveUtil.TWO_PI_OVER_3) * 0.5f + 0.75f,
                 Mathf.Sin(t * 4.0f + Mathf.PI * 4.0f / 3.0f) * 0.5f + 0.75f);
 
             // grow
