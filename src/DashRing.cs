@@ -298,7 +298,7 @@ public class DashRing : ParametricTransform
         }
 
         float duration = lingerTime;
-        float sst = 0.25f;
+        float sleepStreamTimeLeft = 0.25f;
         for (float t = 0.0f; t < duration; )
         {
             mMatGlowing.color = new Color(
@@ -321,8 +321,8 @@ public class DashRing : ParametricTransform
             // In a sleep stream the ring lasts only 0.25 s of the linger before its trailing fade.
             if (Jack.Inst.InSleepStream)
             {
-                sst -= UpdateMgr.Inst.deltaTime;
-                if (sst < 0.0f)
+                sleepStreamTimeLeft -= UpdateMgr.Inst.deltaTime;
+                if (sleepStreamTimeLeft < 0.0f)
                 {
                     break;
                 }
