@@ -122,8 +122,8 @@ public class Ring : ParametricTransform
         }
         mFilter.sharedMesh = Find(innerRadius, outerRadius);
         // Scale is 1 + rTracker, so rTracker = 0 leaves the mesh at its built size.
-        float rTrack = 1 + rTracker;
-        mRoot.localScale = new Vector3(rTrack, rTrack, rTrack);
+        float scale = 1 + rTracker;
+        mRoot.localScale = new Vector3(scale, scale, scale);
     }
     
 }
