@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Moves by a constant speed in metres each frame; x is turned into turns around the tube.
+/// Moves at a constant speed in metres per second; x is turned into turns around the tube.
 /// </summary>
 public class MovingParametricTransform : ParametricTransform {
     public Vector3 speed = new Vector3(1f, 0f, 1f);
