@@ -112,34 +112,34 @@ public class SpawnConfig : MonoBehaviour {
 	/// <summary>
 	/// For objects that are already spawned: only the random offsets, scale and rotate apply here.
 	/// </summary>
-	public static void ApplyDirect(ParametricTransform obj) {
-		if(obj != null) {
-			SpawnConfig c = obj.GetComponent<SpawnConfig> ();
+	public static void ApplyDirect(ParametricTransform placed) {
+		if(placed != null) {
+			SpawnConfig c = placed.GetComponent<SpawnConfig> ();
 			if(c != null) {
 				// applies to: uRandom, vRandom, rRandom, scale, rotate
 				if(c.uRandom > 0.0001f) {
-					obj.u += UnityEngine.Random.Range(0, c.uRandom);
+					placed.u += UnityEngine.Random.Range(0, c.uRandom);
 				}
 				if(c.vRandom > 0.0001f) {
-					obj.v = MathUtil.Wrap01(obj.v + UnityEngine.Random.Range(0, c.vRandom));
+					placed.v = MathUtil.Wrap01(placed.v + UnityEngine.Random.Range(0, c.vRandom));
 				}
 				if(c.rRandom > 0.0001f) {
-					obj.r += UnityEngine.Random.Range(0, c.rRandom);
+					placed.r += UnityEngine.Random.Range(0, c.rRandom);
 				}
 				if(c.scale) {
-					obj.target.localScale = c.localScale;
+					placed.target.localScale = c.localScale;
 					if(c.autoScale) {
-						float r = obj.spline.GetRadiusAt(obj.u);
+						float r = placed.spline.GetRadiusAt(placed.u);
 						// Scales in proportion to the tube radius, relative to 4.4; a radius of
 						// 8.8 doubles localScale.
-						obj.target.localScale *= r * 1.0f/4.4f;
+						placed.target.localScale *= r * 1.0f/4.4f;
 					}
 				}
 
-				obj.applyToRotation = c.rotate;
+				placed.applyToRotation = c.rotate;
 				if(!c.rotate) {
 					// to make UpdateTransform calculate an "identity" rotation
-					obj.target.rotation = Quaternion.identity;
+					placed.target.rotation = Quaternion.identity;
 				}
 			}
 		}
