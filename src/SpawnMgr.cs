@@ -144,9 +144,9 @@ public class SpawnMgr : MonoBehaviour {
     /// </summary>
     public void Unspawn(ParametricTransform instance) {
         if (!instance.sleeping) {
-            var next = instance.next;
-            instance.next = next.next;
-            next.next = instance;
+            var prefab = instance.next;
+            instance.next = prefab.next;
+            prefab.next = instance;
             // If the tail is cleared, the next item spawned with this counter starts a fresh
             // chain.
             if (instance.comboCounter != null && instance == instance.comboCounter.tail)
@@ -156,11 +156,11 @@ public class SpawnMgr : MonoBehaviour {
     }
 
     public void PreAllocate(ParametricTransform prefab, bool byPreallocator = false) {
-        var obj = (ParametricTransform)Instantiate(prefab);
-        obj.OnPreAllocated();
-        obj.target.parent = mRoot;
-        obj.next = prefab.next;
-        prefab.next = obj;
+        var copy = (ParametricTransform)Instantiate(prefab);
+        copy.OnPreAllocated();
+        copy.target.parent = mRoot;
+        copy.next = prefab.next;
+        prefab.next = copy;
     }
 
     void Awake() {
