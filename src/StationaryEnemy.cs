@@ -144,9 +144,7 @@ public class StationaryEnemy : ParametricTransform
                     Vector3 dirToJack = new Vector3(vDist, 0f, uDist);
                     dirToJack.Normalize();
 
-                    Quaternion dirRot = Quaternion.LookRotation(dirToJack);
-
-                    upper.localRotation = dirRot;
+                    upper.localRotation = Quaternion.LookRotation(dirToJack);
 
                     // The intro plays once, the first time Jack comes within 30 units along the
                     // spline.
@@ -256,13 +254,13 @@ public class StationaryEnemy : ParametricTransform
 
         if (other.tag == CollisionTag.Bullet || other.tag == CollisionTag.Bomb || other.tag == CollisionTag.DamagingExplosion || other.tag == CollisionTag.SleepStreamAttack)
         {
-            Bullet bullet = other.parametricTransform as Bullet;
+            Bullet hitBullet = other.parametricTransform as Bullet;
             // Only ordinary bullets are blocked when not vulnerable; bombs, explosions and
             // sleep-stream attacks always do damage.
             if (mVulnerable || other.tag != CollisionTag.Bullet)
             {
                 // Hit
-                mHP -= Bullet.GetDamage(other, bullet);
+                mHP -= Bullet.GetDamage(other, hitBullet);
                 if (mHP <= 0)
                 {
                     SpawnMgr.Inst.Unspawn(this);
@@ -274,12 +272,12 @@ public class StationaryEnemy : ParametricTransform
                 ParametricTransform instanceTransform = SpawnMgr.Inst.Spawn(dropItemPrefab, spline, coords);
                 instanceTransform.AutoDespawnAtDistance();
             }
-            else if (bullet)
+            else if (hitBullet)
             {
                 // Bounce off
-                if (!bullet.piercing)
+                if (!hitBullet.piercing)
                 {
-                    SpawnMgr.Inst.Unspawn(bullet);
+                    SpawnMgr.Inst.Unspawn(hitBullet);
                 }
 
                 ExplosionHelper.Show(EnemyMgr.Inst.clankPrefab, other.root.position, target.rotation, "Hit");
