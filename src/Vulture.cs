@@ -146,16 +146,15 @@ public class Vulture : Enemy
 		
 		beakdown.localRotation = mOriginalRotationDown;
 		
-		// Local value hides the spinTime field, so the beak always uses 0.125 seconds whatever the
-		// inspector holds.
-		float spinTime = 0.125f;
+		// The beak always takes 0.125 seconds, whatever spinTime the inspector holds.
+		float beakTime = 0.125f;
 		
 		// 45 degrees over 0.125 seconds gives 360 degrees per second.
-		float rotationPerSecond = 45.0f / spinTime;
+		float rotationPerSecond = 45.0f / beakTime;
 		
 		if (Random.value < 0.5f) rotationPerSecond = -rotationPerSecond;
 		
-		for (float time = 0; time < spinTime && !cancelBeak; ) 
+		for (float time = 0; time < beakTime && !cancelBeak; ) 
 		{
 			beakup.Rotate(Vector3.right, -rotationPerSecond * UpdateMgr.Inst.deltaTime);
 			beakdown.Rotate(Vector3.right, rotationPerSecond * UpdateMgr.Inst.deltaTime);
@@ -167,13 +166,13 @@ public class Vulture : Enemy
 		// to, so the closing pass starts from a fixed pose even if the opening pass was cut short.
 		beakup.localRotation = mOriginalRotationUp;
 		
-		beakup.Rotate(Vector3.right, -rotationPerSecond * spinTime);
+		beakup.Rotate(Vector3.right, -rotationPerSecond * beakTime);
 		
 		beakdown.localRotation = mOriginalRotationDown;
 		
-		beakdown.Rotate(Vector3.right, rotationPerSecond * spinTime);
+		beakdown.Rotate(Vector3.right, rotationPerSecond * beakTime);
 		
-		for (float time = 0; time < spinTime && !cancelBeak; ) 
+		for (float time = 0; time < beakTime && !cancelBeak; ) 
 		{
 			beakup.Rotate(Vector3.right, rotationPerSecond * UpdateMgr.Inst.deltaTime);
 			beakdown.Rotate(Vector3.right, -rotationPerSecond * UpdateMgr.Inst.deltaTime);
