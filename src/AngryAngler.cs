@@ -112,13 +112,13 @@ public class AngryAngler : Enemy
 
         float time = 0.0f;
 
-        // This local hides the spinTime field, so the jaw always uses 0.125 seconds; 20 / 0.125
+        // The jaw always takes 0.125 seconds, whatever spinTime holds; 20 / 0.125
         // gives 160 degrees per second.
-        float spinTime = 0.125f;
-        float rotationPerSecond = 20.0f / spinTime;
+        float jawTime = 0.125f;
+        float rotationPerSecond = 20.0f / jawTime;
         if( Random.value < 0.5f )
             rotationPerSecond = -rotationPerSecond;
-        while(time < spinTime && !cancelJaw)
+        while(time < jawTime && !cancelJaw)
         {
             jawopen.Rotate(Vector3.right, rotationPerSecond * UpdateMgr.Inst.deltaTime); 
             yield return null;
@@ -128,10 +128,10 @@ public class AngryAngler : Enemy
         jawopen.localRotation = mOriginalRotationLowerJaw;
         // Snaps to the fully open 20-degree pose, on the side it opened to, so the closing half
         // starts from the same angle whatever frame time the opening half got.
-        jawopen.Rotate(Vector3.right, rotationPerSecond * spinTime); 
+        jawopen.Rotate(Vector3.right, rotationPerSecond * jawTime); 
 
         time = 0.0f;
-        while(time < spinTime && !cancelJaw)
+        while(time < jawTime && !cancelJaw)
         {
             jawopen.Rotate(Vector3.right, -rotationPerSecond * UpdateMgr.Inst.deltaTime); 
             yield return null;
