@@ -285,7 +285,7 @@ public class Robotank : Enemy {
 			} else {
 				this.mFX.LeftLegHit();
 
-				this.mLeftHit = 0.0f;
+				this.mLeftHit = LEG_HIT_TIME;
 				this.mLeftHP -= Bullet.GetDamage(other);
 
 				// Damage can take HP below zero. The broken flag hands control to HandleBrokenLeg,
@@ -294,7 +294,7 @@ public class Robotank : Enemy {
 					this.mBrokenLeft = true;
 					this.StopGuns();
 				} else {
-					// Hiding the ball after a non-lethal hit means the next hit only clanks until
+					// Hiding the ball after a non-lethal hit also turns its collision off until
 					// the stage loop re-shows the ball once the cooldown is below zero.
 					EnableCollisionLeftLegWeakPoints(false, false);
 				}
@@ -326,7 +326,7 @@ public class Robotank : Enemy {
 			} else {
 				this.mFX.RightLegHit();
 
-				this.mRightHit = 0.0f;
+				this.mRightHit = LEG_HIT_TIME;
 				this.mRightHP -= Bullet.GetDamage(other);
 
 				// Same rules as the left leg.
@@ -960,7 +960,7 @@ public class Robotank : Enemy {
 				float cur = MoveAttackPattern(pattern);
 				this.mAttackTimer += UpdateMgr.Inst.deltaTime;
 
-				// Re-volleys every 3 s. A volley takes 4.6 s, so the new one cancels the old one
+				// Re-fires every 3 s. Two volleys take 4.6 s, so the new burst cancels the old one
 				// before it ends.
 				if (this.mAttackTimer > 3.0f) {
 					ShootRockets(2);
@@ -1233,8 +1233,7 @@ public class Robotank : Enemy {
 			return 0.6666f;
 		} else if (mDisplayState == DisplayState.Minion) {
 			if (mMinionsInst != null) {
-				float mp = mMinionsInst.GetDisplayHP();
-				return 0.3333f * mp + 0.3333f;
+				return 0.3333f * mMinionsInst.GetDisplayHP() + 0.3333f;
 			}
 			return 0.3333f;
 		} else if (mDisplayState == DisplayState.Round2) {
