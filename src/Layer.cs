@@ -1,8 +1,8 @@
 /// <summary>
 /// Render layer numbers.
 /// </summary>
-public static class Layer
+public enum Layer
 {
-    public const int Default = 0;
-    public const int Menu = 8;
+    Default = 0,
+    Menu = 8
 }
