@@ -382,9 +382,9 @@ public class WeaponMgr : MonoBehaviour
 
     public float GetCurrentChargeAmount()
     {
-        // Maps 0..timeForChargeMax seconds of charge to 0..1; negative (pre-charge) time reads as
-        // 0.
-        return MathUtil.RescaleClamped(mBulletChargeTime, 0.0f, timeForChargeMax, 0.0f, 1.0f);
+        // Maps timeForCharge1..timeForChargeMax seconds of charge to 0..1; negative (pre-charge) time
+        // reads as 0.
+        return MathUtil.RescaleClamped(mBulletChargeTime, timeForCharge1, timeForChargeMax, 0.0f, 1.0f);
     }
 
     //##########################################################################
